@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using CYLEZO.ClientService;
+using CYLEZO.GeneralUseLibrary;
+using CYLEZO.GeneralUseLibrary.GeneralExceptions;
+using CYLEZO.GeneralUseLibrary.Rights;
+using System;
+
+namespace CYLEZO.BussinesService
+{
+    [SessionShutdownBehaviour]
+    [ErrorHandler(WriteErrorToWindowsLog = true, LogMessageType = TypeLogMessage.Critical)]
+    public class MainBussinesService : IMainServiceInstance
+    {
+        #region Fields
+
+        private static readonly List<SubscribeClient> SubscribeClients = new List<SubscribeClient>();
+        private static readonly object SyncObject = new object();
+        private static bool isStart;
+        private static Dictionary<string, string> bussinesComponents;
+
+        #endregion
+
+        internal static List<SubscribeClient> SubscribedClients
+        {
+            get { return SubscribeClients; }
+        }
+
+
+
+        public MainBussinesService()
+        {
+            if (isStart)
+                return;
+            bussinesComponents = HighUsageServerVariable.AdressServices;
+            isStart = true;
+        }
+        #region IMainServiceInstance Members
+
+        public Dictionary<string, string> GetComponent()
+        {
+            return bussinesComponents;
+        }
+
+        public Dictionary<string, string> GetTransportChannels()
+        {
+            return HighUsageServerVariable.TransportChannels;
+        }
+        public CryptoProviderParams GetCryptoProviderParams()
+        {
+            return HighUsageServerVariable.ProviderParams;
+        }
+
+        List<NameService> IMainServiceInstance.GetSubscribedServices(string sessionId)
+        {
+            return new List<NameService>(
+                SubscribeClients.Where(client => client.UserSessionId == sessionId).Select(client => client.Service));
+        }
+
+        public string GenerateInstanceId()
+        {
+            return SessionId.GenerateSessionId();
+        }
+
+        void IMainServiceInstance.SubsribeClientToServiceEvent(NameService nameService, string userSessionId)
+        {
+            var config = false;
+            try
+            {
+                System.Threading.Monitor.Enter(SyncObject, ref config);
+                SubscribeClients.Add(new SubscribeClient(nameService, OperationContext.Current, userSessionId));
+            }
+            finally
+            {
+                if (config)
+                    System.Threading.Monitor.Exit(SyncObject);
+            }
+        }
+
+        void IMainServiceInstance.UnSubsribeClientToServiceEvent(NameService nameService)
+        {
+            var config = false;
+            try
+            {
+                System.Threading.Monitor.Enter(SyncObject, ref config);
+                var sessiondId = GenericContext<string>.Current.Value;
+                SubscribeClients.RemoveAll(client => client.Service == nameService && client.UserSessionId == sessiondId);
+            }
+            finally
+            {
+                if (config)
+                    System.Threading.Monitor.Exit(SyncObject);
+            }
+        }
+
+
+        void IMainServiceInstance.UnSubsribeClientToServiceEvents(string sessionId)
+        {
+            var config = false;
+            try
+            {
+                System.Threading.Monitor.Enter(SyncObject, ref config);
+                SubscribeClients.RemoveAll(client => client.UserSessionId == sessionId);
+            }
+            finally
+            {
+                if (config)
+                    System.Threading.Monitor.Exit(SyncObject);
+            }
+        }
+
+        void IMainServiceInstance.DataIsChenge(NameService nameService, ModeModification modeModification, int objectId,
+                                               int userId, List<int> idTargetEmployees)
+        {
+            if (idTargetEmployees == null)
+                idTargetEmployees = new List<int> { userId };
+            var config = false;
+            try
+            {
+                System.Threading.Monitor.Enter(SyncObject, ref config);
+                var lists =
+                    SubscribeClients.Where(client => client.Service == nameService).ToList();
+                if (nameService == NameService.LogMagazines)
+                    lists =
+                        lists.Where(
+                            client => client.Service == nameService && (userId == 0 || idTargetEmployees.Contains(VerificationClient.GetUserIdBySessionId(client.UserSessionId))))
+                             .ToList();
+                foreach (var client in lists)
+                {
+                    try
+                    {
+                        var callback = client.CurrentСontext == null
+                                     ? OperationContext.Current.GetCallbackChannel<IContractCallback>()
+                                     : client.CurrentСontext.GetCallbackChannel<IContractCallback>();
+                        callback.OnCallback(nameService, modeModification, objectId, userId);
+                    }
+                    catch (Exception)
+                    {
+                        SubscribeClients.RemoveAll(cl => cl.Service == nameService && cl.UserSessionId == client.UserSessionId); 
+                        SubscribeClients.Add(new SubscribeClient(nameService, OperationContext.Current,client.UserSessionId));
+                       
+                    }
+
+                }
+            }
+            finally
+            {
+                if (config)
+                    System.Threading.Monitor.Exit(SyncObject);
+            }
+        }
+
+        #endregion
+    }
+
+    class SubscribeClient
+    {
+        private NameService service;
+        private OperationContext currentСontext;
+        private string userSessionId;
+
+        public SubscribeClient(NameService service, OperationContext currentcontext, string userSessionId)
+        {
+            Service = service;
+            CurrentСontext = currentcontext;
+            UserSessionId = userSessionId;
+        }
+
+        public NameService Service
+        {
+            get { return service; }
+            private set { service = value; }
+        }
+
+        public OperationContext CurrentСontext
+        {
+            get { return currentСontext; }
+            private set { currentСontext = value; }
+        }
+
+        public string UserSessionId
+        {
+            get { return userSessionId; }
+            private set { userSessionId = value; }
+        }
+    }
+}
