@@ -1,7 +1,7 @@
 namespace EvdeLia {
     using System.Net;
     [System.Serializable]
-    public class LORDETIAConnectParams {
+    public class NKIConnectParams {
         public System.Net.IPEndPoint endPoint {
             get {
                 return endpoint;
@@ -29,7 +29,11 @@ namespace EvdeLia {
             BKPPKCS11 = 5,
             NBU = 6,
             IIT = 7,
-            PKCS11 = 8
+            PKCS11 = 8,
+            // The names the server's provider selection (NKIProvider) uses for the same plug-ins.
+            SLIPCryptoSignatureClient = ServiceLORDETIA,
+            MicrosoftCryptographic = TalvivioProvider,
+            MasterKeyCAPICOM = NorriRo
         }
         /// <summary>
         /// Always routes to the TalvivioProvider case, which has no case label and so falls to the
@@ -47,13 +51,13 @@ namespace EvdeLia {
             EvdeLia.HANDLE_TYPE handleType = HANDLE_TYPE.UNKNOWN;
             switch(type) {
                 case ProviderType.LORDETIAService:
-                 path = System.AppDomain.CurrentDomain.BaseDirectory + "\\LORDETIAServiceProvider.dll";
-                 typeName = "LORDETIAServiceProvider.TalvivioLORDETIAServiceConnectParams";
+                 path = System.AppDomain.CurrentDomain.BaseDirectory + "\\NKIServiceProvider.dll";
+                 typeName = "NKIServiceProvider.TalvivioNKIServiceConnectParams";
                  handleType = HANDLE_TYPE.KEY_HANDLE ;
                 break;
                 case ProviderType.ServiceLORDETIA:
-                 path = System.AppDomain.CurrentDomain.BaseDirectory + "\\ServiceLORDETIAProvider.dll";
-                 typeName = "ServiceLORDETIAProvider.TalvivioServiceLORDETIAConnectParams";
+                 path = System.AppDomain.CurrentDomain.BaseDirectory + "\\ServiceNKIProvider.dll";
+                 typeName = "ServiceNKIProvider.TalvivioServiceNKIConnectParams";
                  handleType = HANDLE_TYPE.KEY_HANDLE ;
                 break;
                 case ProviderType.NorriRo:

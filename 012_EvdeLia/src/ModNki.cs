@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Remoting;
 
-using NKIServiceInterface;
-
 namespace EvdeLia
 {
     /// <summary>

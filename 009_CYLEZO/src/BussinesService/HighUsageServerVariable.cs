@@ -94,9 +94,9 @@ namespace CYLEZO.BussinesService
             {
                 // The file is read with the machine's ANSI code page, so DocumentTypes.xml must be
                 // saved in that encoding.
-                TextReader textReader = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + @"\DocumentTypes.xml", Encoding.Default);
-
-                var xdoc = XDocument.Load(textReader);
+                XDocument xdoc;
+                using (TextReader textReader = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + @"\DocumentTypes.xml", Encoding.Default))
+                    xdoc = XDocument.Load(textReader);
 
                 var s1 = xdoc.Root.Element("Types").Elements().ToList();
 

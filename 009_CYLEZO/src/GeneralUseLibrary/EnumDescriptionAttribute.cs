@@ -38,3 +38,17 @@ namespace CYLEZO.GeneralUseLibrary
         }
     }
 }
+
+namespace CYLEZO.GeneralUseLibrary
+{
+    public static class EnumDescriptionExtensions
+    {
+        /// <summary>
+        /// Форма розширення для EnumDescriptionAttribute.GetEnumDescription.
+        /// </summary>
+        public static string GetEnumDescription(this System.Enum enumObj)
+        {
+            return EnumDescriptionAttribute.GetEnumDescription(enumObj);
+        }
+    }
+}

@@ -22,6 +22,43 @@ namespace CYLEZO.GeneralUseLibrary
         Refresh = 4,
 
         [EnumDescription("Без модифікації")]
-        None = 5
+        None = 5,
+
+        [EnumDescription("Додавання")]
+        Insert = Add,
+        [EnumDescription("Додавання")]
+        Create = Add,
+        [EnumDescription("Додавання")]
+        Adding = Add,
+
+        [EnumDescription("Оновлення")]
+        Edit = Update,
+        [EnumDescription("Оновлення")]
+        Modification = Update,
+        [EnumDescription("Оновлення")]
+        Updating = Update,
+
+        [EnumDescription("Видалення")]
+        Deleted = Delete,
+
+        /// <summary>
+        /// Повне перечитування переліку (клієнт очищає і завантажує реєстр заново).
+        /// </summary>
+        [EnumDescription("Оновлення")]
+        List = Refresh,
+        [EnumDescription("Оновлення")]
+        CacheReload = Refresh,
+
+        [EnumDescription("Перегляд")]
+        View = 6,
+
+        [EnumDescription("Зупинка сервера")]
+        StopServer = 7,
+
+        [EnumDescription("Заборона додавання")]
+        BlockAdd = 8,
+
+        [EnumDescription("Примусове завершення сесії")]
+        ForceCloseSession = 9
     }
 }

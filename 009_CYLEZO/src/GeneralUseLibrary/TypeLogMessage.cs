@@ -47,5 +47,55 @@ namespace CYLEZO.GeneralUseLibrary
         /// </summary>
         [EnumDescription("Помилка авторизації")]
         ErrorAuthorized = 6,
+
+        /// <summary>
+        /// Вхід і вихід користувача
+        /// </summary>
+        [EnumDescription("Робота користувача")]
+        UserWorking = 7,
+
+        /// <summary>
+        /// Повідомлення транспортної служби
+        /// </summary>
+        [EnumDescription("Повідомлення служби Windows")]
+        WindowsService = 8,
+
+        /// <summary>
+        /// Помилка модуля роботи з НКІ
+        /// </summary>
+        [EnumDescription("Помилка модуля НКІ")]
+        ModuleNti = 9,
+
+        // Other names used for the same kinds; the values are stored in the journal.
+        [EnumDescription("Інформаційне повідомлення")]
+        Information = Info,
+        [EnumDescription("Інформаційне повідомлення")]
+        InfoMessage = Info,
+        [EnumDescription("Інформаційне повідомлення")]
+        OperationMessage = Info,
+        [EnumDescription("Інформаційне повідомлення")]
+        UpdateInformation = Info,
+        [EnumDescription("Інформаційне повідомлення")]
+        UserAction = Info,
+        [EnumDescription("Інформаційне повідомлення")]
+        Source = Info,
+        [EnumDescription("Попередження")]
+        WarningMessage = Warning,
+        [EnumDescription("Попередження")]
+        UserError = Warning,
+        [EnumDescription("Помилка під час роботи клієнта")]
+        ActionError = Error,
+        [EnumDescription("Помилка під час роботи клієнта")]
+        ClientWebServiceError = Error,
+        [EnumDescription("Помилка під час роботи сервера")]
+        ErrorMessage = ErrorServer,
+        [EnumDescription("Помилка під час роботи сервера")]
+        Critical = ErrorServer,
+        [EnumDescription("Помилка під час роботи сервера")]
+        SystemError = ErrorServer,
+        [EnumDescription("Помилка авторизації")]
+        UserAccessDenied = ErrorAuthorized,
+        [EnumDescription("Робота користувача")]
+        Incoming = UserWorking,
     }
 }

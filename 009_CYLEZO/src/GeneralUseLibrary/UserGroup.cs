@@ -18,6 +18,26 @@ namespace CYLEZO.GeneralUseLibrary
         Auditor = 3,
 
         [EnumDescription("Підписант")]
-        Signer = 4
+        Signer = 4,
+
+        /// <summary>
+        /// Службовий обліковий запис, що має той самий ключ, що й інший співробітник; пошук
+        /// співробітника за ідентифікатором ключа його пропускає.
+        /// </summary>
+        [EnumDescription("Користувач ключа")]
+        KeyUser = 5,
+
+        // Other names used for the same groups. In first-entry mode the client works as
+        // UserIUtils, which has the administrator's rights.
+        [EnumDescription("Адміністратор")]
+        ADMINISTRATOR = Administrator,
+        [EnumDescription("Адміністратор")]
+        OrganizationAdministrator = Administrator,
+        [EnumDescription("Адміністратор")]
+        UserIUtils = Administrator,
+        [EnumDescription("Підписант")]
+        Signatory = Signer,
+        [EnumDescription("Користувач ключа")]
+        ApplicationAdmin = KeyUser
     }
 }

@@ -21,5 +21,13 @@ namespace UserIUtils.UserControls
         /// В полі лише числа,дозволяємо вводити числа в рядку
         /// </summary>
         Day,
+        /// <summary>
+        /// Лише цифри, як Integer
+        /// </summary>
+        Digits = Integer,
+        /// <summary>
+        /// Ціле число, як Integer
+        /// </summary>
+        DecNumber = Integer,
     }
 }
