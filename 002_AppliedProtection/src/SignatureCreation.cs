@@ -1,5 +1,4 @@
 using System;
-using GeneralUseLibrary;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
@@ -8,7 +7,6 @@ using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509.Store;
 using CYLEZO.Options;
-using GeneralUseLibrary.Extentions;
 using Org.BouncyCastle.Tsp;
 
 namespace AppliedProtection
@@ -37,7 +35,7 @@ namespace AppliedProtection
 
         public static bool CheckSignature(byte[] data, Org.BouncyCastle.Asn1.Cms.SignerInfo signature, Org.BouncyCastle.X509.X509Certificate certificate)
         {
-            ISigner verifier = SignerUtilities.GetSigner(signature.DigestEncryptionAlgorithm.ObjectID);
+            ISigner verifier = SignerUtilities.GetSigner(signature.DigestEncryptionAlgorithm.Algorithm);
             verifier.Init(false, certificate.GetPublicKey());
             verifier.BlockUpdate(data, 0, data.Length);
             bool result = verifier.VerifySignature(signature.EncryptedDigest.GetOctets());

@@ -16,8 +16,6 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using CYLEZO.GeneralUseLibrary;
-using CYLEZO.PKI.OCSP_Connect;
-using CYLEZO.Validator.XMLValidator;
 
 namespace AppliedProtection
 {
@@ -166,7 +164,7 @@ namespace AppliedProtection
         {
             try
             {
-                var signerInfo = new SignerInfo((Asn1Sequence)Asn1Object.FromByteArray(encodedSignerInfo));
+                var signerInfo = SignerInfo.GetInstance(Asn1Object.FromByteArray(encodedSignerInfo));
                 return signerInfo;
             }
             catch (Exception e)
@@ -196,7 +194,7 @@ namespace AppliedProtection
             {
                 try
                 {
-                    var time = (DerUtcTime)DocumentFactory.GetAuthAttributeValue(signerInfo, signingTimeAttrOid);
+                    var time = (Asn1UtcTime)DocumentFactory.GetAuthAttributeValue(signerInfo, signingTimeAttrOid);
                     dateTime = time.ToDateTime();
                 }
                 catch (Exception)

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using GeneralUseLibrary;
+using CYLEZO.GeneralUseLibrary;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.X509.Extension;
@@ -15,7 +15,6 @@ using System.Reflection;
 using Org.BouncyCastle.Utilities;
 using CmsFileFormat;
 using CYLEZO.Options;
-using GeneralUseLibrary.Extentions;
 
 namespace AppliedProtection
 {
@@ -108,10 +107,11 @@ namespace AppliedProtection
                 {
                     var revokedCert = CrlManager.GetRevokedCertificate(decodedCert, checkDate);
 
-                    if (revokedCert == null) return;
-                    var reason = (DerEnumerated)X509ExtensionUtilities.FromExtensionValue(revokedCert.GetExtensionValue(X509Extensions.ReasonCode));
+                    // A certificate that is not on the list goes on to the expiry warning below, as one
+                    // removed from the list (8) does.
+                    var reason = revokedCert == null ? 8 : ((DerEnumerated)X509ExtensionUtilities.FromExtensionValue(revokedCert.GetExtensionValue(X509Extensions.ReasonCode))).Value.IntValue;
 
-                    switch (reason.Value.IntValue)
+                    switch (reason)
                     {
                         case 6:
                             throw new CrlException(String.Format(
@@ -206,7 +206,7 @@ namespace AppliedProtection
                 .Select(field =>
                 {
                     var id = (DerObjectIdentifier)field.GetValue(null);
-                    var values = x509Name.GetValues(id);
+                    var values = x509Name.GetValueList(id);
                     return (values.Count > 0) ? values[0].ToString() : string.Empty;
                 })
                 .ToList();

@@ -24,15 +24,15 @@ namespace CmsFileFormat
         /// <returns>Значення неподписаного атрибуту</returns>
         public static Asn1Encodable GetUnauthAttributeValue(this SignerInfo signerInfo, DerObjectIdentifier attributeOid)
         {
-            // Each attribute is a sequence of OID then value, so seq[0] is compared to the OID and
-            // attribute[1] is returned; only the first match counts.
+            // Each attribute is a sequence of OID then a set of values, so seq[0] is compared to the
+            // OID and the first value of seq[1] is returned; only the first match counts.
             Asn1Sequence attribute = signerInfo.UnauthenticatedAttributes.Cast<Asn1Sequence>()
                 .FirstOrDefault(seq => seq[0].Equals(attributeOid));
 
             if (attribute == null)
                 throw new Exception(String.Format("Підпис не містить непідписаний атрибут, який має ідентифікатор '{0}'", attributeOid.Id));
 
-            return attribute[1];
+            return Asn1Set.GetInstance(attribute[1])[0];
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace CmsFileFormat
             if (attribute == null)
                 throw new Exception(String.Format("Підпис не містить підписаний атрибут, який має ідентифікатор '{0}'", attributeOid.Id));
 
-            return attribute[1];
+            return Asn1Set.GetInstance(attribute[1])[0];
         }
 
         /// <summary>
