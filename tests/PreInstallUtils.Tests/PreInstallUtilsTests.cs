@@ -195,16 +195,11 @@ insert into Versions(VersionNumber, UpdateDate) values(1, GETDATE())
             var server = "-server=127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            // Each waits out SqlClient's connect timeout, so they run side by side.
-            using (var connection = Start("-connection", server, "-user=sa", "-password=secret"))
-            using (var exists = Start("-dbExists", server, "-user=sa", "-password=secret"))
-            {
-                connection.WaitForExit();
-                exists.WaitForExit();
-                Assert.Equal(1, connection.ExitCode);
-                // Mono's SqlException has Number 0 here, which the program reports as another SQL error.
-                Assert.Equal(8, exists.ExitCode);
-            }
+            // Each waits out SqlClient's connect timeout; they run one after the other, since both
+            // append to the same log file.
+            Assert.Equal(1, Run("-connection", server, "-user=sa", "-password=secret"));
+            // Mono's SqlException has Number 0 here, which the program reports as another SQL error.
+            Assert.Equal(8, Run("-dbExists", server, "-user=sa", "-password=secret"));
             Assert.Contains("exception error number", Log);
             Assert.Contains("password-***", Log);
             Assert.DoesNotContain("secret", Log);
