@@ -8,11 +8,8 @@ namespace UserIUtils.Types
     /// <summary>
 	/// Summary description for FileUtil.
 	/// </summary>
-	public class FileUtil
+	public static class FileUtil
 	{ 
-		public FileUtil()
-		{ 
-		}
 
 		public static byte[] FileNamePlusFileBodyToBinary(string fileFullPath)
 		{
@@ -93,7 +90,7 @@ namespace UserIUtils.Types
             }
         }
 
-        public static string GetFileNameFromContent(byte[] content)
+        public static string GetFileNameFromContent(this byte[] content)
         {
             Int16 fileNameLength;
 
@@ -110,7 +107,7 @@ namespace UserIUtils.Types
             return System.Text.Encoding.Default.GetString(content, 2, fileNameLength);
         }
 
-        public static byte[] GetFileBodyFromContent(byte[] content)
+        public static byte[] GetFileBodyFromContent(this byte[] content)
         {
             if (content == null || content.Length == 0)
                 throw new ArgumentNullException("content", "content should not be null or empty.");

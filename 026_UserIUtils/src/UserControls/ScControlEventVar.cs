@@ -1,0 +1,11 @@
+namespace UserIUtils.UserControls
+{
+    using System;
+
+    /// <summary>
+    /// Argument of IAuthorControlEditIntf.ScControlEditOnChangeValues.
+    /// </summary>
+    public class ScControlEventVar : EventArgs
+    {
+    }
+}
