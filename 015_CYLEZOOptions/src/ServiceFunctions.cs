@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using System.Windows.Forms;
 
 using CYLEZO.GeneralUseLibrary;
