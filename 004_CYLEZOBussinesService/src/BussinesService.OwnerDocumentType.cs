@@ -2,11 +2,9 @@ namespace CYLEZO.BussinesService
 {
     using System.Collections.Generic;
 
-    using IBussinesService.DataStruct;
     using DataAccess.Views;
     using DataAccess.DataAccess;
     using GeneralUseLibrary;
-    using DataAccess.FiltrationAndPaging;
     using ClientService;
     using System.ServiceModel;
 

@@ -40,7 +40,7 @@ namespace CYLEZO.BussinesService
             if (userId == 0)
                 userId = GetCurrentUserId();
           
-            ClientService.LogClient.AddLogMessage(userId, message, logMessageType: logMessageType, employeeIds: userId == -1 ? CurrentOrgEmployees.Select(pair => pair.Key).ToList() : new List<int> { userId });
+            ClientService.LogClient.AddLogMessage(userId, message, null, logMessageType, userId == -1 ? CurrentOrgEmployees.Select(pair => pair.Key).ToList() : new List<int> { userId });
         }
         protected void VerificationSessionId()
         {

@@ -714,7 +714,7 @@ namespace CYLEZO.BussinesService
                                                             targetOrgSertForEncryption
                                                             , serverOptions.EncAlgOID)
                                            {
-                                               Type = MessageGenerator.Transport,
+                                               Type = TransportMessage.Transport,
                                                Sender = ownerOrganization.UID,
                                                Receiver = targetOrganization.UID
                                            };

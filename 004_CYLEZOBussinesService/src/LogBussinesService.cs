@@ -39,7 +39,7 @@ namespace CYLEZO.BussinesService
                 throw new ArgumentNullException("message");
             var id = LogMagazineDataAccess.AddLogMessage(idEmployee, message, extendedMessage, typeMessage);
             var mainService = new MainInstanceClient();
-            mainService.DataIsChenge(NameService.LogMagazines, id > 0 ? ModeModification.Insert : ModeModification.None,
+            mainService.DataIsChenge(NameService.LogMagazines, id > 0 ? ModeModification.Insert : ModeModification.Error,
                                      id, idEmployee, idTargetEmployees);
             mainService.Close();
         }

@@ -3,8 +3,6 @@ using System.Linq;
 using System.ServiceModel;
 using CYLEZO.ClientService;
 using CYLEZO.GeneralUseLibrary;
-using CYLEZO.GeneralUseLibrary.GeneralExceptions;
-using CYLEZO.GeneralUseLibrary.Rights;
 using System;
 
 namespace CYLEZO.BussinesService

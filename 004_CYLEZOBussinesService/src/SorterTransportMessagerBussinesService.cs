@@ -27,7 +27,7 @@ using Org.BouncyCastle.X509;
 
 using CmsFileFormat;
 
-using DO = EvdeLia.ModNki.DO;
+using static EvdeLia.ModNki;
 
 
 namespace CYLEZO.BussinesService
@@ -842,7 +842,7 @@ namespace CYLEZO.BussinesService
                     cmsSignedDataParser.GetSignedContent().Drain();
 
                 var signers = cmsSignedDataParser.GetSignerInfos();
-                var certificates = cmsSignedDataParser.GetCertificates("collection");
+                var certificates = cmsSignedDataParser.GetCertificates();
 
                 foreach (SignerInformation s in signers.GetSigners())
                 {
@@ -850,7 +850,7 @@ namespace CYLEZO.BussinesService
 
                     var signDate = SignerInfoFactory.GetSignTime(signerInfo);
 
-                    var certCollection = certificates.GetMatches(s.SignerID);
+                    var certCollection = certificates.EnumerateMatches(s.SignerID);
                     var certsEnumerator = certCollection.GetEnumerator();
 
                     certsEnumerator.MoveNext();
@@ -1036,12 +1036,12 @@ namespace CYLEZO.BussinesService
                 cmsSignedDataParser.GetSignedContent().Drain();
 
                 //Проверка сертификатов подписчиков
-                var certStore = cmsSignedDataParser.GetCertificates("Collection");
+                var certStore = cmsSignedDataParser.GetCertificates();
                 var signers = cmsSignedDataParser.GetSignerInfos();
 
                 foreach (SignerInformation signer in signers.GetSigners())
                 {
-                    ICollection certCollection = certStore.GetMatches(signer.SignerID);
+                    ICollection certCollection = certStore.EnumerateMatches(signer.SignerID).ToList();
 
                     IEnumerator certsEnumerator = certCollection.GetEnumerator();
                     certsEnumerator.MoveNext();

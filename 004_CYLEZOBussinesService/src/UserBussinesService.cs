@@ -5,7 +5,6 @@ using CYLEZO.DataAccess.DataAccess;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
-using CYLEZO.GeneralUseLibrary.Rights;
 using System.Configuration;
 
 namespace CYLEZO.BussinesService

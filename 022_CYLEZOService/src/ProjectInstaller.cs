@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Collections;
 using System.Configuration.Install;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using CYLEZO.GeneralUseLibrary;
 
 namespace CYLEZO.Service

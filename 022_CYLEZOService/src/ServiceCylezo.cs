@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using CYLEZO.GeneralUseLibrary;
 
 namespace CYLEZO.Service
