@@ -185,6 +185,11 @@ namespace CYLEZO.ClientService
         {
             return Call(s => s.CheckSignatureListByDocumentId(idDocumentCard, checkAllSignatures));
         }
+
+        public static List<TransportStatuseView> GetTransportStatusesHistory(int idDocumentCard)
+        {
+            return Call(s => s.GetTransportStatusesHistory(idDocumentCard));
+        }
         #endregion
     }
 }

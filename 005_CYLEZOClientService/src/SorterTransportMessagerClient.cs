@@ -29,5 +29,15 @@ namespace CYLEZO.ClientService
             using (var i = new SorterTransportMessagerInstanceClient())
                 i.Service.ParseDocument(file);
         }
+
+        /// <summary>
+        /// The server clears the document's report and signatures and hands it to its outer
+        /// processor again.
+        /// </summary>
+        public static void DocumentAutomaticReprocessing(int idDocumentCard)
+        {
+            using (var i = new SorterTransportMessagerInstanceClient())
+                i.Service.DocumentAutomaticReprocessing(idDocumentCard);
+        }
     }
 }

@@ -13,6 +13,7 @@ using CYLEZO.BussinesService;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Entities;
 using CYLEZO.DataAccess.Views;
+using CYLEZO.GeneralUseLibrary;
 using CYLEZO.Client.Forms;
 using CYLEZO.Options;
 using DevExpress.XtraEditors;
@@ -278,7 +279,8 @@ namespace CYLEZO.Client
                                                   null, null, null);
                 LogClient.AddLogMessage(HighUsageClientVariable.UserId,
                                         string.Format("Сформовано підпис для документа № '{0}'",
-                                                      documentSigningArgs.DocumentCards[index].NumberDocument));
+                                                      documentSigningArgs.DocumentCards[index].NumberDocument),
+                                        "", TypeLogMessage.UserAction);
                 return true;
             }
             catch (Exception e)

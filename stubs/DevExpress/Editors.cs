@@ -258,6 +258,9 @@ namespace DevExpress.XtraEditors
                 if (!showingValue) SetEditValue(ParseEditorText(), false);
                 OnTextChanged(e);
             };
+            // Mono sizes a new multi-line TextBox to one line when its handle is made inside a
+            // plain Control, so the docked editor is laid out again once that is done.
+            Editor.HandleCreated += (s, e) => BeginInvoke((Action)PerformLayout);
             Editor.KeyDown += (s, e) => OnKeyDown(e);
             Editor.KeyPress += (s, e) => OnKeyPress(e);
             Editor.KeyUp += (s, e) => OnKeyUp(e);

@@ -401,6 +401,35 @@ namespace CYLEZO.Client.Forms
 
 
         /// <summary>
+        /// Видалення виділених рядків реєстру після підтвердження: для кожного рядка спочатку
+        /// перевірка (її виняток - причина, з якої рядок не видаляється), потім видалення на сервері,
+        /// який повідомляє реєстри про зміну. "{0}" у питанні про один рядок - назва рядка.
+        /// </summary>
+        protected void DeleteRowsFromGrid<T>(string questionOne, string questionMany, string caption,
+                                             Action<int> deleteAction, Action<int> checkBeforeDelete = null) where T : class, IPrimaryKey
+        {
+            var rows = mainGridView.GetSelectedRows().Select(mainGridView.GetRow).OfType<T>().ToList();
+            if (rows.Count == 0)
+                return;
+            string question = rows.Count == 1 ? string.Format(questionOne, mainGridView.GetRowName(rows[0])) : questionMany;
+            if (XtraMessageBox.Show(this, question, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                return;
+            foreach (T row in rows)
+            {
+                try
+                {
+                    if (checkBeforeDelete != null)
+                        checkBeforeDelete(row.Id);
+                    deleteAction(row.Id);
+                }
+                catch (Exception ex)
+                {
+                    XtraMessageBox.Show(this, ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            }
+        }
+
+        /// <summary>
         /// Обробник події вибрання пункту головного меню Пошук
         /// </summary>
         private void SearchMenuItemClick()
@@ -599,7 +628,12 @@ namespace CYLEZO.Client.Forms
             if (needUpdateObject == null
                 || currentModeModification == ModeModification.List)
                 return;
-            UpdateGridViewSource(currentModeModification, needUpdateObject, currentDataList);
+            // The bound list raises no change notice, so the grid is refreshed after the change.
+            ThreadSafeActionInvoker(() =>
+            {
+                UpdateGridViewSource(currentModeModification, needUpdateObject, currentDataList);
+                mainGridView.RefreshData();
+            });
             //Відновлюємо виділення тільки якщо данні зміненні поточним юзером
             if (changeDataParams.IdUser == HighUsageClientVariable.UserId)
                 RestoreByRowId(currentId);
@@ -648,12 +682,19 @@ namespace CYLEZO.Client.Forms
             {
                 if (!(formatCondition.Value1 is TransportStatus)) 
                     continue;
-                var statusKey =  (TransportStatus) formatCondition.Value1;
-                // Each transport status colour is read from the ClientOptions property that has
-                // the same name as the enum value. A missing property makes this fail.
-                formatCondition.Appearance.ForeColor = (Color) clientOptions.GetType().GetProperty(statusKey.ToString()).GetValue(clientOptions, null);
+                // Each transport status colour is read from the ClientOptions property named like
+                // the status; an aliased status may print as another of its names, so the names
+                // are compared by value.
+                formatCondition.Appearance.ForeColor = (Color) clientOptions.GetType().GetProperties()
+                    .Single(p => p.PropertyType == typeof(Color) && Enum.Parse(typeof(TransportStatus), p.Name).Equals(formatCondition.Value1))
+                    .GetValue(clientOptions, null);
             }
             
+        }
+
+        protected void AddRowStyle(object value, Color color, GridColumn column, GridView gridView)
+        {
+            AddRowStyle(value, color, column, gridView, FontStyle.Regular);
         }
 
         protected void AddRowStyle(object value, Color color, GridColumn column, GridView gridView, FontStyle fontStyle)
@@ -676,17 +717,13 @@ namespace CYLEZO.Client.Forms
 
         protected void AddRowStyles(ClientOptions clientOptions, GridColumn column, GridView gridView)
         {
-            System.Reflection.PropertyInfo[] styleProperties = clientOptions.GetType().GetProperties();
-            foreach (TransportStatus status in Enum.GetValues(typeof(TransportStatus)))
-            {
-                // This status gets no row style.
-                if (status == TransportStatus.Якщо_не_співпадає)
-                    continue;
+            // One style per transport status that ClientOptions keeps a colour for (the property is
+            // named like the status); statuses without a colour get none.
+            foreach (var styleProperty in clientOptions.GetType().GetProperties().Where(p => p.PropertyType == typeof(Color)))
                 AddRowStyle(
-                    status,
-                    (Color)styleProperties.Single(p => p.Name == status.ToString()).GetValue(clientOptions, null),
+                    Enum.Parse(typeof(TransportStatus), styleProperty.Name),
+                    (Color)styleProperty.GetValue(clientOptions, null),
                     column, gridView, FontStyle.Regular);
-            }
         }
 
         private void BaseGridFormLoad(object sender, EventArgs e)
@@ -749,16 +786,6 @@ namespace CYLEZO.Client.Forms
         }
 
         private static bool IsInModifyMode<T>(int id) where T : class, IPrimaryKey => id > 0;
-    }
-
-    /// <summary>
-    /// Метадані об"єкта на сервере що змінилися
-    /// </summary>
-    public class EventChangeDataOnServerParams
-    {
-        public ModeModification ModeModification { set; get; }
-        public int Id { set; get; }
-        public int IdUser { set; get; }
     }
 
 }

@@ -408,10 +408,10 @@ namespace CYLEZO.Client.Forms
                 // restores the event subscriptions.
                 mainInstanceclient.InnerDuplexChannel.Faulted += InnerChannelFaulted;
             }
-            catch (EndpointNotFoundException ex_)
+            catch (Exception ex_) when (ex_ is EndpointNotFoundException || ex_ is System.Net.Sockets.SocketException)
             {
-                // An unreachable endpoint ends the process with code 1. Any other failure ends it
-                // with code 0.
+                // An unreachable endpoint (on Mono a refused connection surfaces as the socket's
+                // own exception) ends the process with code 1. Any other failure ends it with code 0.
                 XtraMessageBox.Show("Відсутній зв'язок із сервером!", "Помилка зв'язку", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 CYLEZOEventLog.WriteClientErrorMessage("Відсутній зв'язок з сервером!:\n" + ex_);
                 Environment.Exit(1);
@@ -764,7 +764,9 @@ namespace CYLEZO.Client.Forms
         {
             using (LogOptionsEdit logOptionsForm = new LogOptionsEdit())
             {
-                logOptionsForm.ShowDialog();
+                // After a failed load the dialog is not shown, so its defaults are never saved.
+                if (!logOptionsForm.FormNotMustVisible)
+                    logOptionsForm.ShowDialog();
             }
         }
 

@@ -11,7 +11,6 @@ using CYLEZO.Client.GridUtils;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
-using UserIUtils.Performer;
 using UserIUtils.UserControls;
 using UserIUtils.Verified;
 using System.Collections.Generic;

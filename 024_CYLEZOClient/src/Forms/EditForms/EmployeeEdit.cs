@@ -18,7 +18,6 @@ using CYLEZO.Client.GridUtils;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
-using CYLEZO.DataAccess.Entity;
 using UserIUtils.Types;
 using UserIUtils.UserControls;
 using UserIUtils.Verified;

@@ -607,7 +607,7 @@ namespace CYLEZO.Client.Forms.EditForms
                 throw new Exception("Серед співробітників організації має бути хоча б один користувач групи 'Адміністратор'");
 
             // у співробітників а центральній базі повинні бути унікальними ідентифікатори ключа
-            if (employeeViews.GroupBy(emp => emp.IdKeyUsege).Any(elem => elem.Count() > 1))
+            if (employeeViews.Where(emp => !string.IsNullOrEmpty(emp.IdKeyUsege)).GroupBy(emp => emp.IdKeyUsege).Any(elem => elem.Count() > 1))
                 throw new Exception("Неможливо додати співробітників, сертифікати яких мають однакові ідентифікатори ключа");
 
             // The rules before this line run in order. With no organisation that has employees
@@ -615,8 +615,8 @@ namespace CYLEZO.Client.Forms.EditForms
             // an empty list. Only after that does an empty list return false. A list may not mix
             // Signatories with other groups. A non-Signatory staff may not be added to an existing
             // organisation (Id > 0) that is a target of document cards. A non-Signatory staff
-            // needs at least one OrganizationAdministrator. IdKeyUsege values must be distinct,
-            // and two null values also count as a duplicate.
+            // needs at least one OrganizationAdministrator. IdKeyUsege values must be distinct
+            // among employees that have a certificate.
             return employeeViews.Any(empl => !empl.Group.Equals(UserGroup.Signatory));
         }
 

@@ -120,11 +120,10 @@ namespace CYLEZO.Client.Forms.EditForms
             }
             else if (ownerSignerView.RoleNumber > newRoleNumber)
             {
-                // Moving earlier: every entry from the target on, the moved one included, shifts
-                // up by one, then the entry takes the target. With 1,2,3,4 and 4 moved to 2, the
-                // old 2,3,4 become 3,4,5, then the entry becomes 2.
-                var roleNumberCounter = newRoleNumber;
-                ownerSignerViews.Where(o => o.RoleNumber >= newRoleNumber).OrderBy(os => os.RoleNumber).ToList().ForEach(os => os.RoleNumber = ++roleNumberCounter);
+                // Moving earlier: the entries from the target up to the old place shift up by one,
+                // then the entry takes the target. With 1,2,3,4 and 4 moved to 2, the old 2,3
+                // become 3,4, then the entry becomes 2.
+                ownerSignerViews.Where(o => o.RoleNumber >= newRoleNumber && o.RoleNumber < ownerSignerView.RoleNumber).ToList().ForEach(os => os.RoleNumber++);
                 ownerSignerView.RoleNumber = newRoleNumber;
             }
 
@@ -144,9 +143,9 @@ namespace CYLEZO.Client.Forms.EditForms
                 throw new InputControlDataException(@"Не вказано порядковий номер", teRoleNumber);
             if (showDicRole.UserRoleView == null)
                 throw new InputControlDataException(@"Не вказано роль користувача", showDicRole.ButtonEdit);
-            // At most one entry may carry the stamp. A new entry (Id 0) clashes with any stamped
-            // entry; an edited one clashes only with stamped entries other than itself.
-            if (cheIsHavedStamp.Checked && ownerSignerViews.Any(o => o.IsHavedStamp && (o.Id != ownerSignerView.Id || ownerSignerView.Id == 0)))
+            // At most one entry may carry the stamp: the entry clashes with any stamped entry other
+            // than itself (also an unsaved one, whose Id is still 0).
+            if (cheIsHavedStamp.Checked && ownerSignerViews.Any(o => o.IsHavedStamp && !ReferenceEquals(o, ownerSignerView)))
                 throw new InputControlDataException(@"Вже існує роль, для якої вказано параметр 'Має печатку'", cheIsHavedStamp);
             if (documentTypeId <= 0)
                 return; // у разі 0-го типу документа пропускаємо перевірку

@@ -24,7 +24,7 @@ namespace CYLEZO.Client.Forms.EditForms
 
         private GridContextPopupMenu gridContextPopup;
 
-        private static int updatingRowId = 0;
+        private int updatingRowId, newRowId;
 
         public UserRoleEdit()
         {
@@ -154,9 +154,9 @@ namespace CYLEZO.Client.Forms.EditForms
         private void AddMenuItemClick()
         {
             // Each new row gets an id one lower than the last new row, so rows not yet saved never
-            // share an id with each other or with saved rows (for example 0 becomes -1, then -2).
-            // The counter is static, so it keeps going down across every instance of this dialog.
-            updatingRowId--;
+            // share an id with each other or with saved rows (-1, then -2), whatever row was
+            // edited in between.
+            updatingRowId = --newRowId;
             ShowOwnerDocumetnTypeGrid();
         }
 

@@ -18,8 +18,7 @@ using CYLEZO.Client.GridUtils;
 using CYLEZO.Client.Forms.EditForms;
 
 using AppliedProtection;
-using EvdeLia.ModNki;
-using UserIUtils.Utils;
+using static EvdeLia.ModNki;
 
 namespace CYLEZO.Client.Forms.GridForms
 {

@@ -13,11 +13,10 @@ namespace CYLEZO.Client.Forms.GridForms
     using DevExpress.XtraGrid.Columns;
     using DevExpress.XtraGrid.Views.Grid;
     using GridUtils;
-    using Service;
     using CYLEZO.ClientService;
     using CYLEZO.DataAccess.Views;
     using CYLEZO.GeneralUseLibrary;
-    using Utils;
+    using UserIUtils.Forms;
 
 	/// <summary> Грід форма доставлених/отриманих документів.</summary>
     public sealed class DeliveredDocumentsGridForm : BaseGridForm, IMdiComponent

@@ -18,7 +18,6 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using CYLEZO.BussinesService;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
-using CYLEZO.Logging;
 
 using UserIUtils.Forms;
 using UserIUtils.Types;
@@ -28,7 +27,6 @@ using CYLEZO.Options;
 using CYLEZO.GeneralUseLibrary;
 using CYLEZO.Client.Forms.EditForms;
 using CYLEZO.Client.GridUtils;
-using CYLEZO.Client.Template;
 
 
 namespace CYLEZO.Client.Forms.GridForms

@@ -10,11 +10,10 @@ namespace CYLEZO.Client.Forms.GridForms
     using DevExpress.XtraGrid.Views.Base;
     using DevExpress.XtraGrid.Views.Grid;
     using GridUtils;
-    using Service;
     using CYLEZO.ClientService;
     using CYLEZO.DataAccess.Views;
     using CYLEZO.GeneralUseLibrary;
-    using Utils;
+    using UserIUtils.Forms;
 
     using Color = System.Drawing.Color;
 

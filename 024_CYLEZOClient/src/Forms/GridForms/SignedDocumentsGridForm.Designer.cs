@@ -128,7 +128,7 @@ namespace CYLEZO.Client.Forms.GridForms
 
                 var fileName = string.Format("{0}.der", selectedDocCard.NumberDocument);
 
-                var result = ShowDialog.ShowDialogSaveFile(new System.IO.MemoryStream(signatures), fileName);
+                var result = UserIUtils.Types.ShowDialog.ShowDialogSaveFile(new System.IO.MemoryStream(signatures), fileName);
 
                 if (!string.IsNullOrEmpty(result))
                     XtraMessageBox.Show(@"Підписи документа були успішно збережені",

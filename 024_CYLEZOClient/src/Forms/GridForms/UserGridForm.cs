@@ -13,7 +13,6 @@ using DevExpress.XtraEditors;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.Client.Forms.EditForms;
 using DevExpress.XtraBars;
-using CYLEZO.GeneralUseLibrary.Constants;
 using DevExpress.XtraGrid.Views.Base;
 using UserIUtils.Forms;
 using IPrimaryKey = CYLEZO.DataAccess.Views.IPrimaryKey;
