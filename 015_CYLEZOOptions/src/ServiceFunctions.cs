@@ -14,7 +14,11 @@ namespace CYLEZO.Options {
     [EnumDescription("Не працює")]
     Stop,
     [EnumDescription("Невизначено")]
-    Undefined
+    Undefined,
+    [EnumDescription("Працює")]
+    Started = Start,
+    [EnumDescription("Не працює")]
+    Stoped = Stop
   };
 
   public class ServiceFunctions {

@@ -338,7 +338,8 @@ namespace ServiceMailOptions
                 Port = int.Parse(teInputPort.Text),
                 Username = teInputLogin.Text,
                 Password = teInputPassword.Text,
-                UseSsl = ceInputSsl.Checked
+                UseSsl = ceInputSsl.Checked,
+                UseImap4 = ceUseImap4.Checked
             };
 
             try

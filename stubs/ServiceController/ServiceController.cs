@@ -85,6 +85,9 @@ namespace MonoService
 
         public void Start()
         {
+            // mono-service will not start while a lock file of a process that died is left behind.
+            if (ProcessId() == 0 && File.Exists(LockFile))
+                File.Delete(LockFile);
             var program = ConfigurationManager.AppSettings[Key];
             if (string.IsNullOrEmpty(program))
                 throw new InvalidOperationException(string.Format("Cannot start service {0}: no program is configured for it", ServiceName));
