@@ -27,7 +27,8 @@ namespace CYLEZO.BussinesService
                 if (connectionSettings != null && connectionSettings.ConnectionString != null)
                     databasePath = connectionSettings.ConnectionString;
             }
-            return databasePath.Contains("Data Source") || databasePath.Contains("cylezoCompact.sdf");
+            // "Database=" is the form of the PostgreSQL working database.
+            return databasePath.Contains("Data Source") || databasePath.Contains("cylezoCompact.sdf") || databasePath.Contains("Database=");
 
         }
 

@@ -78,6 +78,9 @@ namespace CYLEZO.ClientService
 
         bool IErrorHandler.HandleError(Exception error)
         {
+            // Mono hands this method the TargetInvocationException around the service's exception.
+            if (error is System.Reflection.TargetInvocationException && error.InnerException != null)
+                error = error.InnerException;
             try
             {
                 if (WriteErrorToWindowsLog)

@@ -1,52 +1,56 @@
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
 
 using CYLEZO.BussinesService;
 
 namespace CYLEZO.ClientService
 {
     /// <summary>
-    /// Proxy base that puts the GenericContext&lt;H&gt; header on every request: the current session id
-    /// (HighUsageClientVariable.CurrentSessionId), unless the message already carries the header
-    /// (set through GenericContext&lt;H&gt;.Current in an OperationContextScope).
+    /// Proxy base that puts the GenericContext&lt;H&gt; header, the current session id
+    /// (HighUsageClientVariable.CurrentSessionId), on every request: each call through Channel runs in
+    /// an OperationContextScope that carries it. (A message inspector would not do: Mono's client
+    /// runs inspectors for request-reply operations only, not for one-way ones.)
     /// </summary>
     public class HeaderClientBase<T, H> : ClientBase<T> where T : class
     {
         public HeaderClientBase(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
-            Endpoint.Behaviors.Add(new HeaderInspector());
         }
 
-        private class HeaderInspector : IEndpointBehavior, IClientMessageInspector
+        protected new T Channel
         {
-            public object BeforeSendRequest(ref Message request, IClientChannel channel)
+            get { return (T)new HeaderProxy(base.Channel).GetTransparentProxy(); }
+        }
+
+        private class HeaderProxy : RealProxy
+        {
+            private readonly T channel;
+
+            public HeaderProxy(T channel) : base(typeof(T))
             {
-                if (request.Headers.FindHeader(GenericContext<H>.HeaderName, GenericContext<H>.HeaderNamespace) < 0)
-                    request.Headers.Add(GenericContext<H>.CreateHeader((H)(object)HighUsageClientVariable.CurrentSessionId));
-                return null;
+                this.channel = channel;
             }
 
-            public void AfterReceiveReply(ref Message reply, object correlationState)
+            public override IMessage Invoke(IMessage message)
             {
-            }
-
-            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
-            {
-                clientRuntime.MessageInspectors.Add(this);
-            }
-
-            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
-            {
-            }
-
-            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
-            {
-            }
-
-            public void Validate(ServiceEndpoint endpoint)
-            {
+                var call = (IMethodCallMessage)message;
+                using (new OperationContextScope((IContextChannel)channel))
+                {
+                    GenericContext<H>.Current = new GenericContext<H>((H)(object)HighUsageClientVariable.CurrentSessionId);
+                    try
+                    {
+                        var args = call.Args;
+                        var result = call.MethodBase.Invoke(channel, args);
+                        return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        return new ReturnMessage(e.InnerException, call);
+                    }
+                }
             }
         }
     }

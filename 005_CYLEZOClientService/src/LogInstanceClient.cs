@@ -9,13 +9,13 @@ using CYLEZO.GeneralUseLibrary;
 namespace CYLEZO.ClientService
 {
     /// <summary>
-    /// Log service proxy. It uses "StreamedBinding" instead of "NormalBinding", so its transfers
-    /// follow that binding's settings.
+    /// Log service proxy over "NormalBinding": its operations carry no streams, and on Mono a one-way
+    /// call over a streamed net.tcp channel fails at the caller after it has been delivered.
     /// </summary>
     internal class LogInstanceClient : HeaderClientBase<ILogService, string>, ILogService
     {
         #region Constructors
-        public LogInstanceClient() : base(new NetTcpBinding("StreamedBinding"),
+        public LogInstanceClient() : base(new NetTcpBinding("NormalBinding"),
             new EndpointAddress(HighUsageServerVariable.AdressServices["LogBussinesService"])) { }
         #endregion
 

@@ -5,6 +5,7 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using AppliedProtection;
 using CYLEZO.GeneralUseLibrary;
 using NHibernate;
@@ -70,7 +71,7 @@ namespace CYLEZO.Service
             {
                 // If the constructor failed, the main host is null and this call throws, so the
                 // failure is reported through the catch below.
-                this.svcHostMainService.Open();
+                ApplyBehaviours(this.svcHostMainService).Open();
                 var section = (Hashtable) ConfigurationManager.GetSection("serviceBaseAddresses");
                 var addressBuffered = (string) section["buffered"];
                 var sreamedAddress = (string) section["streamed"];
@@ -81,7 +82,8 @@ namespace CYLEZO.Service
                 foreach (ComponentConfigElement component in components.Components)
                 {
                     var serviceBinding = new NetTcpBinding(component.Binding);
-                    string addressEndpoint = string.Format("{0}/{1}", serviceBinding.TransferMode == TransferMode.Buffered ? addressBuffered : sreamedAddress,
+                    // A base address under the component's own name gives it its own port (Mono cannot share one).
+                    string addressEndpoint = string.Format("{0}/{1}", (string) section[component.Name] ?? (serviceBinding.TransferMode == TransferMode.Buffered ? addressBuffered : sreamedAddress),
                                          component.Name);
                     var currentHost = new ServiceHost(Type.GetType(component.Type));
                     currentHost.AddServiceEndpoint(component.ContractType, serviceBinding, addressEndpoint);
@@ -94,7 +96,7 @@ namespace CYLEZO.Service
                     // A host is added to the list only after Open succeeds, so a host that failed
                     // to open is never closed by HostsClose. Hosts opened before the failure stay
                     // in the list.
-                    currentHost.Open();
+                    ApplyBehaviours(currentHost).Open();
                     this.hosts.Add(currentHost);
                 }
                 // Added after the plug-in loop with Add, not the ContainsKey guard, so a plug-in
@@ -139,6 +141,23 @@ namespace CYLEZO.Service
                 CYLEZOEventLog.WriteErrorMessage("Помилка при старті сервісу:\n" + Ext);
                 this.stopedWithError = true;
             }
+        }
+
+        /// <summary>
+        /// Mono does not apply the behaviour attributes of a service class ([ErrorHandler],
+        /// [SessionShutdownBehaviour]) by itself, so they are added to the host's description.
+        /// </summary>
+        private static ServiceHost ApplyBehaviours(ServiceHost host)
+        {
+            foreach (var attribute in host.Description.ServiceType.GetCustomAttributes(true))
+            {
+                if (attribute is IServiceBehavior && !host.Description.Behaviors.Contains(attribute.GetType()))
+                    host.Description.Behaviors.Add((IServiceBehavior) attribute);
+                if (attribute is IContractBehavior)
+                    foreach (var endpoint in host.Description.Endpoints.Where(e => !e.Contract.Behaviors.Contains(attribute.GetType())))
+                        endpoint.Contract.Behaviors.Add((IContractBehavior) attribute);
+            }
+            return host;
         }
 
         public bool IsOpeningHosts()

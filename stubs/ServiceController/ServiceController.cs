@@ -92,7 +92,7 @@ namespace MonoService
             if (string.IsNullOrEmpty(program))
                 throw new InvalidOperationException(string.Format("Cannot start service {0}: no program is configured for it", ServiceName));
             program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program);
-            var start = new ProcessStartInfo("mono-service", string.Format("-l:\"{0}\" -n:\"{1}\" \"{2}\"", LockFile, Key, program))
+            var start = new ProcessStartInfo("mono-service", string.Format("-l:\"{0}\" \"{1}\"", LockFile, program))
                             {
                                 UseShellExecute = false,
                                 WorkingDirectory = Path.GetDirectoryName(program)

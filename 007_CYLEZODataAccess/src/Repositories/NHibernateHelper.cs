@@ -5,6 +5,8 @@ using NHibernate.Cfg;
 using NHibernate.Dialect;
 using NHibernate.Driver;
 using NHibernate.Mapping;
+using NHibernate.Transaction;
+using Npgsql;
 using ConfigurationManager = System.Configuration.ConfigurationManager;
 using NhEnvironment = NHibernate.Cfg.Environment;
 
@@ -36,6 +38,9 @@ namespace CYLEZO.DataAccess.Repositories
                         var cfg = new Configuration();
                         cfg.SetProperty(NhEnvironment.Dialect, typeof(PostgreSQL83Dialect).AssemblyQualifiedName);
                         cfg.SetProperty(NhEnvironment.ConnectionDriver, typeof(NpgsqlDriver).AssemblyQualifiedName);
+                        // Сесії ведуть власні транзакції ADO.NET і не приєднуються до зовнішньої: клієнт WCF у Mono,
+                        // відкриваючи канал net.tcp, лишає в потоці незавершену System.Transactions.Transaction.Current.
+                        cfg.SetProperty(NhEnvironment.TransactionStrategy, typeof(AdoNetTransactionFactory).AssemblyQualifiedName);
                         cfg.AddAssembly(typeof(NHibernateHelper).Assembly);
                         configuration = cfg;
                     }
@@ -56,7 +61,7 @@ namespace CYLEZO.DataAccess.Repositories
                         if (connectionString == null)
                             throw new System.Configuration.ConfigurationErrorsException(string.Format("Не вказано рядок з'єднання з БД '{0}'", ConnectionStringName));
                         var cfg = Configuration;
-                        cfg.SetProperty(NhEnvironment.ConnectionString, connectionString.ConnectionString);
+                        cfg.SetProperty(NhEnvironment.ConnectionString, new NpgsqlConnectionStringBuilder(connectionString.ConnectionString) { Enlist = false }.ConnectionString);
                         sessionFactory = cfg.BuildSessionFactory();
                     }
                     return sessionFactory;

@@ -1,0 +1,157 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace CYLEZO.Tests
+{
+    /// <summary>
+    /// Runs a service program of this repository as an administrator starts it: a copy of its build
+    /// output in a temp folder, its .exe.config rewritten by the caller, started with
+    /// "mono-service -l:&lt;lock file&gt;" (MONO_IOMAP=all, the event log written to files) and stopped
+    /// with SIGTERM, which mono-service turns into OnStop. Other test projects link this file;
+    /// each uses its own ports and database (server 8100–8119/cylezo_server, client
+    /// 8200–8219/cylezo_client, transport 8300–8319/cylezo_transport).
+    /// </summary>
+    public sealed class ServerProcess : IDisposable
+    {
+        private readonly int[] ports;
+
+        public ServerProcess(string programFolder, string exe, Func<string, string> editConfig, params int[] ports)
+        {
+            this.ports = ports;
+            Folder = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(exe) + "-" + ports.FirstOrDefault());
+            LockFile = Folder + ".lock";
+            EventLogFolder = Path.Combine(Folder, "eventlog");
+            Kill();
+            if (ports.Any(IsListening))
+                throw new InvalidOperationException("Ports already in use: " + string.Join(", ", ports.Where(IsListening)));
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            foreach (var file in Directory.GetFiles(programFolder, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(Folder, file.Substring(programFolder.Length).TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            Directory.CreateDirectory(EventLogFolder);
+            var config = Path.Combine(Folder, exe + ".config");
+            File.WriteAllText(config, editConfig(File.ReadAllText(config)));
+
+            // Without -n: mono-service runs the program's one service, whatever its ServiceName.
+            var start = new ProcessStartInfo("mono-service", string.Format("-l:{0} {1}", LockFile, exe)) { UseShellExecute = false, WorkingDirectory = Folder };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + EventLogFolder;
+            using (var process = Process.Start(start))
+                process.WaitForExit();
+            // mono-service forks the service off; it is up when all its ports take connections, and has
+            // failed when its process has gone.
+            var seen = false;
+            Wait(() => ports.All(IsListening) || (seen |= ProcessId() > 0) && ProcessId() == 0, 120);
+            if (ports.All(IsListening))
+                return;
+            Kill();
+            throw new InvalidOperationException("The service did not open its ports:\n" + EventLog());
+        }
+
+        /// <summary>The server (022) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>
+        public static ServerProcess StartServer(int portBase, string database)
+        {
+            Func<string, string> edit = config => Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", m => "127.0.0.1:" + (portBase + int.Parse(m.Groups[1].Value)))
+                .Replace("Database=cylezo;", "Database=" + database + ";");
+            var hosts = Regex.Match(edit(File.ReadAllText(Path.Combine(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe.config"))),
+                "<serviceBaseAddresses>.*</serviceBaseAddresses>", RegexOptions.Singleline).Value;
+            var ports = Regex.Matches(hosts, @"127\.0\.0\.1:(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            return new ServerProcess(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe", edit, ports);
+        }
+
+        /// <summary>projects/&lt;project&gt;/bin/&lt;configuration of this test build&gt;/net48.</summary>
+        public static string BuildOutput(string project)
+        {
+            var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'));
+            var root = testOutput;
+            while (!File.Exists(Path.Combine(root.FullName, "CYLEZO.sln")))
+                root = root.Parent;
+            return Path.Combine(root.FullName, "projects", project, "bin", testOutput.Parent.Name, testOutput.Name);
+        }
+
+        public string Folder { get; private set; }
+
+        public string LockFile { get; private set; }
+
+        public string EventLogFolder { get; private set; }
+
+        public static bool IsListening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>The event log entries the service wrote (files under EventLogFolder).</summary>
+        public string EventLog()
+        {
+            return string.Join("\n", Directory.GetFiles(EventLogFolder, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+        }
+
+        /// <summary>SIGTERM, as the ServiceController stand-in stops a service; throws if the process does not end or a port stays open.</summary>
+        public void Stop()
+        {
+            var pid = ProcessId();
+            if (pid == 0)
+                throw new InvalidOperationException("The service was not running:\n" + EventLog());
+            if (!Signal(pid, "-TERM"))
+                throw new InvalidOperationException("The service did not stop on SIGTERM");
+            var open = ports.Where(IsListening).ToList();
+            if (open.Count > 0)
+                throw new InvalidOperationException("Ports still open after the service stopped: " + string.Join(", ", open));
+        }
+
+        public void Dispose()
+        {
+            Kill();
+        }
+
+        /// <summary>A service that stopped itself in OnStart no longer answers SIGTERM under mono-service.</summary>
+        private void Kill()
+        {
+            var pid = ProcessId();
+            if (pid != 0 && !Signal(pid, "-TERM"))
+                Signal(pid, "-KILL");
+        }
+
+        private static bool Signal(int pid, string signal)
+        {
+            using (var kill = Process.Start("kill", signal + " " + pid))
+                kill.WaitForExit();
+            return Wait(() => !Directory.Exists("/proc/" + pid), 30);
+        }
+
+        private int ProcessId()
+        {
+            int pid;
+            return File.Exists(LockFile) && int.TryParse(File.ReadAllText(LockFile).Trim(), out pid) && Directory.Exists("/proc/" + pid) ? pid : 0;
+        }
+
+        public static bool Wait(Func<bool> condition, int seconds)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > until)
+                    return false;
+                Thread.Sleep(200);
+            }
+            return true;
+        }
+    }
+}
