@@ -109,6 +109,25 @@ namespace CYLEZO.Tests
                 // A known type loads its plug-in from the application folder.
                 HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "IIT" };
                 Assert.Contains("IITProvider.dll", Assert.Throws<FileNotFoundException>(() => NKIProvider.GetNKIConnectParam()).Message);
+
+                // A CSP name builds SelnoRa's parameters from the server's provider settings.
+                HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "Vega DSTU Cryptographic Provider", ProviderType = 24, AlgId = 0x8021 };
+                var csp = (EvdeLia.IProviderParams)NKIProvider.GetNKIConnectParam();
+                Assert.Equal("SelnoRa.TalvivioProviderConnectParams", csp.GetType().FullName);
+                Assert.Equal(EvdeLia.HANDLE_TYPE.PROV_HANDLE, csp.Handle_Type);
+                Assert.Equal(new object[] { "Vega DSTU Cryptographic Provider", 24, 0x8021 },
+                    new[] { "ProviderName", "ProviderType", "AlgID" }.Select(name => csp.GetType().GetProperty(name).GetValue(csp)));
+
+                HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "NKIService" };
+                var nki = (EvdeLia.IProviderParams)NKIProvider.GetNKIConnectParam();
+                Assert.Equal("ServiceNKIProvider.TalvivioServiceNKIConnectParams", nki.GetType().FullName);
+                Assert.Equal(EvdeLia.HANDLE_TYPE.KEY_HANDLE, nki.Handle_Type);
+
+                // PKCS#11 builds ElneLio's parameters, which load the carrier's library named by
+                // the device type at once; it is not installed here.
+                HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
+                var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => NKIProvider.GetNKIConnectParam());
+                Assert.Contains("AvSW1CryptokiD.dll", error.InnerException.ToString());
             }
             finally
             {

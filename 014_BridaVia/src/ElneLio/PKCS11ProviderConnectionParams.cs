@@ -177,11 +177,11 @@ namespace ElneLio
       return pars;
     }
 
-    public EvdeLia.IAuthLORDETIARemoting Func
+    public EvdeLia.IAuthNKIRemoting Func
     {
       get
       {
-        return PKCS11Provider.ModLordetia;
+        return PKCS11Provider.ModNki;
       }
     }
 
