@@ -1,4 +1,5 @@
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using System;
 using System.Configuration.Install;
 using System.ComponentModel;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using CYLEZO.BussinesService;
 using CYLEZO.ClientService;
 using CYLEZO.GeneralUseLibrary;
@@ -11,6 +12,7 @@ using CYLEZO.TransportAccess.Mail;
 using System.Threading;
 using System.Diagnostics;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using System.Linq;
 
 
@@ -66,6 +68,9 @@ namespace ServiceMail
 		    HighUsageClientVariable.CurrentSessionId = SessionId.GenerateSessionId();
 
 		    serviceHost = new ServiceHost(typeof(MailBusinessService));
+            // Mono's host does not apply the behaviour attributes of the service class ([ErrorHandler]) by itself.
+            foreach (var behavior in typeof(MailBusinessService).GetCustomAttributes(true).OfType<IServiceBehavior>().Where(b => !serviceHost.Description.Behaviors.Contains(b.GetType())))
+                serviceHost.Description.Behaviors.Add(behavior);
 					
             try
             {
@@ -96,7 +101,8 @@ namespace ServiceMail
             };
 			
             // The thread is started last so IsOurMessage is already set.
-            scanThread = new Thread(ScanMail);
+            // A background thread, so that the process ends when the service stops.
+            scanThread = new Thread(ScanMail) { IsBackground = true };
             scanThread.Start(mail);
         }
 

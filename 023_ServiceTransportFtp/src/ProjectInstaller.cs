@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using CYLEZO.GeneralUseLibrary;
 
 namespace ServiceTransportFtp

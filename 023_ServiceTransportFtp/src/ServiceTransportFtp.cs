@@ -1,8 +1,11 @@
 using System;
 using System.Configuration;
 using System.Diagnostics;
+using System.Linq;
 using System.ServiceProcess;
+using ServiceController = MonoService.ServiceController;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 using CYLEZO.ClientService;
 using CYLEZO.BussinesService;
@@ -49,11 +52,15 @@ namespace ServiceTransportFtp
             HighUsageClientVariable.CurrentSessionId = SessionId.GenerateSessionId();
             // Starting our webService
             serviceHost = new ServiceHost(typeof(FtpBusinessService));
+            // Mono's host does not apply the behaviour attributes of the service class ([ErrorHandler]) by itself.
+            foreach (var behavior in typeof(FtpBusinessService).GetCustomAttributes(true).OfType<IServiceBehavior>().Where(b => !serviceHost.Description.Behaviors.Contains(b.GetType())))
+                serviceHost.Description.Behaviors.Add(behavior);
             try
             {
                 serviceHost.Open();
 
-                scanThread = new Thread(ScanFtp);
+                // A background thread, so that the process ends when the service stops.
+                scanThread = new Thread(ScanFtp) { IsBackground = true };
                 scanThread.Start();
             }
             catch (Exception ex)

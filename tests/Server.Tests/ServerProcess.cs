@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,10 +22,17 @@ namespace CYLEZO.Tests
         private readonly int[] ports;
 
         public ServerProcess(string programFolder, string exe, Func<string, string> editConfig, params int[] ports)
+            : this(programFolder, exe, null, new Dictionary<string, Func<string, string>> { { exe + ".config", editConfig } }, ports)
+        {
+        }
+
+        /// <param name="lockFile">The lock file mono-service keeps; null: the copy's folder name + ".lock".</param>
+        /// <param name="editFiles">Files of the copy (its .exe.config, option files) by name, each rewritten by its function.</param>
+        public ServerProcess(string programFolder, string exe, string lockFile, IDictionary<string, Func<string, string>> editFiles, params int[] ports)
         {
             this.ports = ports;
             Folder = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(exe) + "-" + ports.FirstOrDefault());
-            LockFile = Folder + ".lock";
+            LockFile = lockFile ?? Folder + ".lock";
             EventLogFolder = Path.Combine(Folder, "eventlog");
             Kill();
             if (ports.Any(IsListening))
@@ -38,8 +46,8 @@ namespace CYLEZO.Tests
                 File.Copy(file, copy);
             }
             Directory.CreateDirectory(EventLogFolder);
-            var config = Path.Combine(Folder, exe + ".config");
-            File.WriteAllText(config, editConfig(File.ReadAllText(config)));
+            foreach (var edit in editFiles)
+                File.WriteAllText(Path.Combine(Folder, edit.Key), edit.Value(File.ReadAllText(Path.Combine(Folder, edit.Key))));
 
             // Without -n: mono-service runs the program's one service, whatever its ServiceName.
             var start = new ProcessStartInfo("mono-service", string.Format("-l:{0} {1}", LockFile, exe)) { UseShellExecute = false, WorkingDirectory = Folder };
@@ -58,14 +66,16 @@ namespace CYLEZO.Tests
         }
 
         /// <summary>The server (022) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>
-        public static ServerProcess StartServer(int portBase, string database)
+        /// <param name="lockFile">null, or the name other programs look for the server by (/tmp/CYLEZOServeronline.lock).</param>
+        public static ServerProcess StartServer(int portBase, string database, string lockFile = null)
         {
             Func<string, string> edit = config => Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", m => "127.0.0.1:" + (portBase + int.Parse(m.Groups[1].Value)))
                 .Replace("Database=cylezo;", "Database=" + database + ";");
             var hosts = Regex.Match(edit(File.ReadAllText(Path.Combine(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe.config"))),
                 "<serviceBaseAddresses>.*</serviceBaseAddresses>", RegexOptions.Singleline).Value;
             var ports = Regex.Matches(hosts, @"127\.0\.0\.1:(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
-            return new ServerProcess(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe", edit, ports);
+            return new ServerProcess(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe", lockFile,
+                new Dictionary<string, Func<string, string>> { { "ServiceCYLEZO.exe.config", edit } }, ports);
         }
 
         /// <summary>projects/&lt;project&gt;/bin/&lt;configuration of this test build&gt;/net48.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using CYLEZO.TransportAccess.Ftp;
 using Xunit;
@@ -11,7 +9,7 @@ namespace Transport.Tests
 {
     public class FtpTests
     {
-        private static IFtpClient Connect(int port = Servers.Ftp)
+        internal static IFtpClient Connect(int port = Servers.Ftp)
         {
             // As the FTP service passes FtpOptions: no proxy host, so no proxy.
             return FtpClientFactory.CreateFtpClient("FTP", Servers.Host, port, Servers.User, Servers.Password, null, string.Empty, 0, null, null);
@@ -60,12 +58,7 @@ namespace Transport.Tests
         [Fact]
         public void UnreachableHostFails()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            Assert.Throws<TimeoutException>(() => Connect(closedPort).Dispose());
+            Assert.Throws<TimeoutException>(() => Connect(Servers.ClosedPort()).Dispose());
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using CYLEZO.TransportAccess.Mail;
 using Xunit;
 
@@ -27,6 +29,16 @@ namespace Transport.Tests
                 Host = Host, Port = Smtp, Username = User, Password = password,
                 FromEMailAddresses = "sender@127.0.0.1", ToEMailAddresses = Address, Subject = subject
             };
+        }
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+        public static int ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static string NewName()
