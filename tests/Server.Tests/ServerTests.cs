@@ -206,7 +206,9 @@ namespace CYLEZO.Tests
                     options.LogCleanupMode = 1;
                     Assert.True(ServerOptionsClient.SaveServerOptions(options));
                     LogClient.AddLogMessage(fixture.User.Id, "refused", null, TypeLogMessage.OperationMessage);
-                    Assert.True(changes.TryTake(out mode, 30000));
+                    // Callbacks of entries written before (other tests' one-way calls) may still be queued.
+                    do Assert.True(changes.TryTake(out mode, 30000));
+                    while (mode == ModeModification.Add);
                     Assert.Equal(ModeModification.Error, mode);
                     Assert.Equal(3, LogClient.LogMessagesCount());
                 }
