@@ -35,6 +35,8 @@ namespace CYLEZO.Tests
             LockFile = lockFile ?? Folder + ".lock";
             EventLogFolder = Path.Combine(Folder, "eventlog");
             Kill();
+            // A lock file left by a process that is gone keeps mono-service from starting.
+            File.Delete(LockFile);
             if (ports.Any(IsListening))
                 throw new InvalidOperationException("Ports already in use: " + string.Join(", ", ports.Where(IsListening)));
             if (Directory.Exists(Folder))
@@ -113,17 +115,21 @@ namespace CYLEZO.Tests
             return string.Join("\n", Directory.GetFiles(EventLogFolder, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
         }
 
-        /// <summary>SIGTERM, as the ServiceController stand-in stops a service; throws if the process does not end or a port stays open.</summary>
+        /// <summary>
+        /// SIGTERM, as the ServiceController stand-in stops a service; throws if a port stays open.
+        /// A process that closed its hosts but lingers (Mono's listener threads, see README) is killed.
+        /// </summary>
         public void Stop()
         {
             var pid = ProcessId();
             if (pid == 0)
                 throw new InvalidOperationException("The service was not running:\n" + EventLog());
-            if (!Signal(pid, "-TERM"))
-                throw new InvalidOperationException("The service did not stop on SIGTERM");
+            var ended = Signal(pid, "-TERM");
             var open = ports.Where(IsListening).ToList();
             if (open.Count > 0)
-                throw new InvalidOperationException("Ports still open after the service stopped: " + string.Join(", ", open));
+                throw new InvalidOperationException("Ports still open after SIGTERM: " + string.Join(", ", open));
+            if (!ended)
+                Signal(pid, "-KILL");
         }
 
         public void Dispose()
