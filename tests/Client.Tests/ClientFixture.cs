@@ -12,14 +12,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Npgsql;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
-using Org.BouncyCastle.X509.Extension;
 using Xunit;
 
 // One client and one server for all tests: they run one after the other.
@@ -52,14 +44,14 @@ namespace CYLEZO.Tests
             Server = ServerProcess.StartServer(8200, "cylezo_client");
             try
             {
-                var caKey = NewKey();
+                var caKey = TestCertificates.NewKey();
                 const string ca = "C=UA, O=CYLEZO, CN=Test CA";
                 Directory.CreateDirectory(Path.Combine(Server.Folder, "Data"));
-                File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "ca.cer"), Certificate(ca, ca, caKey.Public, caKey.Private));
+                File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "ca.cer"), TestCertificates.Certificate(ca, ca, caKey.Public, caKey.Private));
                 Directory.CreateDirectory(Certificates);
-                File.WriteAllBytes(Path.Combine(Certificates, "owner.cer"), Certificate(ca, "C=UA, ST=Kyivska, L=Kyiv, O=Owner, CN=Owner", NewKey().Public, caKey.Private));
-                File.WriteAllBytes(Path.Combine(Certificates, "employee.cer"), Certificate(ca, "C=UA, O=Owner, CN=Administrator", NewKey().Public, caKey.Private));
-                File.WriteAllBytes(Path.Combine(Certificates, "partner.cer"), Certificate(ca, "C=UA, O=Partner, CN=Partner", NewKey().Public, caKey.Private));
+                File.WriteAllBytes(Path.Combine(Certificates, "owner.cer"), TestCertificates.Certificate(ca, "C=UA, ST=Kyivska, L=Kyiv, O=Owner, CN=Owner", TestCertificates.NewKey().Public, caKey.Private));
+                File.WriteAllBytes(Path.Combine(Certificates, "employee.cer"), TestCertificates.Certificate(ca, "C=UA, O=Owner, CN=Administrator", TestCertificates.NewKey().Public, caKey.Private));
+                File.WriteAllBytes(Path.Combine(Certificates, "partner.cer"), TestCertificates.Certificate(ca, "C=UA, O=Partner, CN=Partner", TestCertificates.NewKey().Public, caKey.Private));
 
                 using (var shown = new ManualResetEventSlim())
                 {
@@ -240,26 +232,6 @@ namespace CYLEZO.Tests
             while (!File.Exists(Path.Combine(root.FullName, "CYLEZO.sln")))
                 root = root.Parent;
             return File.ReadAllText(Path.Combine(root.FullName, "007_CYLEZODataAccess", "sql", sqlFile));
-        }
-
-        private static AsymmetricCipherKeyPair NewKey()
-        {
-            var generator = new ECKeyPairGenerator();
-            generator.Init(new KeyGenerationParameters(new SecureRandom(), 256));
-            return generator.GenerateKeyPair();
-        }
-
-        private static byte[] Certificate(string issuer, string subject, AsymmetricKeyParameter publicKey, AsymmetricKeyParameter issuerKey)
-        {
-            var certificate = new X509V3CertificateGenerator();
-            certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
-            certificate.SetIssuerDN(new X509Name(issuer));
-            certificate.SetSubjectDN(new X509Name(subject));
-            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certificate.SetNotAfter(DateTime.UtcNow.AddDays(60));
-            certificate.SetPublicKey(publicKey);
-            certificate.AddExtension(X509Extensions.SubjectKeyIdentifier, false, X509ExtensionUtilities.CreateSubjectKeyIdentifier(publicKey));
-            return certificate.Generate(new Asn1SignatureFactory("SHA256WITHECDSA", issuerKey)).GetEncoded();
         }
     }
 }

@@ -9,14 +9,7 @@ using CYLEZO.ClientService;
 using CYLEZO.DataAccess.DataAccess;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
-using Org.BouncyCastle.X509.Extension;
 using UserIUtils.Types;
 using Xunit;
 
@@ -56,12 +49,12 @@ namespace CYLEZO.Tests
                 AnonymousSession = NewSession();
                 Assert.True(VerificationClient.UserAuthentication(null, null, null, true));
 
-                var caKey = NewKey();
-                var userKey = NewKey();
+                var caKey = TestCertificates.NewKey();
+                var userKey = TestCertificates.NewKey();
                 const string caName = "C=UA, O=CYLEZO, CN=Test CA";
                 Directory.CreateDirectory(Path.Combine(Server.Folder, "Data"));
-                File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "ca.cer"), Certificate(caName, caName, caKey.Public, caKey.Private));
-                var certificate = Certificate(caName, "C=UA, O=Owner, CN=Administrator", userKey.Public, caKey.Private);
+                File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "ca.cer"), TestCertificates.Certificate(caName, caName, caKey.Public, caKey.Private));
+                var certificate = TestCertificates.Certificate(caName, "C=UA, O=Owner, CN=Administrator", userKey.Public, caKey.Private);
 
                 RoleId = NewRole("Administrator", UserGroup.Administrator);
                 var keyId = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString();
@@ -119,8 +112,8 @@ namespace CYLEZO.Tests
         /// <summary>An organization as the client enters it: its certificate is stored as file name + body.</summary>
         public static OrganizationView NewOrganization(string name, bool isOwner = false)
         {
-            var key = NewKey();
-            var certificate = Certificate("CN=" + name, "CN=" + name, key.Public, key.Private);
+            var key = TestCertificates.NewKey();
+            var certificate = TestCertificates.Certificate("CN=" + name, "CN=" + name, key.Public, key.Private);
             return new OrganizationView
             {
                 Name = Unique(name), UID = Unique("UID"), IsOwner = isOwner, Country = "UA", Town = "Київ",
@@ -147,26 +140,6 @@ namespace CYLEZO.Tests
                 signerRoles.Select((role, i) => new OwnerSignerView { IdUserRole = role, RoleNumber = i + 1 }).ToList());
             Assert.True(Eventually(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0)));
             return OwnerDocumentTypeDataAccess.GetOwnerDocumentType(type.UserDocumentTypeOid).Id;
-        }
-
-        private static AsymmetricCipherKeyPair NewKey()
-        {
-            var generator = new ECKeyPairGenerator();
-            generator.Init(new KeyGenerationParameters(new SecureRandom(), 256));
-            return generator.GenerateKeyPair();
-        }
-
-        private static byte[] Certificate(string issuer, string subject, AsymmetricKeyParameter publicKey, AsymmetricKeyParameter issuerKey)
-        {
-            var certificate = new X509V3CertificateGenerator();
-            certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
-            certificate.SetIssuerDN(new X509Name(issuer));
-            certificate.SetSubjectDN(new X509Name(subject));
-            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certificate.SetNotAfter(DateTime.UtcNow.AddDays(60));
-            certificate.SetPublicKey(publicKey);
-            certificate.AddExtension(X509Extensions.SubjectKeyIdentifier, false, X509ExtensionUtilities.CreateSubjectKeyIdentifier(publicKey));
-            return certificate.Generate(new Asn1SignatureFactory("SHA256WITHECDSA", issuerKey)).GetEncoded();
         }
     }
 }
