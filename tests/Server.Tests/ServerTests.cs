@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using CYLEZO.BussinesService;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.DataAccess;
@@ -255,6 +258,42 @@ namespace CYLEZO.Tests
             var version = Assert.Throws<FaultException<WarningException>>(() => VerificationClient.Connect("0.0.0.1"));
             Assert.Contains("0.0.0.1", version.Detail.Message);
             Assert.Throws<FaultException<ArgumentException>>(() => SorterTransportMessagerClient.ParseDocument(new byte[] { 1, 2, 3 }));
+        }
+
+        [Fact]
+        public void ACallWhoseChannelDoesNotOpenTriesOneNewConnectionAndEnds()
+        {
+            // A host that takes connections and never answers the preamble, as Mono's listener does with one it has lost.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accepted = new List<TcpClient>();
+            listener.BeginAcceptTcpClient(Accept, null);
+            void Accept(IAsyncResult result)
+            {
+                lock (accepted)
+                    accepted.Add(listener.EndAcceptTcpClient(result));
+                listener.BeginAcceptTcpClient(Accept, null);
+            }
+            var addresses = HighUsageServerVariable.AdressServices;
+            HighUsageServerVariable.AdressServices = new Dictionary<string, string>(addresses)
+            {
+                ["VerificationBussinesService"] = "net.tcp://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/VerificationBussinesService"
+            };
+            try
+            {
+                var call = Task.Run(() => VerificationClient.VerificationSessionId(fixture.UserSession));
+                Assert.True(((IAsyncResult)call).AsyncWaitHandle.WaitOne(60000), "The call did not end");
+                Assert.IsType<TimeoutException>(call.Exception.InnerException);
+                lock (accepted)
+                    Assert.Equal(2, accepted.Count);
+            }
+            finally
+            {
+                HighUsageServerVariable.AdressServices = addresses;
+                listener.Stop();
+                lock (accepted)
+                    accepted.ForEach(client => client.Close());
+            }
         }
     }
 }
