@@ -230,7 +230,7 @@ namespace AppliedProtection
 
             try
             {
-                lastInChain.Verify(issuer.GetPublicKey());
+                lastInChain.Verify(new DSTUVerifierFactoryProvider(issuer.GetPublicKey()));
                 chain.Add(issuer); // Add to the chain
 
                 BuildCertificateChain(chain, certStore, certChainOids);

@@ -48,7 +48,7 @@ namespace CYLEZO.BussinesService
             VerifyCertificate(certificate, true, DateTime.Now);
 
             // Проверяем подпись сертификата            
-            ISigner signatureVerifier = SignerUtilities.GetSigner(x509Cert.SigAlgOid);
+            ISigner signatureVerifier = DSTUSignerUtilities.GetSigner(x509Cert.SigAlgOid);
             signatureVerifier.Init(false, x509Cert.GetPublicKey());
           
             var userSessionId = GenericContext<string>.Current.Value;

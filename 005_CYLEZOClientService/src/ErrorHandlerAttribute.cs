@@ -14,7 +14,8 @@ namespace CYLEZO.ClientService
 {
     /// <summary>
     /// Error handling of a service: an exception of a type that the operation declares in its
-    /// [FaultContract] reaches the client as FaultException of that type; every error is written to
+    /// [FaultContract] reaches the client as FaultException of that type, any other as FaultException
+    /// with the exception's message (the client shows it); every error is written to
     /// the journal (LogClient, except for errors of the log service itself) and, with
     /// WriteErrorToWindowsLog, to the event log. Mono does not apply service behaviour attributes by
     /// itself, so the host adds the attribute instance to its Description.Behaviors.
@@ -67,8 +68,12 @@ namespace CYLEZO.ClientService
             var action = context == null || context.IncomingMessageHeaders == null ? null : context.IncomingMessageHeaders.Action;
             var declared = faults.Where(pair => action == null || pair.Key == action).SelectMany(pair => pair.Value)
                 .FirstOrDefault(description => description.DetailType.IsInstanceOfType(error));
+            // Any other error reaches the client as a fault with its message, which the client shows.
             if (declared == null)
+            {
+                fault = Message.CreateMessage(version, new FaultCode("Receiver"), error.Message, action);
                 return;
+            }
             // The detail carries the message only: inner exceptions are of types the client does not know.
             var detail = Activator.CreateInstance(declared.DetailType, error.Message);
             var exception = (FaultException)Activator.CreateInstance(typeof(FaultException<>).MakeGenericType(declared.DetailType),

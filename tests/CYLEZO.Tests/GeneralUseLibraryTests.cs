@@ -124,10 +124,11 @@ namespace CYLEZO.Tests
                 Assert.Equal(EvdeLia.HANDLE_TYPE.KEY_HANDLE, nki.Handle_Type);
 
                 // PKCS#11 builds ElneLio's parameters, which load the carrier's library named by
-                // the device type at once; it is not installed here.
+                // the device type at once (here the stand-in, found through LD_LIBRARY_PATH).
                 HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
-                var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => NKIProvider.GetNKIConnectParam());
-                Assert.Contains("AvSW1CryptokiD.dll", error.InnerException.ToString());
+                var pkcs11 = (EvdeLia.IProviderParams)NKIProvider.GetNKIConnectParam();
+                Assert.Equal("ElneLio.PKCS11ProviderConnectionParams", pkcs11.GetType().FullName);
+                Assert.Equal(EvdeLia.HANDLE_TYPE.PROV_HANDLE, pkcs11.Handle_Type);
             }
             finally
             {

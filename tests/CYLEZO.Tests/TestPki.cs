@@ -17,6 +17,10 @@ using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using Time = Org.BouncyCastle.Asn1.Cms.Time;
 
+// One test at a time: Mono 6.8 now and then crashes (SIGSEGV in the runtime) when test classes
+// start in parallel while another thread runs BouncyCastle's static initialisation.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CYLEZO.Tests
 {
     /// <summary>Keys, certificates and CMS signer infos made for the tests (P-256, SHA-256).</summary>

@@ -12,33 +12,50 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Npgsql;
+using Org.BouncyCastle.Crypto;
+using Pkcs11Token;
 using Xunit;
+using Xunit.Abstractions;
 
-// One client and one server for all tests: they run one after the other.
+// One client and one server at a time: the tests run one after the other, the new installation's
+// (first-entry mode) before those of an installation in use, as a user comes to them.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("CYLEZO.Tests.ClientCollection", "Client.Tests")]
 
 namespace CYLEZO.Tests
 {
     [CollectionDefinition("client")]
-    public class ClientCollection : ICollectionFixture<ClientFixture>
+    public class ClientCollection : ICollectionFixture<ClientFixture>, ITestCollectionOrderer
     {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName != "client");
+        }
     }
 
     /// <summary>
     /// A new installation: the database cylezo_client emptied, the server on ports 8201–8209 with a
-    /// CA certificate in its Data folder, certificate files issued by that CA, and the client's main
-    /// form running its message loop on its own STA thread, opened in first-entry mode. The tests
-    /// act on it from their own thread, as a user would, one step at a time on the UI thread.
+    /// CA certificate in its Data folder and the DSTU CA of the key carrier's cards, certificate files
+    /// issued by that CA, a card (stubs/Pkcs11Token) with the administrator's certificate, and the
+    /// client's main form running its message loop on its own STA thread, opened in first-entry mode.
+    /// The tests act on it from their own thread, as a user would, one step at a time on the UI thread.
     /// </summary>
-    public sealed class ClientFixture : IDisposable
+    public class ClientFixture : IDisposable
     {
         private readonly List<Exception> errors = new List<Exception>();
-        private readonly Thread thread;
+        private Thread thread;
         public readonly ServerProcess Server;
         public readonly string Certificates = Path.Combine(Path.GetTempPath(), "cylezo-client-certificates");
+        public readonly string Cards = Path.Combine(Path.GetTempPath(), "cylezo-client-cards");
+        public const string CardCa = "C=UA, O=CYLEZO, CN=Card CA";
+        public readonly AsymmetricCipherKeyPair CardCaKey = MakeCard.NewKey();
         public MainForm Main;
 
-        public ClientFixture()
+        public ClientFixture() : this(true)
+        {
+        }
+
+        protected ClientFixture(bool start)
         {
             Sql("drop schema public cascade; create schema public;" + Read("schema.sql") + Read("seed.sql"));
             Server = ServerProcess.StartServer(8200, "cylezo_client");
@@ -50,23 +67,14 @@ namespace CYLEZO.Tests
                 File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "ca.cer"), TestCertificates.Certificate(ca, ca, caKey.Public, caKey.Private));
                 Directory.CreateDirectory(Certificates);
                 File.WriteAllBytes(Path.Combine(Certificates, "owner.cer"), TestCertificates.Certificate(ca, "C=UA, ST=Kyivska, L=Kyiv, O=Owner, CN=Owner", TestCertificates.NewKey().Public, caKey.Private));
-                File.WriteAllBytes(Path.Combine(Certificates, "employee.cer"), TestCertificates.Certificate(ca, "C=UA, O=Owner, CN=Administrator", TestCertificates.NewKey().Public, caKey.Private));
                 File.WriteAllBytes(Path.Combine(Certificates, "partner.cer"), TestCertificates.Certificate(ca, "C=UA, O=Partner, CN=Partner", TestCertificates.NewKey().Public, caKey.Private));
-
-                using (var shown = new ManualResetEventSlim())
-                {
-                    thread = new Thread(() =>
-                    {
-                        Application.ThreadException += (s, e) => { lock (errors) errors.Add(e.Exception); };
-                        Main = new MainForm();
-                        Main.Shown += (s, e) => shown.Set();
-                        Application.Run(Main);
-                    }) { IsBackground = true };
-                    thread.SetApartmentState(ApartmentState.STA);
-                    thread.Start();
-                    if (!shown.Wait(120000))
-                        throw new Exception("The main form did not show: " + string.Join("\n", Application.OpenForms.Cast<Form>().Select(w => w.Text + ": " + Texts(w))));
-                }
+                File.WriteAllBytes(Path.Combine(Server.Folder, "Data", "card-ca.cer"), MakeCard.Certificate(CardCa, CardCa, CardCaKey.Public, CardCaKey.Private));
+                if (Directory.Exists(Cards))
+                    Directory.Delete(Cards, true);
+                NewCard("administrator", "C=UA, O=Owner, CN=Administrator");
+                Environment.SetEnvironmentVariable("CYLEZO_PKCS11_CARDS", Cards);
+                if (start)
+                    Start(true);
             }
             catch
             {
@@ -75,12 +83,68 @@ namespace CYLEZO.Tests
             }
         }
 
-        /// <summary>Closes the client (its session on the server ends) and stops the server.</summary>
-        public void Dispose()
+        /// <summary>A card of the card CA (PIN 1234) in the cards' folder; gives its certificate.</summary>
+        public byte[] NewCard(string name, string subject)
+        {
+            var key = MakeCard.NewKey();
+            var certificate = MakeCard.Certificate(CardCa, subject, key.Public, CardCaKey.Private);
+            MakeCard.Card(Path.Combine(Cards, name), key, certificate, "1234");
+            return certificate;
+        }
+
+        /// <summary>
+        /// Starts the client: its main form on its own STA thread, running its message loop. Waits until
+        /// the form shows, or (untilShown false) until its load waits in the card dialog.
+        /// </summary>
+        public void Start(bool untilShown)
+        {
+            Main = null;
+            using (var shown = new ManualResetEventSlim())
+            {
+                thread = new Thread(() =>
+                {
+                    Application.ThreadException += (s, e) => { lock (errors) errors.Add(e.Exception); };
+                    var main = new MainForm();
+                    main.Shown += (s, e) => shown.Set();
+                    Main = main;
+                    Application.Run(main);
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                if (!(untilShown ? shown.Wait(120000) : ServerProcess.Wait(() => Application.OpenForms.OfType<ChoiceOfActiveCards>().Any(c => c.Visible), 120)))
+                    throw new Exception("The main form did not show: " + string.Join("\n", Application.OpenForms.Cast<Form>().Select(w => w.Text + ": " + Texts(w))));
+            }
+        }
+
+        /// <summary>True once the client has ended (its main form closed), 60 s at most.</summary>
+        public bool Ended()
+        {
+            return thread.Join(60000);
+        }
+
+        /// <summary>Closes the client; its session on the server ends.</summary>
+        public void Stop()
         {
             Main.BeginInvoke((Action)Main.Close);
-            thread.Join(30000);
+            Assert.True(Ended(), "The client did not end");
+        }
+
+        /// <summary>
+        /// Closes the client, if it runs, and stops the server. A card put in and taken out ends the
+        /// waits of the card dialogs' watchers in the key carrier, which would keep the tests' domain
+        /// from unloading.
+        /// </summary>
+        public void Dispose()
+        {
+            if (thread != null && thread.IsAlive)
+                Stop();
             Server.Stop();
+            var card = Path.Combine(Cards, "put in and taken out");
+            Directory.CreateDirectory(card);
+            foreach (var file in new[] { "key", "certificate.der", "id", "pin" })
+                File.WriteAllText(Path.Combine(card, file), "");
+            Thread.Sleep(1000);
+            Directory.Delete(card, true);
         }
 
         public void Do(Action action)
@@ -211,7 +275,8 @@ namespace CYLEZO.Tests
         /// <summary>SQL on cylezo_client as its owner, the role cylezo; gives the first column of the rows.</summary>
         public static List<object> Sql(string sql, params object[] values)
         {
-            var connection = ConfigurationManager.ConnectionStrings["CYLEZO.EssentialDataLayer.Properties.Settings.CYLEZOConnectionString"].ConnectionString;
+            // Not enlisted in the ambient transaction that Mono's WCF client leaves on the thread, which would keep its locks.
+            var connection = ConfigurationManager.ConnectionStrings["CYLEZO.EssentialDataLayer.Properties.Settings.CYLEZOConnectionString"].ConnectionString + ";Enlist=false";
             using (var db = new NpgsqlConnection(connection))
             using (var command = new NpgsqlCommand(sql, db))
             {

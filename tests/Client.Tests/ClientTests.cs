@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -13,6 +14,7 @@ using CYLEZO.GeneralUseLibrary;
 using CYLEZO.Options;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using UserIUtils.Types;
 using UserIUtils.UserControls;
 using Xunit;
@@ -89,21 +91,17 @@ namespace CYLEZO.Tests
             Assert.Equal("Kyiv", f.Do(() => Field<TextEdit>(edit, "teTown").Text));
             f.Do(() => Field<TextEdit>(edit, "teUID").Text = "12345678");
 
-            // A new employee gets a name and a role from the roles' picker...
+            // A new employee gets a name, a role from the roles' picker and the certificate from the key carrier's card.
             var employee = f.Open<EmployeeEdit>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopupMenu")["ADD"].ItemAction());
             f.Do(() => Field<TextEdit>(employee, "teName").Text = "Іван Адміністратор");
             Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(employee, "btnRoleName")).OfType<Button>().First().PerformClick()),
                 r => r.Id == role);
+            var cards = ClientFixture.Grid(f.Open<CertificateListFromActiveCard>(() => Field<SimpleButton>(employee, "btnLoadCertFromCard").PerformClick()));
+            f.Until(() => ((GridView)cards.MainView).RowCount == 1, "the card's certificate in the list");
+            f.Select<DataRowView>(cards, r => true);
+            Assert.Contains("Заповнити поля", f.Answer(() => Ui(cards.Controls.OfType<DataGridView>().Single(), Keys.Return), DialogResult.Cancel));
             f.Do(() => employee.ButtonOK.PerformClick());
             f.Until(() => !employee.Visible, "the employee saved into the organisation");
-            // ...and, edited, the certificate from a file (adding one offers only the key carrier).
-            var employeeGrid = Field<GridControl>(edit, "gridControl1");
-            f.Select<EmployeeView>(employeeGrid, e => true);
-            employee = f.Open<EmployeeEdit>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopupMenu")["EDIT"].ItemAction());
-            var employeeFile = Path.Combine(f.Certificates, "employee.cer");
-            Assert.Contains("Заповнити поля", f.Answer(ChooseFile(Field<OpenSaveFileButtonEdit>(employee, "beCertificate"), employeeFile), DialogResult.Cancel));
-            f.Do(() => employee.ButtonOK.PerformClick());
-            f.Until(() => !employee.Visible, "the employee's certificate saved");
 
             // Saved: the server asks for a restart, which is declined; the grid gets the row by the server's callback.
             Assert.Contains("перезавантажити", f.Answer(() => edit.ButtonOK.PerformClick(), DialogResult.Cancel));
@@ -116,8 +114,8 @@ namespace CYLEZO.Tests
             Assert.Equal("Іван Адміністратор", storedEmployee.Name);
             Assert.Equal(role, storedEmployee.IdUserRole);
             certificate = (byte[])ClientFixture.Sql("select certificate from employee where id = @p0", storedEmployee.Id).Single();
-            Assert.Equal("employee.cer", FileUtil.GetFileNameFromContent(certificate));
-            Assert.Equal(File.ReadAllBytes(employeeFile), FileUtil.GetFileBodyFromContent(certificate));
+            Assert.Equal("userCertificate.crt", FileUtil.GetFileNameFromContent(certificate));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(f.Cards, "administrator", "certificate.der")), FileUtil.GetFileBodyFromContent(certificate));
             Assert.Equal(storedEmployee.Id, UserClient.GetEmployeeBySubjectKeyIdentifier(storedEmployee.IdKeyUsege).Id);
 
             // A second organisation of the same name is refused with its message, and nothing is saved.

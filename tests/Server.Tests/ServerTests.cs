@@ -51,7 +51,7 @@ namespace CYLEZO.Tests
                 Guid.Parse(session);
                 Assert.NotEqual(session, main.GenerateInstanceId());
                 Assert.Equal("net.tcp://127.0.0.1:8111/MailBusinessService", main.GetTransportChannels()["smtp"]);
-                Assert.Equal("NKIService", main.GetCryptoProviderParams().Type);
+                Assert.Equal("PKCS#11", main.GetCryptoProviderParams().Type);
 
                 main.SubsribeClientToServiceEvent(NameService.UserRole, fixture.UserSession);
                 Assert.True(ServerFixture.Eventually(() => main.GetSubscribedServices(fixture.UserSession).Contains(NameService.UserRoles)));

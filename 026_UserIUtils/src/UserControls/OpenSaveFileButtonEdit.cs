@@ -154,7 +154,7 @@ namespace UserIUtils.UserControls
                 if (dialog.FileNames.Length > 1)
                     this.ReadIn(Pack(dialog.FileNames), PacketFileName);
                 else
-                    this.ReadIn(File.OpenRead(dialog.FileName), dialog.FileName);
+                    this.ReadIn(new MemoryStream(File.ReadAllBytes(dialog.FileName)), dialog.FileName);
             }
         }
 

@@ -14,20 +14,22 @@ namespace BridaVia.Pkcs11.Wrapper
 		[DllImport("kernel32", EntryPoint = "LoadLibrary")]
 		internal static extern IntPtr LoadLibrary(string lpLibFileName);
 
-		[DllImport("kernel32.dll", EntryPoint="LocalAlloc")]
-		private static extern IntPtr AllocHGlobal(int uFlags, uint sizetdwBytes);
-
 		/// <summary>
 		/// Releases memory from AllocHGlobal in this class and returns zero on success.
 		/// </summary>
-		[DllImport("kernel32.dll", EntryPoint="LocalFree")]
-		internal static extern IntPtr FreeHGlobal(IntPtr hMem);
+		internal static IntPtr FreeHGlobal(IntPtr hMem)
+		{
+			Marshal.FreeHGlobal(hMem);
+			return IntPtr.Zero;
+		}
 
 		internal static IntPtr AllocHGlobal(int count)
 		{ 
-			// 0x0040 is LMEM_ZEROINIT with LMEM_FIXED, so memory comes zero-filled and the pointer
-			// is usable directly. A result of zero means failure.
-			return AllocHGlobal(0x0040, (uint)count);
+			// Zero-filled, as LocalAlloc with LMEM_ZEROINIT gave it: Mono on Linux has no kernel32, so
+			// the memory comes from Marshal's allocator (LocalAlloc on Windows).
+			IntPtr memory = Marshal.AllocHGlobal(count);
+			Marshal.Copy(new byte[count], 0, memory, count);
+			return memory;
 		}
 	}
 }

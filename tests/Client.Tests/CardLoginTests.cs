@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CYLEZO.BussinesService;
+using CYLEZO.Client.Forms;
+using CYLEZO.ClientService;
+using CYLEZO.DataAccess.Views;
+using CYLEZO.GeneralUseLibrary;
+using DevExpress.XtraBars;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid.Views.Grid;
+using UserIUtils.Types;
+using Xunit;
+
+namespace CYLEZO.Tests
+{
+    [CollectionDefinition("card login")]
+    public class CardLoginCollection : ICollectionFixture<CardLoginFixture>
+    {
+    }
+
+    /// <summary>
+    /// The installation once first-entry mode has set it up: the owner organisation and its
+    /// administrator, whose certificate is the one on the administrator's card. Each test starts the
+    /// client, which asks for a card.
+    /// </summary>
+    public sealed class CardLoginFixture : ClientFixture
+    {
+        public CardLoginFixture() : base(false)
+        {
+            using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackСlient())))
+            {
+                HighUsageServerVariable.AdressServices = main.GetComponent();
+                HighUsageClientVariable.CurrentSessionId = main.GenerateInstanceId();
+            }
+            Assert.True(VerificationClient.UserAuthentication(null, null, null, true));
+            UserClient.InsertOrUpdateUserRole(new UserRoleView { Name = "Адміністратори", Group = UserGroup.Administrator }, new List<RoleDocumentTypeView>());
+            Assert.True(ServerProcess.Wait(() => UserClient.GetUserRoleList().Any(), 30));
+            var certificate = File.ReadAllBytes(Path.Combine(Cards, "administrator", "certificate.der"));
+            UserClient.InsertOrUpdateOrganization(new OrganizationView
+                {
+                    Name = "Owner", UID = "12345678", IsOwner = true, TransportChannel = "smtp", Email = "owner@127.0.0.1", DateAndTimeCreation = DateTime.Now,
+                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("owner.cer", File.ReadAllBytes(Path.Combine(Certificates, "owner.cer")))
+                },
+                new List<EmployeeView>
+                {
+                    new EmployeeView { Name = "Іван Адміністратор", IdUserRole = UserClient.GetUserRoleList().Single().Id,
+                                       IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
+                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("userCertificate.crt", certificate) }
+                });
+        }
+    }
+
+    /// <summary>The client's start on an installation in use: the login through the key carrier's card.</summary>
+    [Collection("card login")]
+    public class CardLoginTests
+    {
+        private readonly CardLoginFixture f;
+
+        public CardLoginTests(CardLoginFixture fixture)
+        {
+            f = fixture;
+        }
+
+        /// <summary>The card dialog the client's start shows, once its list is loaded.</summary>
+        private ChoiceOfActiveCards Cards()
+        {
+            ChoiceOfActiveCards choice = null;
+            f.Until(() => (choice = Application.OpenForms.OfType<ChoiceOfActiveCards>().SingleOrDefault(c => c.Visible)) != null
+                && ClientFixture.Grid(choice).DataSource != null, "the card dialog");
+            return choice;
+        }
+
+        private List<string> Devices(ChoiceOfActiveCards choice)
+        {
+            var view = (GridView)ClientFixture.Grid(choice).MainView;
+            return f.Do(() => Enumerable.Range(0, view.RowCount).Select(i => (string)view.GetDataRow(i)["DeviceName"]).ToList());
+        }
+
+        private static string Device(string card)
+        {
+            return "#" + EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(card, "id")));
+        }
+
+        /// <summary>Chooses the card and types the PIN; gives the confirmation, to be run.</summary>
+        private Action Choose(ChoiceOfActiveCards choice, string card, string pin)
+        {
+            f.Select<DataRowView>(ClientFixture.Grid(choice), r => (string)r["DeviceName"] == Device(card));
+            f.Do(() => ClientFixture.Field<TextEdit>(choice, "tePin").Text = pin);
+            return () => ClientFixture.Field<SimpleButton>(choice, "sbOK").PerformClick();
+        }
+
+        [Fact]
+        public void TheCardsEmployeeLogsInWithItsPinAndAWrongPinIsRefused()
+        {
+            var stranger = Path.Combine(f.Cards, "stranger");
+            f.NewCard("stranger", "C=UA, O=Owner, CN=Stranger");
+            f.Start(false);
+            var choice = Cards();
+            var administrator = Path.Combine(f.Cards, "administrator");
+            Assert.Equal(new[] { Device(administrator), Device(stranger) }.OrderBy(d => d), Devices(choice).OrderBy(d => d));
+
+            // A card taken out while the dialog is open leaves its list.
+            Directory.Delete(stranger, true);
+            f.Until(() => Devices(choice).SequenceEqual(new[] { Device(administrator) }), "the list without the card taken out");
+
+            Assert.Contains("Виникла помилка під час перевірки ПІН-кода", f.Answer(Choose(choice, administrator, "4321"), DialogResult.OK));
+            Assert.True(f.Do(() => choice.Visible));
+            f.Do(Choose(choice, administrator, "1234"));
+
+            // The main window of the employee: name and role in its status bar, the documents menu, the login in the journal.
+            f.Until(() => f.Main.Visible && ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption.Contains("група"), "the main window");
+            Assert.True(f.Do(() => f.MenuItem("Документи").Available));
+            Assert.EndsWith("Іван Адміністратор", f.Do(() => ClientFixture.Field<BarStaticItem>(f.Main, "bbiCurrentUser").Caption));
+            Assert.StartsWith("Роль: Адміністратори", f.Do(() => ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption));
+            f.Until(() => ClientFixture.Sql("select text from log_magazine").Contains("Користувач 'Іван Адміністратор' зайшов в систему"), "the login in the journal");
+            f.Stop();
+        }
+
+        [Fact]
+        public void ACardWhoseCertificateNoEmployeeHoldsIsRefusedWithTheServersMessage()
+        {
+            var unknown = Path.Combine(f.Cards, "unknown");
+            f.NewCard("unknown", "C=UA, O=Partner, CN=Unknown");
+            try
+            {
+                f.Start(false);
+                // The server's refusal is shown and the client ends.
+                var refusal = f.Open<XtraForm>(Choose(Cards(), unknown, "1234"), w => w.GetType() == typeof(XtraForm));
+                Assert.Contains("Не знайдено користувача за сертифікатом", f.Do(() => ClientFixture.Texts(refusal)));
+                f.Do(() => refusal.DialogResult = DialogResult.OK);
+                Assert.True(f.Ended(), "The client did not end");
+            }
+            finally
+            {
+                Directory.Delete(unknown, true);
+            }
+        }
+    }
+}
