@@ -35,6 +35,7 @@ wait_port() {
 }
 
 start() {
+    cd /   # a server keeps the directory it starts in; a checkout that is removed must not take it away
     mkdir -p "$DATA"/mail/$USER_NAME/Maildir/{cur,new,tmp} "$DATA/ftp" "$DATA/dovecot"
     chown -R mail:mail "$DATA/mail"
 
