@@ -96,5 +96,42 @@ namespace CYLEZO.Tests
             Assert.DoesNotContain((byte)0, bytes);
             Assert.True(bytes.Distinct().Count() > 200);
         }
+
+        private static Ecc4145 Curve257()
+        {
+            var ecc = new Ecc4145(new Prng4145A());
+            Assert.True(ecc.SetStdCurve(257, false));
+            return ecc;
+        }
+
+        [Fact]
+        public void EcDHKDSenderAndReceiverDeriveTheSameKeys()
+        {
+            var ecc = Curve257();
+            var dh = new EcDHKD(257, false, ecc.GetBasePoint());
+            var d = ecc.GeneratePrivateKey();
+            var sent = dh.DeriveKeySend(ecc.ScalarMul(d, ecc.EcP));
+            var received = dh.DeriveKeyReceive((EcPoint)sent[2], d);
+            Assert.Equal((byte[])sent[0], (byte[])received[0]);
+            Assert.Equal((byte[])sent[1], (byte[])received[1]);
+            Assert.NotEqual((byte[])sent[0], (byte[])sent[1]);
+
+            // A point off the curve is refused.
+            var r = (EcPoint)sent[2];
+            r.y[0] ^= 1;
+            Assert.Null(dh.DeriveKeyReceive(r, d));
+        }
+
+        [Fact]
+        public void Ecc4145StandardCurveIsValidAndItsPointsSurviveCompression()
+        {
+            var ecc = Curve257();
+            Assert.True(ecc.VerifyParams(0));
+
+            var q = ecc.ScalarMul(ecc.GeneratePrivateKey(), ecc.EcP);
+            var expanded = ecc.ExpandPoint(ecc.ShrinkPoint(q));
+            Assert.Equal(q.x, expanded.x);
+            Assert.Equal(q.y, expanded.y);
+        }
     }
 }
