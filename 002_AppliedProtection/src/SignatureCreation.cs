@@ -35,7 +35,7 @@ namespace AppliedProtection
 
         public static bool CheckSignature(byte[] data, Org.BouncyCastle.Asn1.Cms.SignerInfo signature, Org.BouncyCastle.X509.X509Certificate certificate)
         {
-            ISigner verifier = SignerUtilities.GetSigner(signature.DigestEncryptionAlgorithm.Algorithm);
+            ISigner verifier = DSTUSignerUtilities.GetSigner(signature.DigestEncryptionAlgorithm.Algorithm);
             verifier.Init(false, certificate.GetPublicKey());
             verifier.BlockUpdate(data, 0, data.Length);
             bool result = verifier.VerifySignature(signature.EncryptedDigest.GetOctets());

@@ -123,7 +123,7 @@ namespace AppliedProtection
 
                 // Підпис
                 var attr = signedAttributes.GetEncoded();
-                var sig = SignerUtilities.GetSigner(encryptionAlgs[encAlg] as string);
+                var sig = DSTUSignerUtilities.GetSigner(encryptionAlgs[encAlg] as string);
                 sig.Init(true, privateKey);
                 sig.BlockUpdate(attr, 0, attr.Length);
                 var signature = sig.GenerateSignature();

@@ -302,6 +302,7 @@ namespace CYLEZO.BussinesService
             try
             {
                 var docSignatureViewList = DocumentCardDataAccess.GetDocumentAllSignersByDocument(idDocumentCard, true);
+                var documentFile = DocumentCardDataAccess.GetDocumentFileView(idDocumentCard);
 
                 int checkSignatureResult;
 
@@ -309,6 +310,16 @@ namespace CYLEZO.BussinesService
                 {
                     checkSignatureResult = ((IDocumentCard)this).CheckSignatureByDocumentContent(docSignView.Signature,
                                            docSignView.CertificateOwnersSignature);
+
+                    // The signed attributes hold the hash of the file (or report) as it was signed: a
+                    // file changed since then is not the signed one.
+                    var content = docSignView.IsForReport
+                                      ? DocumentCardDataAccess.GetDocumentCardView(idDocumentCard).Report
+                                      : documentFile == null ? null : documentFile.FileBody ?? File.ReadAllBytes(documentFile.FilePath);
+                    var signedHash = (Asn1OctetString)SignerInfoFactory.SignerInfoFromByteArray(docSignView.Signature)
+                                         .GetAuthAttributeValue(CmsAttributes.MessageDigest);
+                    if (content == null || EvdeLia.HexEncoding.ToString(signedHash.GetOctets()) != DocumentFile.GetHash(new MemoryStream(content)))
+                        checkSignatureResult &= ~1;
 
                     result.Add(docSignView.Id, checkSignatureResult);
 

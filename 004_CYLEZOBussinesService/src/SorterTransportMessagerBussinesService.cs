@@ -105,7 +105,7 @@ namespace CYLEZO.BussinesService
 
                 try
                 {
-                    documentSignature = ConversionSignatures(cmsSignedDataParser, false);
+                    documentSignature = ConversionSignatures(new CmsSignedData(decodedTransport.Content.GetEncoded()), false);
                     foreach (var sign in documentSignature)
                     {
                         var result = ClientService.DocumentCardClient.CheckSignatureByDocumentContent(
@@ -231,7 +231,7 @@ namespace CYLEZO.BussinesService
                         var description = String.Empty;
 
                         if (errorTicket)
-                            description = ((TicketMessage) decodedTransport.Content).StatusInfo.Message;
+                            description = ticketMessage.StatusInfo.Message;
 
                         if (ticketMessage.StatusInfo.Code.Code == TicketStatus.DocumentAdopted.Code)
                         {
@@ -832,17 +832,16 @@ namespace CYLEZO.BussinesService
             }
         }
 
-        private static List<DocumentSignatureView> ConversionSignatures(CmsSignedDataParser cmsSignedDataParser, bool isFromGateway)
+        // The signers are read from CmsSignedData: BouncyCastle's parser digests the content with the
+        // algorithms it knows, and finds no digest for GOST 34.311.
+        private static List<DocumentSignatureView> ConversionSignatures(CmsSignedData cmsSignedData, bool isFromGateway)
         {
             try
             {
                 var documentSignature = new List<DocumentSignatureView>();
 
-                if (cmsSignedDataParser.GetSignedContent() != null)
-                    cmsSignedDataParser.GetSignedContent().Drain();
-
-                var signers = cmsSignedDataParser.GetSignerInfos();
-                var certificates = cmsSignedDataParser.GetCertificates();
+                var signers = cmsSignedData.GetSignerInfos();
+                var certificates = cmsSignedData.GetCertificates();
 
                 foreach (SignerInformation s in signers.GetSigners())
                 {
@@ -881,7 +880,7 @@ namespace CYLEZO.BussinesService
 
                         documentSignatureView.IdUserRole = empl.IdUserRole;
 
-                        if (!s.Verify(cert))
+                        if (!SignatureCreation.CheckSignature(s.GetEncodedSignedAttributes(), signerInfo, cert))
                             throw new Exception(String.Format("Не пройшов перевірку підпис документа, який сформував користувач '{0}'.",
                                                               new Subject(cert.SubjectDN).SubjectCommonName));
                     }
@@ -1008,6 +1007,7 @@ namespace CYLEZO.BussinesService
             BaseDocument document;
             string messageType;
             CmsSignedDataParser cmsSignedDataParser;
+            CmsSignedData cmsSignedData;
 
             try
             {
@@ -1036,8 +1036,9 @@ namespace CYLEZO.BussinesService
                 cmsSignedDataParser.GetSignedContent().Drain();
 
                 //Проверка сертификатов подписчиков
-                var certStore = cmsSignedDataParser.GetCertificates();
-                var signers = cmsSignedDataParser.GetSignerInfos();
+                cmsSignedData = new CmsSignedData(decodedTransport.Content.GetEncoded());
+                var certStore = cmsSignedData.GetCertificates();
+                var signers = cmsSignedData.GetSignerInfos();
 
                 foreach (SignerInformation signer in signers.GetSigners())
                 {
@@ -1107,7 +1108,7 @@ namespace CYLEZO.BussinesService
                         idUserRole.Add(firstSigner.IdUserRole);
                 }
 
-                documentSignatures = ConversionSignatures(cmsSignedDataParser, true);
+                documentSignatures = ConversionSignatures(cmsSignedData, true);
 
                 if (loadSignatures)
                     if (documentSignatures.Any(sign => !idUserRole.Contains(sign.IdUserRole)))

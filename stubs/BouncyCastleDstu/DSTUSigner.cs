@@ -1,17 +1,20 @@
 // Stands in for the DSTU 4145 signer of the vendor's BouncyCastle fork, which its SignerUtilities
 // and its certificate verification handed out for DSTU 4145 with GOST 34.311 (polynomial basis).
-// A signature is the OCTET STRING 04 40 || r || s, r and s 32 bytes each, little-endian; it is
-// checked with BouncyCastle's Dstu4145Signer over the GOST 34.311 digest (DKE No. 1 S-box) of the
-// data. Other algorithms go to BouncyCastle. Built into CYLEZO.dll beside the code that uses it.
+// A signature is the OCTET STRING 04 40 || r || s, r and s 32 bytes each, little-endian. It is made
+// by the key carrier that the private key's parameters name (ModNki), over the GOST 34.311 digest
+// (DKE No. 1 S-box) of the data, and checked with BouncyCastle's Dstu4145Signer over that digest.
+// Other algorithms go to BouncyCastle. Built into CYLEZO.dll, beside the key carrier's code.
 using System;
 using System.Linq;
 using AppliedProtection;
+using EvdeLia;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.DSTU;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto.Signers;
 using Org.BouncyCastle.Math;
 
@@ -79,6 +82,7 @@ namespace Org.BouncyCastle.Security
     {
         private readonly IDigest digest = new GOST34311Digest(TimeStampFactory.sBoxDKE1);
         private readonly Dstu4145Signer signer = new Dstu4145Signer();
+        private object nkiConnectParams;
 
         public string AlgorithmName
         {
@@ -88,8 +92,9 @@ namespace Org.BouncyCastle.Security
         public void Init(bool forSigning, ICipherParameters parameters)
         {
             if (forSigning)
-                throw new InvalidOperationException("A DSTU 4145 signature is made by the key carrier");
-            signer.Init(false, parameters);
+                nkiConnectParams = ((DSTUPrivateKeyParameters)parameters).getParameters().NkiConnectParams;
+            else
+                signer.Init(false, parameters);
             Reset();
         }
 
@@ -108,9 +113,17 @@ namespace Org.BouncyCastle.Security
             return 66;
         }
 
+        /// <summary>The key carrier gives the OCTET STRING reversed (s r 40 04, big-endian); it is turned back.</summary>
         public byte[] GenerateSignature()
         {
-            throw new InvalidOperationException("A DSTU 4145 signature is made by the key carrier");
+            var hash = new byte[digest.GetDigestSize()];
+            digest.DoFinal(hash, 0);
+            byte[] signature = null;
+            var error = ModNki.DO.SignHash(nkiConnectParams, hash, ref signature);
+            if (!string.IsNullOrEmpty(error))
+                throw new CryptoException(error);
+            Array.Reverse(signature);
+            return signature;
         }
 
         /// <summary>False for a signature that is not an OCTET STRING of r and s.</summary>

@@ -7,7 +7,10 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using AppliedProtection;
+using CYLEZO.BussinesService;
+using CYLEZO.GeneralUseLibrary;
 using CYLEZO.Options;
+using EvdeLia;
 using IxdeVio;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cms;
@@ -20,6 +23,7 @@ using Org.BouncyCastle.Security.Certificates;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
+using Pkcs11Token;
 using Xunit;
 using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
@@ -174,6 +178,47 @@ namespace CYLEZO.Tests
             Assert.Equal(stampTime, stampedInfo.GetSignTime());
 
             Assert.Throws<ArgumentException>(() => SignerInfoFactory.SignerInfoFromByteArray(new DerUtf8String("no").GetEncoded()));
+        }
+
+        [Fact]
+        public void CardSignatureIsValidAndRefusedForAnotherKeyOrADamagedOctetString()
+        {
+            // A card of the key carrier's stand-in, opened as the server opens its technical card.
+            const string ca = "C=UA, O=CYLEZO, CN=Card CA";
+            var caKey = MakeCard.NewKey();
+            var key = MakeCard.NewKey();
+            var certificate = MakeCard.Certificate(ca, "C=UA, O=Owner, CN=Signer", key.Public, caKey.Private);
+            MakeCard.Card(Path.Combine(caDirectory, "signer"), key, certificate, "1234");
+            Environment.SetEnvironmentVariable("CYLEZO_PKCS11_CARDS", caDirectory);
+            var saved = HighUsageServerVariable.ProviderParams;
+            HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
+            try
+            {
+                var nki = NKIProvider.GetNKIConnectParam();
+                string device = null;
+                Assert.Equal("", ModNki.DO.GetDeviceNameFromCardUID(nki, HexEncoding.ToString(File.ReadAllBytes(Path.Combine(caDirectory, "signer", "id"))), ref device));
+                ModNki.DO.OpenSession(ref nki, device);
+                Assert.Equal("", ModNki.DO.CheckPin(ref nki, device, "1234", "test"));
+                var hash = new byte[32];
+                new Random().NextBytes(hash);
+
+                var signerInfo = SignerInfoFactory.SignerInfoFromByteArray(SignatureCreation.CreateSignature(hash, nki, certificate, null, null, null));
+                var signed = signerInfo.AuthenticatedAttributes.GetEncoded();
+                var cardCertificate = X509CertificateUtils.CreateCertificateByArray(certificate);
+                Assert.True(SignatureCreation.CheckSignature(signed, signerInfo, cardCertificate));
+                Assert.False(SignatureCreation.CheckSignature(signed, signerInfo,
+                    X509CertificateUtils.CreateCertificateByArray(MakeCard.Certificate(ca, "C=UA, O=Owner, CN=Other", MakeCard.NewKey().Public, caKey.Private))));
+
+                var octets = signerInfo.EncryptedDigest.GetOctets();
+                foreach (var damaged in new[] { octets.Take(40).ToArray(), new byte[] { 4, 0x20 }.Concat(octets.Skip(2).Take(32)).ToArray() })
+                    Assert.False(SignatureCreation.CheckSignature(signed, new Org.BouncyCastle.Asn1.Cms.SignerInfo(signerInfo.SignerID, signerInfo.DigestAlgorithm, signerInfo.AuthenticatedAttributes,
+                        signerInfo.DigestEncryptionAlgorithm, new DerOctetString(damaged), null), cardCertificate));
+                ModNki.DO.CloseSession(ref nki);
+            }
+            finally
+            {
+                HighUsageServerVariable.ProviderParams = saved;
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using CYLEZO.BussinesService;
 using CYLEZO.Client.Forms;
+using CYLEZO.Client.Forms.GridForms;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
@@ -23,9 +24,9 @@ namespace CYLEZO.Tests
     }
 
     /// <summary>
-    /// The installation once first-entry mode has set it up: the owner organisation and its
-    /// administrator, whose certificate is the one on the administrator's card. Each test starts the
-    /// client, which asks for a card.
+    /// The installation once first-entry mode has set it up: the owner organisation, its
+    /// administrator and a signer of the same role, each with the certificate on their card. Each
+    /// test starts the client, which asks for a card.
     /// </summary>
     public sealed class CardLoginFixture : ClientFixture
     {
@@ -40,6 +41,7 @@ namespace CYLEZO.Tests
             UserClient.InsertOrUpdateUserRole(new UserRoleView { Name = "Адміністратори", Group = UserGroup.Administrator }, new List<RoleDocumentTypeView>());
             Assert.True(ServerProcess.Wait(() => UserClient.GetUserRoleList().Any(), 30));
             var certificate = File.ReadAllBytes(Path.Combine(Cards, "administrator", "certificate.der"));
+            var signer = NewCard("signer", "C=UA, O=Owner, CN=Signer");
             UserClient.InsertOrUpdateOrganization(new OrganizationView
                 {
                     Name = "Owner", UID = "12345678", IsOwner = true, TransportChannel = "smtp", Email = "owner@127.0.0.1", DateAndTimeCreation = DateTime.Now,
@@ -49,7 +51,10 @@ namespace CYLEZO.Tests
                 {
                     new EmployeeView { Name = "Іван Адміністратор", IdUserRole = UserClient.GetUserRoleList().Single().Id,
                                        IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
-                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("userCertificate.crt", certificate) }
+                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("userCertificate.crt", certificate) },
+                    new EmployeeView { Name = "Петро Підписувач", IdUserRole = UserClient.GetUserRoleList().Single().Id,
+                                       IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(signer).ToString(),
+                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("signer.crt", signer) }
                 });
         }
     }
@@ -101,11 +106,12 @@ namespace CYLEZO.Tests
             f.Start(false);
             var choice = Cards();
             var administrator = Path.Combine(f.Cards, "administrator");
-            Assert.Equal(new[] { Device(administrator), Device(stranger) }.OrderBy(d => d), Devices(choice).OrderBy(d => d));
+            var signer = Path.Combine(f.Cards, "signer");
+            Assert.Equal(new[] { Device(administrator), Device(signer), Device(stranger) }.OrderBy(d => d), Devices(choice).OrderBy(d => d));
 
             // A card taken out while the dialog is open leaves its list.
             Directory.Delete(stranger, true);
-            f.Until(() => Devices(choice).SequenceEqual(new[] { Device(administrator) }), "the list without the card taken out");
+            f.Until(() => Devices(choice).OrderBy(d => d).SequenceEqual(new[] { Device(administrator), Device(signer) }.OrderBy(d => d)), "the list without the card taken out");
 
             Assert.Contains("Виникла помилка під час перевірки ПІН-кода", f.Answer(Choose(choice, administrator, "4321"), DialogResult.OK));
             Assert.True(f.Do(() => choice.Visible));
@@ -117,6 +123,43 @@ namespace CYLEZO.Tests
             Assert.EndsWith("Іван Адміністратор", f.Do(() => ClientFixture.Field<BarStaticItem>(f.Main, "bbiCurrentUser").Caption));
             Assert.StartsWith("Роль: Адміністратори", f.Do(() => ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption));
             f.Until(() => ClientFixture.Sql("select text from log_magazine").Contains("Користувач 'Іван Адміністратор' зайшов в систему"), "the login in the journal");
+            f.Stop();
+        }
+
+        [Fact]
+        public void TheEmployeeSignsADocumentCardWithTheCardAndTheSignatureFailsOnceTheFileChanges()
+        {
+            f.Start(false);
+            f.Do(Choose(Cards(), Path.Combine(f.Cards, "signer"), "1234"));
+            f.Until(() => f.Main.Visible && ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption.Contains("група"), "the main window");
+
+            // A card with a file, of a type the administrators' role signs (as the card form saves it).
+            var role = UserClient.GetUserRoleList().Single().Id;
+            var type = new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = "1.2.3.4.9" };
+            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = role, RoleNumber = 1 } });
+            Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
+            var owner = UserClient.GetOwnerOrganization();
+            var card = new DocumentCardView
+            {
+                NumberDocument = "A-1", DateCreated = DateTime.Now, IdOwnerDocument = owner.Id, IdTargetDocument = owner.Id, Creator = true,
+                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(role).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
+            };
+            var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
+            FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
+
+            // "Мої документи" → "Підписати": the card's key signs it, and its signature checks with the signer's name.
+            var grid = f.Child<CurrentUserDocumentCardGridForm>("Мої документи");
+            f.Until(() => f.Rows<DocumentCardView>(grid).Any(c => c.Id == id), "the card in the grid");
+            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == id);
+            f.Do(ClientFixture.Command(grid, "TO_SIGN"));
+            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == 1, 60), "No signature");
+            Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
+            var signature = DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Single();
+            Assert.Equal("Signer", new CmsFileFormat.Subject(AppliedProtection.X509CertificateUtils.CreateCertificateByArray(signature.CertificateOwnersSignature).SubjectDN).SubjectCommonName);
+            Assert.Equal(5, DocumentCardClient.CheckSignatureListByDocumentId(id, true)[signature.Id]);
+
+            ClientFixture.Sql("update document_file set file_body = @p0 where id_document_card = @p1", new byte[] { 1, 2, 4 }, id);
+            Assert.Equal(4, DocumentCardClient.CheckSignatureListByDocumentId(id, true)[signature.Id]);
             f.Stop();
         }
 

@@ -69,10 +69,11 @@ namespace CYLEZO.Tests
 
         /// <summary>The server (022) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>
         /// <param name="lockFile">null, or the name other programs look for the server by (/tmp/CYLEZOServeronline.lock).</param>
-        public static ServerProcess StartServer(int portBase, string database, string lockFile = null)
+        /// <param name="editConfig">null, or more changes to its .exe.config.</param>
+        public static ServerProcess StartServer(int portBase, string database, string lockFile = null, Func<string, string> editConfig = null)
         {
-            Func<string, string> edit = config => Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", m => "127.0.0.1:" + (portBase + int.Parse(m.Groups[1].Value)))
-                .Replace("Database=cylezo;", "Database=" + database + ";");
+            Func<string, string> edit = config => (editConfig ?? (c => c))(Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", m => "127.0.0.1:" + (portBase + int.Parse(m.Groups[1].Value)))
+                .Replace("Database=cylezo;", "Database=" + database + ";"));
             var hosts = Regex.Match(edit(File.ReadAllText(Path.Combine(BuildOutput("ServiceCYLEZO"), "ServiceCYLEZO.exe.config"))),
                 "<serviceBaseAddresses>.*</serviceBaseAddresses>", RegexOptions.Singleline).Value;
             var ports = Regex.Matches(hosts, @"127\.0\.0\.1:(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();

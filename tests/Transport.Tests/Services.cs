@@ -17,6 +17,7 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using Pkcs11Token;
 using UserIUtils.Types;
 using Xunit;
 
@@ -31,7 +32,8 @@ namespace Transport.Tests
     /// ServiceCYLEZO.exe on ports 8301–8309 and the database cylezo_transport, under the lock file the
     /// transport services look for it by; this process calls it as the transport services do, and
     /// reaches the services at the addresses of the server's transportChannels (8311 mail, 8312 FTP).
-    /// The owner and sender organizations are registered for the FTP scan.
+    /// The owner and sender organizations are registered for the FTP scan; the server signs its tickets
+    /// with a card of the key carrier's stand-in.
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
@@ -39,10 +41,23 @@ namespace Transport.Tests
         public readonly ServerProcess Server;
         public readonly string BigFiles, Bad;
         public readonly OrganizationView Owner, Sender;
+        public readonly string Cards = Path.Combine(Path.GetTempPath(), "cylezo-transport-cards");
+        private const string CardCa = "C=UA, O=CYLEZO, CN=Card CA";
 
         public ServerFixture()
         {
-            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"));
+            // The technical card that signs the server's tickets (autoSignCard), of the card CA the server trusts.
+            var caKey = MakeCard.NewKey();
+            var key = MakeCard.NewKey();
+            if (Directory.Exists(Cards))
+                Directory.Delete(Cards, true);
+            MakeCard.Card(Path.Combine(Cards, "technical"), key, MakeCard.Certificate(CardCa, "C=UA, O=Owner, CN=Technical", key.Public, caKey.Private), "1234");
+            Environment.SetEnvironmentVariable("CYLEZO_PKCS11_CARDS", Cards);
+            var cardUid = EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(Cards, "technical", "id")));
+            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"),
+                config => config.Replace("\"cardUID\" value=\"\"", "\"cardUID\" value=\"" + cardUid + "\"").Replace("\"cardPIN\" value=\"\"", "\"cardPIN\" value=\"1234\""));
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Server.Folder, "Data")).FullName, "card-ca.cer"),
+                MakeCard.Certificate(CardCa, CardCa, caKey.Public, caKey.Private));
             BigFiles = Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName;
             Bad = Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName;
             HighUsageServerVariable.AdressServices = FileUploadClient.GetComponents("net.tcp://127.0.0.1:8302/FileUploadBusinessService");
