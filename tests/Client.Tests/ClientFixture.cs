@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -37,13 +38,33 @@ namespace CYLEZO.Tests
     /// A new installation: the database cylezo_client emptied, the server on ports 8201–8209 with a
     /// CA certificate in its Data folder and the DSTU CA of the key carrier's cards, certificate files
     /// issued by that CA, a card (stubs/Pkcs11Token) with the administrator's certificate, and the
-    /// client's main form running its message loop on its own STA thread, opened in first-entry mode.
+    /// client's main form running its message loop on the UI thread, opened in first-entry mode.
     /// The tests act on it from their own thread, as a user would, one step at a time on the UI thread.
     /// </summary>
     public class ClientFixture : IDisposable
     {
         private readonly List<Exception> errors = new List<Exception>();
-        private Thread thread;
+        private ManualResetEventSlim running;
+
+        /// <summary>
+        /// The one STA thread the clients run on, one after the other, as each runs on its process's
+        /// main thread: Mono's WinForms posts the completion of background work (the grids' loads) to
+        /// the first thread that had a message loop.
+        /// </summary>
+        private static readonly BlockingCollection<Action> Ui = StartUi();
+
+        private static BlockingCollection<Action> StartUi()
+        {
+            var work = new BlockingCollection<Action>();
+            var thread = new Thread(() =>
+            {
+                foreach (var action in work.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return work;
+        }
         public readonly ServerProcess Server;
         public readonly string Certificates = Path.Combine(Path.GetTempPath(), "cylezo-client-certificates");
         public readonly string Cards = Path.Combine(Path.GetTempPath(), "cylezo-client-cards");
@@ -93,24 +114,31 @@ namespace CYLEZO.Tests
         }
 
         /// <summary>
-        /// Starts the client: its main form on its own STA thread, running its message loop. Waits until
+        /// Starts the client: its main form on the UI thread, running its message loop. Waits until
         /// the form shows, or (untilShown false) until its load waits in the card dialog.
         /// </summary>
         public void Start(bool untilShown)
         {
             Main = null;
+            running = new ManualResetEventSlim();
+            var ended = running;
             using (var shown = new ManualResetEventSlim())
             {
-                thread = new Thread(() =>
+                Ui.Add(() =>
                 {
-                    Application.ThreadException += (s, e) => { lock (errors) errors.Add(e.Exception); };
-                    var main = new MainForm();
-                    main.Shown += (s, e) => shown.Set();
-                    Main = main;
-                    Application.Run(main);
-                }) { IsBackground = true };
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
+                    try
+                    {
+                        Application.ThreadException += (s, e) => { lock (errors) errors.Add(e.Exception); };
+                        var main = new MainForm();
+                        main.Shown += (s, e) => shown.Set();
+                        Main = main;
+                        Application.Run(main);
+                    }
+                    finally
+                    {
+                        ended.Set();
+                    }
+                });
                 if (!(untilShown ? shown.Wait(120000) : ServerProcess.Wait(() => Application.OpenForms.OfType<ChoiceOfActiveCards>().Any(c => c.Visible), 120)))
                     throw new Exception("The main form did not show: " + string.Join("\n", Application.OpenForms.Cast<Form>().Select(w => w.Text + ": " + Texts(w))));
             }
@@ -119,7 +147,7 @@ namespace CYLEZO.Tests
         /// <summary>True once the client has ended (its main form closed), 60 s at most.</summary>
         public bool Ended()
         {
-            return thread.Join(60000);
+            return running.Wait(60000);
         }
 
         /// <summary>Closes the client; its session on the server ends.</summary>
@@ -136,7 +164,7 @@ namespace CYLEZO.Tests
         /// </summary>
         public void Dispose()
         {
-            if (thread != null && thread.IsAlive)
+            if (running != null && !running.IsSet)
                 Stop();
             Server.Stop();
             var card = Path.Combine(Cards, "put in and taken out");
