@@ -41,6 +41,8 @@ namespace CYLEZO.BussinesService
                     var filePath = Path.Combine(serverSettings.DirectoryBigDocuments, message.DocumentNumber + Path.GetExtension(message.FileName));
                     EnsureInsideDirectory(serverSettings.DirectoryBigDocuments, filePath);
                     cardfile.FilePath = filePath;
+                    // A body kept in the database from an earlier, smaller file would be served instead.
+                    cardfile.FileBody = null;
                     using (var stream = new FileStream(cardfile.FilePath, FileMode.Create))
                     {
                         message.DataStream.CopyTo(stream);

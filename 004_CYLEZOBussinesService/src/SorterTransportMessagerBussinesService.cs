@@ -1446,7 +1446,7 @@ namespace CYLEZO.BussinesService
                 if (String.IsNullOrEmpty(Path.GetExtension(expressions)))
                     expressions += Path.GetExtension(documentFile.NameFile);
 
-                using (var file = new FileStream(expressions, FileMode.OpenOrCreate))
+                using (var file = new FileStream(expressions, FileMode.Create))
                 {
                     Stream stream = ClientService.FileUploadClient.GetDocumentFileContent(documentCard.Id);
                     stream.CopyTo(file);

@@ -170,6 +170,23 @@ namespace CYLEZO.Tests
             using (var content = FileUploadClient.GetDocumentFileContent(id))
                 Assert.Equal(body, ((MemoryStream)content).ToArray());
 
+            // Replaced by a file above MaxFileSizeForDbSaving (1 MB), kept in BigFiles: the new one is served.
+            Directory.CreateDirectory(Path.Combine(fixture.Server.Folder, "BigFiles"));
+            var big = new byte[1200000];
+            new Random(2).NextBytes(big);
+            FileUploadClient.InsertOrUpdateFile(new FileMessage
+            {
+                FileName = "invoice.pdf", DocumentNumber = card.NumberDocument, Length = big.Length, IdDocumentCard = id,
+                DataStream = new MemoryStream(big)
+            });
+            Assert.Equal(DocumentFile.GetHash(new MemoryStream(big)), DocumentCardClient.GetDocumentFile(id).Hash);
+            using (var content = FileUploadClient.GetDocumentFileContent(id))
+            using (var read = new MemoryStream())
+            {
+                content.CopyTo(read);
+                Assert.Equal(big, read.ToArray());
+            }
+
             DocumentCardClient.DeleteDocumentCard(id);
             Assert.True(ServerFixture.Eventually(() => DocumentCardDataAccess.GetDocumentCardView(id) == null));
             Assert.False(DocumentCardDataAccess.ExistDocumentsFile(id));
