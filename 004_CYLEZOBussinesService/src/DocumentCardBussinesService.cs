@@ -302,7 +302,12 @@ namespace CYLEZO.BussinesService
             try
             {
                 var docSignatureViewList = DocumentCardDataAccess.GetDocumentAllSignersByDocument(idDocumentCard, true);
+                // The signed attributes hold the hash of the file (or report) as it was signed: a file
+                // changed since then is not the signed one. Each is hashed once, when a signature needs it.
+                Func<byte[], string> hash = content => content == null ? null : DocumentFile.GetHash(new MemoryStream(content));
                 var documentFile = DocumentCardDataAccess.GetDocumentFileView(idDocumentCard);
+                var fileHash = new Lazy<string>(() => hash(documentFile == null ? null : documentFile.FileBody ?? File.ReadAllBytes(documentFile.FilePath)));
+                var reportHash = new Lazy<string>(() => hash(DocumentCardDataAccess.GetDocumentCardView(idDocumentCard).Report));
 
                 int checkSignatureResult;
 
@@ -311,14 +316,9 @@ namespace CYLEZO.BussinesService
                     checkSignatureResult = ((IDocumentCard)this).CheckSignatureByDocumentContent(docSignView.Signature,
                                            docSignView.CertificateOwnersSignature);
 
-                    // The signed attributes hold the hash of the file (or report) as it was signed: a
-                    // file changed since then is not the signed one.
-                    var content = docSignView.IsForReport
-                                      ? DocumentCardDataAccess.GetDocumentCardView(idDocumentCard).Report
-                                      : documentFile == null ? null : documentFile.FileBody ?? File.ReadAllBytes(documentFile.FilePath);
                     var signedHash = (Asn1OctetString)SignerInfoFactory.SignerInfoFromByteArray(docSignView.Signature)
                                          .GetAuthAttributeValue(CmsAttributes.MessageDigest);
-                    if (content == null || EvdeLia.HexEncoding.ToString(signedHash.GetOctets()) != DocumentFile.GetHash(new MemoryStream(content)))
+                    if (EvdeLia.HexEncoding.ToString(signedHash.GetOctets()) != (docSignView.IsForReport ? reportHash : fileHash).Value)
                         checkSignatureResult &= ~1;
 
                     result.Add(docSignView.Id, checkSignatureResult);

@@ -97,15 +97,15 @@ namespace CYLEZO.BussinesService
                 message = "Документ № '{0}' має невірний підпис";
 
             var documentSignature = new List<DocumentSignatureView>();
-            CmsSignedDataParser cmsSignedDataParser = null;
+            CmsSignedData cmsSignedData = null;
 
             if (!String.IsNullOrEmpty(message))
             {
-                cmsSignedDataParser = new CmsSignedDataParser(decodedTransport.Content.GetEncoded());
+                cmsSignedData = new CmsSignedData(decodedTransport.Content.GetEncoded());
 
                 try
                 {
-                    documentSignature = ConversionSignatures(new CmsSignedData(decodedTransport.Content.GetEncoded()), false);
+                    documentSignature = ConversionSignatures(cmsSignedData, false);
                     foreach (var sign in documentSignature)
                     {
                         var result = ClientService.DocumentCardClient.CheckSignatureByDocumentContent(
@@ -260,7 +260,7 @@ namespace CYLEZO.BussinesService
                 {
                     #region Сохранение трансопртного документа
 
-                    var messageType = cmsSignedDataParser.GetSignedContent().ContentType;
+                    var messageType = cmsSignedData.SignedContentType.Id;
                     OwnerDocumentType docType = null;
                     DocumentCardView documentCard;
 
@@ -832,8 +832,8 @@ namespace CYLEZO.BussinesService
             }
         }
 
-        // The signers are read from CmsSignedData: BouncyCastle's parser digests the content with the
-        // algorithms it knows, and finds no digest for GOST 34.311.
+        // The signers come from CmsSignedData, not CmsSignedDataParser: the parser digests the content
+        // with the algorithms BouncyCastle knows, and finds no digest for GOST 34.311.
         private static List<DocumentSignatureView> ConversionSignatures(CmsSignedData cmsSignedData, bool isFromGateway)
         {
             try
@@ -1006,7 +1006,6 @@ namespace CYLEZO.BussinesService
             DocumentCardView documentCardView;
             BaseDocument document;
             string messageType;
-            CmsSignedDataParser cmsSignedDataParser;
             CmsSignedData cmsSignedData;
 
             try
@@ -1030,13 +1029,11 @@ namespace CYLEZO.BussinesService
                 if (document == null)
                     return CreateTicketMessage(numberDocument, "Помилка читання інформації з повідомлення", TicketStatus.GeneralError);
 
-                cmsSignedDataParser = new CmsSignedDataParser(decodedTransport.Content.GetEncoded());
+                cmsSignedData = new CmsSignedData(decodedTransport.Content.GetEncoded());
 
-                messageType = cmsSignedDataParser.GetSignedContent().ContentType;
-                cmsSignedDataParser.GetSignedContent().Drain();
+                messageType = cmsSignedData.SignedContentType.Id;
 
                 //Проверка сертификатов подписчиков
-                cmsSignedData = new CmsSignedData(decodedTransport.Content.GetEncoded());
                 var certStore = cmsSignedData.GetCertificates();
                 var signers = cmsSignedData.GetSignerInfos();
 
