@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using CYLEZO.BussinesService;
 using CYLEZO.Client.Forms;
+using CYLEZO.Client.Forms.EditForms;
 using CYLEZO.Client.Forms.GridForms;
 using CYLEZO.ClientService;
 using CYLEZO.DataAccess.Views;
@@ -40,22 +41,35 @@ namespace CYLEZO.Tests
             Assert.True(VerificationClient.UserAuthentication(null, null, null, true));
             UserClient.InsertOrUpdateUserRole(new UserRoleView { Name = "Адміністратори", Group = UserGroup.Administrator }, new List<RoleDocumentTypeView>());
             Assert.True(ServerProcess.Wait(() => UserClient.GetUserRoleList().Any(), 30));
+            UserClient.InsertOrUpdateUserRole(new UserRoleView { Name = "Бухгалтери", Group = UserGroup.Signer }, new List<RoleDocumentTypeView>());
+            Assert.True(ServerProcess.Wait(() => UserClient.GetUserRoleList().Count() == 2, 30));
             var certificate = File.ReadAllBytes(Path.Combine(Cards, "administrator", "certificate.der"));
             var signer = NewCard("signer", "C=UA, O=Owner, CN=Signer");
+            var accountant = NewCard("accountant", "C=UA, O=Owner, CN=Accountant");
+            var stamp = NewCard("stamp", "C=UA, O=Owner");
             UserClient.InsertOrUpdateOrganization(new OrganizationView
                 {
                     Name = "Owner", UID = "12345678", IsOwner = true, TransportChannel = "smtp", Email = "owner@127.0.0.1", DateAndTimeCreation = DateTime.Now,
-                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("owner.cer", File.ReadAllBytes(Path.Combine(Certificates, "owner.cer")))
+                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("owner.cer", stamp),
+                    IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(stamp).ToString()
                 },
                 new List<EmployeeView>
                 {
-                    new EmployeeView { Name = "Іван Адміністратор", IdUserRole = UserClient.GetUserRoleList().Single().Id,
+                    new EmployeeView { Name = "Іван Адміністратор", IdUserRole = Role("Адміністратори"),
                                        IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
                                        Certificate = FileUtil.FileNamePlusFileBodyToBinary("userCertificate.crt", certificate) },
-                    new EmployeeView { Name = "Петро Підписувач", IdUserRole = UserClient.GetUserRoleList().Single().Id,
+                    new EmployeeView { Name = "Петро Підписувач", IdUserRole = Role("Адміністратори"),
                                        IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(signer).ToString(),
-                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("signer.crt", signer) }
+                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("signer.crt", signer) },
+                    new EmployeeView { Name = "Олена Бухгалтер", IdUserRole = Role("Бухгалтери"),
+                                       IdKeyUsege = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(accountant).ToString(),
+                                       Certificate = FileUtil.FileNamePlusFileBodyToBinary("accountant.crt", accountant) }
                 });
+        }
+
+        public static int Role(string name)
+        {
+            return UserClient.GetUserRoleList().Single(r => r.Name == name).Id;
         }
     }
 
@@ -106,12 +120,12 @@ namespace CYLEZO.Tests
             f.Start(false);
             var choice = Cards();
             var administrator = Path.Combine(f.Cards, "administrator");
-            var signer = Path.Combine(f.Cards, "signer");
-            Assert.Equal(new[] { Device(administrator), Device(signer), Device(stranger) }.OrderBy(d => d), Devices(choice).OrderBy(d => d));
+            var cards = new[] { "administrator", "signer", "accountant", "stamp" }.Select(c => Device(Path.Combine(f.Cards, c))).ToList();
+            Assert.Equal(cards.Concat(new[] { Device(stranger) }).OrderBy(d => d), Devices(choice).OrderBy(d => d));
 
             // A card taken out while the dialog is open leaves its list.
             Directory.Delete(stranger, true);
-            f.Until(() => Devices(choice).OrderBy(d => d).SequenceEqual(new[] { Device(administrator), Device(signer) }.OrderBy(d => d)), "the list without the card taken out");
+            f.Until(() => Devices(choice).OrderBy(d => d).SequenceEqual(cards.OrderBy(d => d)), "the list without the card taken out");
 
             Assert.Contains("Виникла помилка під час перевірки ПІН-кода", f.Answer(Choose(choice, administrator, "4321"), DialogResult.OK));
             Assert.True(f.Do(() => choice.Visible));
@@ -126,40 +140,73 @@ namespace CYLEZO.Tests
             f.Stop();
         }
 
-        [Fact]
-        public void TheEmployeeSignsADocumentCardWithTheCardAndTheSignatureFailsOnceTheFileChanges()
+        private void LogIn(string card)
         {
             f.Start(false);
-            f.Do(Choose(Cards(), Path.Combine(f.Cards, "signer"), "1234"));
+            f.Do(Choose(Cards(), Path.Combine(f.Cards, card), "1234"));
             f.Until(() => f.Main.Visible && ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption.Contains("група"), "the main window");
+        }
 
-            // A card with a file, of a type the administrators' role signs (as the card form saves it).
-            var role = UserClient.GetUserRoleList().Single().Id;
+        /// <summary>"Мої документи" → "Підписати" on the card, whose signatures then number count.</summary>
+        private void SignInMyDocuments(int id, int count)
+        {
+            var grid = f.Child<CurrentUserDocumentCardGridForm>("Мої документи");
+            f.Until(() => f.Rows<DocumentCardView>(grid).Any(c => c.Id == id), "the card in the grid");
+            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == id);
+            f.Do(ClientFixture.Command(grid, "TO_SIGN"));
+            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == count, 60), "No signature");
+        }
+
+        [Fact]
+        public void ACardIsSignedByTheTypesRolesInOrderThenStampedAndItsSignaturesFailOnceTheFileChanges()
+        {
+            LogIn("signer");
+            // A card with a file, of a type signed by the administrators, then by the accountants, who put the stamp (as the forms save them).
             var type = new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = "1.2.3.4.9" };
-            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = role, RoleNumber = 1 } });
+            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView>
+            {
+                new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 },
+                new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Бухгалтери"), RoleNumber = 2, IsHavedStamp = true }
+            });
             Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
             var owner = UserClient.GetOwnerOrganization();
             var card = new DocumentCardView
             {
                 NumberDocument = "A-1", DateCreated = DateTime.Now, IdOwnerDocument = owner.Id, IdTargetDocument = owner.Id, Creator = true,
-                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(role).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
+                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(CardLoginFixture.Role("Адміністратори")).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
             };
             var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
             FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
 
-            // "Мої документи" → "Підписати": the card's key signs it, and its signature checks with the signer's name.
-            var grid = f.Child<CurrentUserDocumentCardGridForm>("Мої документи");
-            f.Until(() => f.Rows<DocumentCardView>(grid).Any(c => c.Id == id), "the card in the grid");
-            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == id);
-            f.Do(ClientFixture.Command(grid, "TO_SIGN"));
-            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == 1, 60), "No signature");
-            Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
-            var signature = DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Single();
-            Assert.Equal("Signer", new CmsFileFormat.Subject(AppliedProtection.X509CertificateUtils.CreateCertificateByArray(signature.CertificateOwnersSignature).SubjectDN).SubjectCommonName);
-            Assert.Equal(5, DocumentCardClient.CheckSignatureListByDocumentId(id, true)[signature.Id]);
+            SignInMyDocuments(id, 1);
+            Assert.Equal(DocumentStatuseEnum.LackSignature, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
+            f.Stop();
+            LogIn("accountant");
+            SignInMyDocuments(id, 2);
+            Assert.Equal(DocumentStatuseEnum.Signing, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
 
+            // "Всі документи" → "Додати підписи": the stamp, from the organisation's card.
+            var all = f.Child<DocumentCardGridForm>("Всі документи");
+            f.Select<DocumentCardView>(ClientFixture.Grid(all), c => c.Id == id);
+            var adding = f.Open<IntegratedSigningDocumentsEdit>(ClientFixture.Command(all, "INTEGRATED_SIGNING_DOCUMENTS"));
+            var choice = f.Open<ChoiceOfActiveCards>(() => ClientFixture.Field<SimpleButton>(adding, "sbSigned").PerformClick());
+            f.Until(() => ClientFixture.Grid(choice).DataSource != null, "the card dialog's list");
+            f.Do(Choose(choice, Path.Combine(f.Cards, "stamp"), "1234"));
+            f.Until(() => !adding.Visible, "the signing form closed once no signer is left");
+            Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
+            var signatures = DocumentCardClient.GetDocumentAllSignersByDocument(id, true);
+            Assert.Equal(new[] { "Signer", "Accountant", "" }, signatures.OrderBy(s => s.Id).Select(s =>
+                new CmsFileFormat.Subject(AppliedProtection.X509CertificateUtils.CreateCertificateByArray(s.CertificateOwnersSignature).SubjectDN).SubjectCommonName));
+            Assert.True(signatures.OrderBy(s => s.Id).Last().IsStamp);
+
+            // "Перевірка підписів" of the signed card: valid, and not once the file changes.
+            f.Do(ClientFixture.Command(all, "REFRESH"));
+            f.Until(() => f.Rows<DocumentCardView>(all).Any(c => c.Id == id && c.StatusDocument == DocumentStatuseEnum.Signed), "the signed card");
+            f.Select<DocumentCardView>(ClientFixture.Grid(all), c => c.Id == id);
+            Assert.Contains("пройшла успішно", f.Answer(ClientFixture.Command(all, "CHECK_SIGNATURES"), DialogResult.OK));
+            Assert.All(DocumentCardClient.CheckSignatureListByDocumentId(id, true).Values, r => Assert.Equal(5, r));
             ClientFixture.Sql("update document_file set file_body = @p0 where id_document_card = @p1", new byte[] { 1, 2, 4 }, id);
-            Assert.Equal(4, DocumentCardClient.CheckSignatureListByDocumentId(id, true)[signature.Id]);
+            Assert.Contains("не пройшов перевірку", f.Answer(ClientFixture.Command(all, "CHECK_SIGNATURES"), DialogResult.OK));
             f.Stop();
         }
 

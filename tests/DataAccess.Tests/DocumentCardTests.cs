@@ -44,11 +44,11 @@ namespace DataAccess.Tests
             return new DocumentStatuseView { DocumentStatus = status, DateCreated = DateTime.Now, DescriptionOfStatus = status.ToString() };
         }
 
-        private static DocumentSignature Signature(EmployeeView employee, bool isForReport = false)
+        private static DocumentSignature Signature(EmployeeView employee, bool isForReport = false, bool isStamp = false)
         {
             return new DocumentSignature(new DocumentSignatureView
             {
-                KeyIdentifier = employee.IdKeyUsege, IdUserRole = employee.IdUserRole, IsOwner = true, IsForReport = isForReport,
+                KeyIdentifier = employee.IdKeyUsege, IdUserRole = employee.IdUserRole, IsOwner = true, IsForReport = isForReport, IsStamp = isStamp,
                 Signature = new byte[] { 48, 1 }, CertificateOwnersSignature = employee.Certificate, DateCreated = DateTime.UtcNow
             });
         }
@@ -107,12 +107,12 @@ namespace DataAccess.Tests
             Assert.Equal(1000, uploaded.FileBody.Length);
             Assert.Equal(DocumentFile.GetHash(new MemoryStream(body, 0, 1000)), uploaded.Hash);
 
-            Save(view, DocumentStatuseEnum.LackSignature, TransportStatus.Sent, Signature(signer), Signature(signer, isForReport: true));
-            Save(view, DocumentStatuseEnum.LackSignature);
+            Save(view, DocumentStatuseEnum.Signing, TransportStatus.Sent, Signature(signer), Signature(signer, isForReport: true));
+            Save(view, DocumentStatuseEnum.Signing);
 
-            Assert.Equal(new[] { DocumentStatuseEnum.LackSignature, DocumentStatuseEnum.Created },
+            Assert.Equal(new[] { DocumentStatuseEnum.Signing, DocumentStatuseEnum.Created },
                 DocumentCardDataAccess.GetDocumentStatuses(card.Id).Select(s => s.DocumentStatus).ToArray());
-            Assert.Equal(DocumentStatuseEnum.LackSignature, DocumentCardDataAccess.GetDocumentStatus(card.Id).DocumentStatus);
+            Assert.Equal(DocumentStatuseEnum.Signing, DocumentCardDataAccess.GetDocumentStatus(card.Id).DocumentStatus);
             var transport = DocumentCardDataAccess.GetDocumentTransportStatus(card.Id);
             Assert.Equal(TransportStatus.Sent, transport.TransportStatus);
             Assert.Equal("on the way", transport.Comment);
@@ -172,6 +172,31 @@ namespace DataAccess.Tests
             Assert.Equal(new[] { card.Id }, Db.Ids(DocumentCardDataAccess.GetDeliveredDocumentCardViewList(signer, 0)));
             Assert.Equal(new[] { card.Id }, Db.Ids(DocumentCardDataAccess.GetDeliveredDocumentCardViewList(signer, card.Id)));
             Assert.Empty(DocumentCardDataAccess.GetDeliveredDocumentCardViewList(signer, other));
+        }
+
+        [Fact]
+        public void ACardWaitsForTheRolesInTheTypesOrderAndThenForTheStampOfItsStampRole()
+        {
+            var accountantRole = Db.NewRole("Accountant");
+            ModeModification mode;
+            OrganizationDataAccess.InsertOrUpdateOrganization(owner, new List<EmployeeView> { signer, Db.NewEmployeeView("Accountant", accountantRole) }, out mode);
+            var accountant = EmployeeDataAccess.GetEmployeeViewList(owner.Id).Single(e => e.IdUserRole == accountantRole);
+            var card = NewCard();
+            card.IdTypeDocument = Db.NewDocumentType("Ordered", Db.Signer(signerRole, 1), Db.Signer(accountantRole, 2, stamp: true));
+            card.Id = Save(card, DocumentStatuseEnum.NotSigned);
+
+            Assert.Equal(new[] { card.Id }, Db.Ids(DocumentCardDataAccess.GetCurrentUserDocumentCardViewList(signer, card.Id)));
+            Assert.Empty(DocumentCardDataAccess.GetCurrentUserDocumentCardViewList(accountant, card.Id));
+
+            Save(card, DocumentStatuseEnum.LackSignature, null, Signature(signer));
+            Assert.Equal(new[] { card.Id }, Db.Ids(DocumentCardDataAccess.GetCurrentUserDocumentCardViewList(accountant, card.Id)));
+            Assert.Equal(new[] { accountantRole }, OwnerDocumentTypeDataAccess.GetUserRoleNextSubscriber(card.Id).Select(s => s.IdUserRole));
+
+            // The stamp role's own signature leaves it waiting for the stamp.
+            Save(card, DocumentStatuseEnum.Signing, null, Signature(accountant));
+            Assert.Equal(new[] { accountantRole }, OwnerDocumentTypeDataAccess.GetUserRoleNextSubscriber(card.Id).Select(s => s.IdUserRole));
+            Save(card, DocumentStatuseEnum.Signed, null, Signature(accountant, isStamp: true));
+            Assert.Empty(OwnerDocumentTypeDataAccess.GetUserRoleNextSubscriber(card.Id));
         }
 
         [Fact]

@@ -49,10 +49,10 @@ namespace CYLEZO.GeneralUseLibrary
         Signed = 6,
 
         /// <summary>
-        /// Документ надіслано іншою організацією (у отримувача) або підписано ним для повернення
+        /// Документ надіслано організації-отримувачу
         /// </summary>
         [EnumDescription("Надіслано")]
-        Sent = 7,
+        SentToReceiver = 7,
 
         /// <summary>
         /// Організація-отримувач повернула підписаний документ або звіт
@@ -66,21 +66,6 @@ namespace CYLEZO.GeneralUseLibrary
         [EnumDescription("Очікує печатки")]
         Signing = 9,
 
-        [EnumDescription("Перевірено")]
-        OK = 10,
-
-        [EnumDescription("Автоматично перевірено")]
-        AutoOK = 11,
-
-        [EnumDescription("Помилка автоматичної перевірки")]
-        AutoVerificationError = 12,
-
-        [EnumDescription("Карантин")]
-        Quarantine = 13,
-
-        [EnumDescription("Автоматично відправлено")]
-        AutoSendOK = 14,
-
         [EnumDescription("Не перевірено")]
         NotVerification = 15,
 
@@ -90,7 +75,13 @@ namespace CYLEZO.GeneralUseLibrary
         [EnumDescription("Термін минув")]
         Expired = 17,
 
-        // Other names used for the same statuses; the values are stored in the database.
+        // Other names for the same statuses, one value for a name that one part sets and another
+        // reads. The card waits for a personal signature: new (NotSigned), partly signed
+        // (LackSignature), or received from the other organisation (Sent); the client's signing
+        // menu offers Generated and IsStampNeeded gives false for Projected. It waits for the stamp
+        // (Signing): the menu offers Received and IsStampNeeded gives true for Registered. In
+        // "Всі документи" signatures are added for OK and AutoOK and checked for AutoOK,
+        // Quarantine and AutoSendOK.
         [EnumDescription("Невизначений")]
         None = Unknow,
         [EnumDescription("Завантажено")]
@@ -103,20 +94,30 @@ namespace CYLEZO.GeneralUseLibrary
         Generated = Loaded,
         [EnumDescription("Завантажено")]
         Projected = Loaded,
-        [EnumDescription("На підпису")]
-        LackSignature = TheSignature,
+        [EnumDescription("Завантажено")]
+        LackSignature = Loaded,
+        [EnumDescription("Завантажено")]
+        Sent = Loaded,
+        [EnumDescription("Завантажено")]
+        OK = Loaded,
         [EnumDescription("На підпису")]
         Formed = TheSignature,
         [EnumDescription("Очікує печатки")]
         Registered = Signing,
+        [EnumDescription("Очікує печатки")]
+        Received = Signing,
+        [EnumDescription("Очікує печатки")]
+        AutoOK = Signing,
+        [EnumDescription("Очікує печатки")]
+        AutoVerificationError = Signing,
         [EnumDescription("Доопрацювання")]
         AtRework = Rework,
         [EnumDescription("Доопрацювання")]
         Reworked = Rework,
-        [EnumDescription("Надіслано")]
-        Received = Sent,
-        [EnumDescription("Надіслано")]
-        SentToReceiver = Sent,
+        [EnumDescription("Підписано")]
+        AutoSendOK = Signed,
+        [EnumDescription("Отримано організацією")]
+        Quarantine = OrgDocumentReceived,
         [EnumDescription("Отримано організацією")]
         InWork = OrgDocumentReceived
     }
