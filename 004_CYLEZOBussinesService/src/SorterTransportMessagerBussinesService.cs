@@ -378,8 +378,6 @@ namespace CYLEZO.BussinesService
                         //отправка квитанции "Документ принят к рассмотрению"
                         try
                         {
-                            DocumentUploading(documentCard, documentFile);
-
                             var ticketMessage = CreateTransportTicket(documentNumber, String.Format("Документ № '{0}' отримано на розгляд", documentNumber),
                                                        TicketStatus.DocumentAdopted, recieverOrganization, senderOrganization);
 
@@ -396,6 +394,8 @@ namespace CYLEZO.BussinesService
                             //отправка квитанции
                             var targetFileName = HighUsageServerVariable.CreateTransportFileName(documentNumber);
                             DocumentSender.SendTicket(ticketMessage, recieverOrganization, senderOrganization, targetFileName);
+
+                            DocumentUploading(documentCard, documentFile);
                         }
                         catch (Exception ex)
                         {

@@ -101,11 +101,10 @@ namespace CmsFileFormat
 
                     if (!isFromGate)
                     {//файло-обмінник
-                        // The signed content has to be drained before signer infos can be read
-                        // from a streaming parser.
-                        parser.GetSignedContent().Drain();
-                        // Only the first signer is consulted; with no signers First throws.
-                        var signerInformation = parser.GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
+                        // Only the first signer is consulted; with no signers First throws. The
+                        // signers are read from CmsSignedData: the parser's signer infos need a digest
+                        // it knows, and it knows no GOST 34.311.
+                        var signerInformation = new CmsSignedData(transportMessage.Content.GetEncoded()).GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
                         var signerInfo = signerInformation.ToSignerInfo();
                         // For the file exchanger the document body sits in an unsigned attribute
                         // of the signer, not in the signed content.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -12,7 +11,6 @@ using CYLEZO.Client.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
-using Npgsql;
 using Org.BouncyCastle.Crypto;
 using Pkcs11Token;
 using Xunit;
@@ -78,7 +76,7 @@ namespace CYLEZO.Tests
 
         protected ClientFixture(bool start)
         {
-            Sql("drop schema public cascade; create schema public;" + Read("schema.sql") + Read("seed.sql"));
+            ServerProcess.ResetDatabase("cylezo_client");
             Server = ServerProcess.StartServer(8200, "cylezo_client");
             try
             {
@@ -303,28 +301,7 @@ namespace CYLEZO.Tests
         /// <summary>SQL on cylezo_client as its owner, the role cylezo; gives the first column of the rows.</summary>
         public static List<object> Sql(string sql, params object[] values)
         {
-            // Not enlisted in the ambient transaction that Mono's WCF client leaves on the thread, which would keep its locks.
-            var connection = ConfigurationManager.ConnectionStrings["CYLEZO.EssentialDataLayer.Properties.Settings.CYLEZOConnectionString"].ConnectionString + ";Enlist=false";
-            using (var db = new NpgsqlConnection(connection))
-            using (var command = new NpgsqlCommand(sql, db))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("p" + i, values[i]);
-                db.Open();
-                var rows = new List<object>();
-                using (var reader = command.ExecuteReader())
-                    while (reader.Read())
-                        rows.Add(reader.GetValue(0));
-                return rows;
-            }
-        }
-
-        private static string Read(string sqlFile)
-        {
-            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(root.FullName, "CYLEZO.sln")))
-                root = root.Parent;
-            return File.ReadAllText(Path.Combine(root.FullName, "007_CYLEZODataAccess", "sql", sqlFile));
+            return ServerProcess.Sql("cylezo_client", sql, values);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Npgsql;
 
 namespace CYLEZO.Tests
 {
@@ -169,6 +170,32 @@ namespace CYLEZO.Tests
                 Thread.Sleep(200);
             }
             return true;
+        }
+
+        /// <summary>SQL on this machine's database of that name as its owner, the role cylezo; gives the first column of the rows.</summary>
+        public static List<object> Sql(string database, string sql, params object[] values)
+        {
+            // Not enlisted in the ambient transaction that Mono's WCF client leaves on the thread, which would keep its locks.
+            var connection = "Server=127.0.0.1;Port=5432;Database=" + database + ";User Id=cylezo;Password=cylezo;Enlist=false";
+            using (var db = new NpgsqlConnection(connection))
+            using (var command = new NpgsqlCommand(sql, db))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("p" + i, values[i]);
+                db.Open();
+                var rows = new List<object>();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(reader.GetValue(0));
+                return rows;
+            }
+        }
+
+        /// <summary>The database as 007's create-db.sh leaves it: the schema and the seed data, nothing else.</summary>
+        public static void ResetDatabase(string database)
+        {
+            var sql = Path.Combine(new DirectoryInfo(BuildOutput("ServiceCYLEZO")).Parent.Parent.Parent.Parent.Parent.FullName, "007_CYLEZODataAccess", "sql");
+            Sql(database, "drop schema public cascade; create schema public;" + File.ReadAllText(Path.Combine(sql, "schema.sql")) + File.ReadAllText(Path.Combine(sql, "seed.sql")));
         }
     }
 }

@@ -43,21 +43,17 @@ namespace Transport.Tests
         public readonly OrganizationView Owner, Sender;
         public readonly string Cards = Path.Combine(Path.GetTempPath(), "cylezo-transport-cards");
         private const string CardCa = "C=UA, O=CYLEZO, CN=Card CA";
+        private readonly AsymmetricCipherKeyPair caKey = MakeCard.NewKey();
 
         public ServerFixture()
         {
             // The technical card that signs the server's tickets (autoSignCard), of the card CA the server trusts.
-            var caKey = MakeCard.NewKey();
-            var key = MakeCard.NewKey();
             if (Directory.Exists(Cards))
                 Directory.Delete(Cards, true);
-            MakeCard.Card(Path.Combine(Cards, "technical"), key, MakeCard.Certificate(CardCa, "C=UA, O=Owner, CN=Technical", key.Public, caKey.Private), "1234");
             Environment.SetEnvironmentVariable("CYLEZO_PKCS11_CARDS", Cards);
-            var cardUid = EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(Cards, "technical", "id")));
-            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"),
-                config => config.Replace("\"cardUID\" value=\"\"", "\"cardUID\" value=\"" + cardUid + "\"").Replace("\"cardPIN\" value=\"\"", "\"cardPIN\" value=\"1234\""));
-            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Server.Folder, "Data")).FullName, "card-ca.cer"),
-                MakeCard.Certificate(CardCa, CardCa, caKey.Public, caKey.Private));
+            NewCard("technical", "C=UA, O=Owner, CN=Technical");
+            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"), AutoSignCard("technical"));
+            TrustCardCa(Server);
             BigFiles = Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName;
             Bad = Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName;
             HighUsageServerVariable.AdressServices = FileUploadClient.GetComponents("net.tcp://127.0.0.1:8302/FileUploadBusinessService");
@@ -75,6 +71,29 @@ namespace Transport.Tests
             Server.Stop();
         }
 
+        /// <summary>A card of the card CA (PIN 1234) in the cards' folder; gives its certificate.</summary>
+        public byte[] NewCard(string name, string subject)
+        {
+            var key = MakeCard.NewKey();
+            var certificate = MakeCard.Certificate(CardCa, subject, key.Public, caKey.Private);
+            MakeCard.Card(Path.Combine(Cards, name), key, certificate, "1234");
+            return certificate;
+        }
+
+        /// <summary>The server's config naming that card, PIN 1234, in autoSignCard.</summary>
+        public Func<string, string> AutoSignCard(string card)
+        {
+            var cardUid = EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(Cards, card, "id")));
+            return config => config.Replace("\"cardUID\" value=\"\"", "\"cardUID\" value=\"" + cardUid + "\"").Replace("\"cardPIN\" value=\"\"", "\"cardPIN\" value=\"1234\"");
+        }
+
+        /// <summary>The card CA into the server's Data folder, among the CAs it checks certificates by.</summary>
+        public void TrustCardCa(ServerProcess server)
+        {
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(server.Folder, "Data")).FullName, "card-ca.cer"),
+                MakeCard.Certificate(CardCa, CardCa, caKey.Public, caKey.Private));
+        }
+
         /// <summary>
         /// ServiceMail.exe or ServiceTransportFtp.exe from a copy of its build output: its server address
         /// 8002 and its own 8011/8012 become 83NN, its options get the values given, and the server's
@@ -82,13 +101,19 @@ namespace Transport.Tests
         /// </summary>
         public ServerProcess Start(string service, params (string Name, string Value)[] options)
         {
+            return Start(service, 83, BigFiles, Bad, options);
+        }
+
+        /// <summary>The same beside the server whose ports are 'hundreds'NN, with those folders.</summary>
+        public static ServerProcess Start(string service, int hundreds, string bigFiles, string bad, params (string Name, string Value)[] options)
+        {
             var mail = service == "ServiceMail";
             return new ServerProcess(ServerProcess.BuildOutput(service), service + ".exe", null, new Dictionary<string, Func<string, string>>
             {
-                { service + ".exe.config", config => Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", "127.0.0.1:83$1") },
+                { service + ".exe.config", config => Regex.Replace(config, @"127\.0\.0\.1:80(\d\d)", "127.0.0.1:" + hundreds + "$1") },
                 { mail ? "OptionsMail.xml" : "OptionsFtp.xml", text => Set(text, options) },
-                { "Options.xml", text => Set(text, ("DirectoryBigDocuments", BigFiles), ("DirectoryDamagedInputDocument", Bad)) }
-            }, mail ? 8311 : 8312);
+                { "Options.xml", text => Set(text, ("DirectoryBigDocuments", bigFiles), ("DirectoryDamagedInputDocument", bad)) }
+            }, hundreds * 100 + (mail ? 11 : 12));
         }
 
         private static string Set(string options, params (string Name, string Value)[] values)
@@ -174,7 +199,8 @@ namespace Transport.Tests
             return ServerProcess.Wait(() => LogClient.GetLogMessageList().Any(m => m.Id > after && m.Text.StartsWith(text) && (m.DetailMessage ?? string.Empty).Contains(details)), 30);
         }
 
-        private static OrganizationView NewOrganization(bool owner)
+        /// <summary>An organization with an FTP channel and a certificate of its own, registered in the owner's installation.</summary>
+        public static OrganizationView NewOrganization(bool owner)
         {
             var generator = new ECKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 256));

@@ -41,10 +41,13 @@ namespace CYLEZO.GeneralUseLibrary
         /// <summary>Перечитування кешу типів документів.</summary>
         ModifyCache = 9,
 
-        /// <summary>Канал клієнтського застосунку в цілому.</summary>
-        Main = 10,
-        MainDatabase = Main,
-        BussinesService = Main,
+        /// <summary>
+        /// Канал клієнтського застосунку в цілому: журнал, на який кожен клієнт підписується при
+        /// старті (MainForm.InitClientApplicationConstant).
+        /// </summary>
+        Main = LogService,
+        MainDatabase = LogService,
+        BussinesService = LogService,
 
         CrippledMode = 11,
         ReconnectEvent = 12,

@@ -1,0 +1,193 @@
+using System;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using AppliedProtection;
+using CmsFileFormat;
+using CYLEZO.BussinesService;
+using CYLEZO.ClientService;
+using CYLEZO.DataAccess.DataAccess;
+using CYLEZO.DataAccess.Views;
+using CYLEZO.GeneralUseLibrary;
+using CYLEZO.Options;
+using CYLEZO.Tests;
+using EvdeLia;
+using UserIUtils.Types;
+using Xunit;
+
+namespace Transport.Tests
+{
+    /// <summary>
+    /// The counterpart's own installation beside the owner's, as the README sets it up: ServiceCYLEZO.exe
+    /// on ports 8401–8409 with the database cylezo_counterpart, and its ServiceTransportFtp.exe (8412) on
+    /// the same FTP server. It knows itself and the owner (both on ftp), trusts the card CA, signs its
+    /// tickets with a technical card of its own and exports documents of the type it shares with the
+    /// owner into Export.
+    /// </summary>
+    public sealed class Counterpart : IDisposable
+    {
+        private const string Database = "cylezo_counterpart";
+        public readonly OrganizationView Organization = ServerFixture.NewOrganization(false);
+        public readonly ServerProcess Server, Ftp;
+        public readonly string Export = Path.Combine(Path.GetTempPath(), "cylezo-counterpart-export");
+
+        public Counterpart(ServerFixture owner, string typeOid)
+        {
+            ServerProcess.ResetDatabase(Database);
+            Sql("insert into organization (name, uid, is_owner, certificate, transport_channel, date_and_time_creation) values (@p0, @p1, true, @p2, 'ftp', now()), (@p3, @p4, false, @p5, 'ftp', now())",
+                Organization.Name, Organization.UID, Organization.Certificate, owner.Owner.Name, owner.Owner.UID, owner.Owner.Certificate);
+            if (Directory.Exists(Export))
+                Directory.Delete(Export, true);
+            Directory.CreateDirectory(Export);
+            Sql("insert into owner_document_type (name, user_document_type_oid, document_uploading, doc_uploading_path) values ('Акт виконаних робіт', @p0, true, @p1)",
+                typeOid, Path.Combine(Export, "%DocNumber%"));
+            owner.NewCard("counterpart technical", "C=UA, O=Counterpart, CN=Technical");
+            Server = ServerProcess.StartServer(8400, Database, null, owner.AutoSignCard("counterpart technical"));
+            owner.TrustCardCa(Server);
+            Ftp = ServerFixture.Start("ServiceTransportFtp", 84, Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName,
+                Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName, ("TimerFtp", "1"));
+        }
+
+        public static List<object> Sql(string sql, params object[] values)
+        {
+            return ServerProcess.Sql(Database, sql, values);
+        }
+
+        /// <summary>Calls the counterpart's server, as its client would.</summary>
+        public void Call(Action call)
+        {
+            var owners = HighUsageServerVariable.AdressServices;
+            HighUsageServerVariable.AdressServices = FileUploadClient.GetComponents("net.tcp://127.0.0.1:8402/FileUploadBusinessService");
+            try
+            {
+                call();
+            }
+            finally
+            {
+                HighUsageServerVariable.AdressServices = owners;
+            }
+        }
+
+        public void Dispose()
+        {
+            Ftp.Dispose();
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>Documents between the owner's installation and the counterpart's, through their FTP services.</summary>
+    [Collection("server")]
+    public class CounterpartTests
+    {
+        private readonly ServerFixture fixture;
+
+        public CounterpartTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        /// <summary>
+        /// The owner's signed cards for the counterpart, one for each file, made as the client makes them: the
+        /// employee logs in with the card, makes each card with its file and signs it with the card.
+        /// </summary>
+        private List<DocumentCardView> SignedCards(string typeOid, int target, params byte[][] files)
+        {
+            var certificate = fixture.NewCard("clerk", "C=UA, O=Owner, CN=Clerk");
+            var keyId = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString();
+            ModeModification mode;
+            OrganizationDataAccess.InsertOrUpdateOrganization(fixture.Owner, new List<EmployeeView>
+            {
+                new EmployeeView { Name = "Clerk", IdKeyUsege = keyId, IdUserRole = UserRoleDataAccess.InsertOrUpdateUserRole(new UserRoleView { Name = "Clerks", Group = UserGroup.Signer }, new List<RoleDocumentTypeView>(), out mode),
+                                   Certificate = FileUtil.FileNamePlusFileBodyToBinary("clerk.cer", certificate) }
+            }, out mode);
+            var saved = HighUsageServerVariable.ProviderParams;
+            HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
+            var nki = NKIProvider.GetNKIConnectParam();
+            try
+            {
+                string device = null;
+                ModNki.DO.GetDeviceNameFromCardUID(nki, HexEncoding.ToString(File.ReadAllBytes(Path.Combine(fixture.Cards, "clerk", "id"))), ref device);
+                ModNki.DO.OpenSession(ref nki, device);
+                Assert.Equal("", ModNki.DO.CheckPin(ref nki, device, "1234", "test"));
+                byte[] response = VerificationClient.Connect(FileVersionInfo.GetVersionInfo(typeof(VerificationClient).Assembly.Location).ProductVersion),
+                    responseClient = new byte[16], requestData = new byte[0];
+                Assert.Equal("", ModNki.DO.DoAuthentification(nki, response, ref responseClient, ref requestData));
+                Assert.True(VerificationClient.UserAuthentication(certificate, responseClient, requestData, false));
+
+                var type = OwnerDocumentTypeDataAccess.InsertOrUpdateOwnerDocumentType(new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = typeOid },
+                    new List<OwnerSignerView>(), out mode);
+                return files.Select(file =>
+                {
+                    var card = new DocumentCardView
+                    {
+                        NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true, IdTypeDocument = type
+                    };
+                    card.Id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
+                    FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
+                    var signature = SignatureCreation.CreateSignature(HexEncoding.GetBytes(DocumentCardClient.GetDocumentFile(card.Id).Hash), nki, certificate, null, null, null);
+                    DocumentCardClient.SaveSignature(card, new List<DocumentSignatureView>
+                    {
+                        new DocumentSignatureView { Signature = signature, CertificateOwnersSignature = certificate, KeyIdentifier = keyId, IsOwner = true, DateCreated = DateTime.UtcNow }
+                    }, null, null, null);
+                    Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(card.Id).DocumentStatus);
+                    return card;
+                }).ToList();
+            }
+            finally
+            {
+                ModNki.DO.CloseSession(ref nki);
+                HighUsageServerVariable.ProviderParams = saved;
+            }
+        }
+
+        [Fact]
+        public void ASignedCardReachesTheCounterpartWhichExportsItAndAnswersWithASignedTicketThatMakesItDelivered()
+        {
+            const string oid = "1.2.3.3";
+            using (var counterpart = new Counterpart(fixture, oid))
+            using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
+            {
+                var file = Encoding.UTF8.GetBytes("act for the counterpart");
+                var cards = SignedCards(oid, counterpart.Organization.Id, file, file);
+                var card = cards[0];
+                // A longer file where the export goes is overwritten whole.
+                var export = Path.Combine(counterpart.Export, card.NumberDocument + ".txt");
+                File.WriteAllBytes(export, new byte[100]);
+
+                // "Документи для відправки" → "Відправити документи".
+                DocumentCardClient.SendDocument(card.Id);
+
+                // The counterpart's server makes a new card of its type, with the file and the owner's signature, and exports the file.
+                Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select id from document_card where number_document = @p0", card.NumberDocument).Any(), 60), "No card at the counterpart");
+                var received = (int)Counterpart.Sql("select id from document_card where number_document = @p0 and not creator", card.NumberDocument).Single();
+                Assert.Equal(file, Counterpart.Sql("select file_body from document_file where id_document_card = @p0", received).Single());
+                Assert.Equal((int)DocumentStatuseEnum.Sent, Counterpart.Sql("select document_status from document_status where id_document_card = @p0", received).Single());
+                Assert.Equal(DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Single().KeyIdentifier,
+                    Counterpart.Sql("select key_identifier from document_signature where id_document_card = @p0", received).Single());
+                Assert.True(ServerProcess.Wait(() => File.ReadAllBytes(export).SequenceEqual(file), 30), "Not exported");
+
+                // Its acceptance ticket, signed by its technical card, comes back: the owner's card is delivered.
+                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(card.Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
+                Assert.Equal(new[] { TransportStatus.NewCard, TransportStatus.Sent, TransportStatus.Deliver },
+                    DocumentCardDataAccess.GetTransportStatusesHistory(card.Id).Select(s => s.TransportStatus).ToArray());
+                var ticket = TransportMessage.GetInstacne(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(DocumentCardDataAccess.GetDocumentCardView(card.Id).Ticket));
+                Assert.Equal(TransportMessage.TicketWithSign, ticket.Type);
+
+                // "Відправити квитанцію" at the counterpart sends it again, and the owner takes it again.
+                var last = ServerFixture.LastJournalEntry();
+                counterpart.Call(() => DocumentCardClient.SendDocumentTicket(received));
+                var accepted = string.Format("Документ № '{0}' прийнято до розгляду організацією-отримувачем", card.NumberDocument);
+                Assert.True(ServerProcess.Wait(() => LogClient.GetLogMessageList().Any(m => m.Id > last && m.Text == accepted), 60), "The ticket sent again did not come");
+
+                // An export that fails (its folder is gone) is journaled, and the acceptance ticket goes all the same.
+                Directory.Delete(counterpart.Export, true);
+                DocumentCardClient.SendDocument(cards[1].Id);
+                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
+                Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select detail_message from log_magazine where text like @p0", "%" + cards[1].NumberDocument + "%").OfType<string>()
+                    .Any(d => d.Contains("Помилка під час вивантаження документа")), 30), "No export error");
+            }
+        }
+    }
+}
