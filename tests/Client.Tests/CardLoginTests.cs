@@ -211,6 +211,60 @@ namespace CYLEZO.Tests
         }
 
         [Fact]
+        public void AReceivedCardOfAnAutoProcessedTypeIsSignedThroughTheClientOfTheSignerLoggedIn()
+        {
+            var sender = Path.Combine(f.Cards, "sender");
+            var senderCertificate = f.NewCard("sender", "C=UA, O=Sender, CN=Sender");
+            try
+            {
+                LogIn("signer");
+                // The sender's organisation, and a type the administrators sign whose received documents are processed at once.
+                UserClient.InsertOrUpdateOrganization(new OrganizationView
+                {
+                    Name = "Sender", UID = "87654321", TransportChannel = "ftp", DateAndTimeCreation = DateTime.Now,
+                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("sender.cer", senderCertificate)
+                }, new List<EmployeeView>());
+                var type = new OwnerDocumentTypeView { Name = "Рахунок", UserDocumentTypeOid = "1.2.3.2", AutoProcessing = true };
+                OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 } });
+                Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
+
+                // The sender's package as its server makes it, signed with its card; its file where the transport service leaves it.
+                var number = Guid.NewGuid().ToString("N");
+                var file = new byte[] { 7, 8, 9 };
+                File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(f.Server.Folder, "BigFiles")).FullName, number + ".txt"), file);
+                var nki = NKIProvider.GetNKIConnectParam();
+                string device = null;
+                EvdeLia.ModNki.DO.GetDeviceNameFromCardUID(nki, EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(sender, "id"))), ref device);
+                EvdeLia.ModNki.DO.OpenSession(ref nki, device);
+                Assert.Equal("", EvdeLia.ModNki.DO.CheckPin(ref nki, device, "1234", "test"));
+                var message = new CmsFileFormat.MessageGenerator
+                {
+                    Type = new Org.BouncyCastle.Asn1.DerObjectIdentifier(type.UserDocumentTypeOid), Sender = "87654321", Receiver = UserClient.GetOwnerOrganization().UID,
+                    Document = new CmsFileFormat.BaseDocument
+                    {
+                        Type = new Org.BouncyCastle.Asn1.DerObjectIdentifier(type.UserDocumentTypeOid), DocumentId = new CmsFileFormat.DocumentId { Number = number }, Application = "invoice.txt"
+                    }
+                };
+                message.AddSignerInfo(AppliedProtection.SignatureCreation.CreateSignature(EvdeLia.HexEncoding.GetBytes(CYLEZO.DataAccess.Entities.DocumentFile.GetHash(new MemoryStream(file))),
+                    nki, senderCertificate, null, null, null));
+                EvdeLia.ModNki.DO.CloseSession(ref nki);
+                message.AddSignerCertificate(senderCertificate);
+                SorterTransportMessagerClient.ParseDocument(message.GenerateTransportMessage(true, false));
+
+                // The server asks the client of the signer logged in, which signs with the card.
+                var signerKey = AppliedProtection.X509CertificateUtils.GetSubjectKeyIdentifier(File.ReadAllBytes(Path.Combine(f.Cards, "signer", "certificate.der"))).ToString();
+                Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentCardViewList(0).Any(c => c.NumberDocument == number
+                    && DocumentCardClient.GetDocumentAllSignersByDocument(c.Id, true).Any(s => s.IsOwner && s.KeyIdentifier == signerKey)), 60), "Not signed");
+            }
+            finally
+            {
+                Directory.Delete(sender, true);
+                if (f.Main != null && !f.Main.IsDisposed)
+                    f.Stop();
+            }
+        }
+
+        [Fact]
         public void ACardWhoseCertificateNoEmployeeHoldsIsRefusedWithTheServersMessage()
         {
             var unknown = Path.Combine(f.Cards, "unknown");

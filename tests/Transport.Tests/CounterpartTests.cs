@@ -88,6 +88,32 @@ namespace Transport.Tests
             this.fixture = fixture;
         }
 
+        /// <summary>Logs in with the card (PIN 1234) as the client does; gives the card's open session, for signing.</summary>
+        private object LogIn(string card, byte[] certificate)
+        {
+            var nki = NKIProvider.GetNKIConnectParam();
+            string device = null;
+            ModNki.DO.GetDeviceNameFromCardUID(nki, HexEncoding.ToString(File.ReadAllBytes(Path.Combine(fixture.Cards, card, "id"))), ref device);
+            ModNki.DO.OpenSession(ref nki, device);
+            Assert.Equal("", ModNki.DO.CheckPin(ref nki, device, "1234", "test"));
+            byte[] response = VerificationClient.Connect(FileVersionInfo.GetVersionInfo(typeof(VerificationClient).Assembly.Location).ProductVersion),
+                responseClient = new byte[16], requestData = new byte[0];
+            Assert.Equal("", ModNki.DO.DoAuthentification(nki, response, ref responseClient, ref requestData));
+            Assert.True(VerificationClient.UserAuthentication(certificate, responseClient, requestData, false));
+            return nki;
+        }
+
+        /// <summary>The card's signature, by the logged-in employee's card, saved as the client saves it.</summary>
+        private static void Sign(object nki, byte[] certificate, DocumentCardView card)
+        {
+            var signature = SignatureCreation.CreateSignature(HexEncoding.GetBytes(DocumentCardClient.GetDocumentFile(card.Id).Hash), nki, certificate, null, null, null);
+            DocumentCardClient.SaveSignature(card, new List<DocumentSignatureView>
+            {
+                new DocumentSignatureView { Signature = signature, CertificateOwnersSignature = certificate, KeyIdentifier = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
+                                            IsOwner = true, DateCreated = DateTime.UtcNow }
+            }, null, null, null);
+        }
+
         /// <summary>
         /// The owner's signed cards for the counterpart, one for each file, made as the client makes them: the
         /// employee logs in with the card, makes each card with its file and signs it with the card.
@@ -95,57 +121,38 @@ namespace Transport.Tests
         private List<DocumentCardView> SignedCards(string typeOid, int target, params byte[][] files)
         {
             var certificate = fixture.NewCard("clerk", "C=UA, O=Owner, CN=Clerk");
-            var keyId = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString();
             ModeModification mode;
             OrganizationDataAccess.InsertOrUpdateOrganization(fixture.Owner, new List<EmployeeView>
             {
-                new EmployeeView { Name = "Clerk", IdKeyUsege = keyId, IdUserRole = UserRoleDataAccess.InsertOrUpdateUserRole(new UserRoleView { Name = "Clerks", Group = UserGroup.Signer }, new List<RoleDocumentTypeView>(), out mode),
+                new EmployeeView { Name = "Clerk", IdKeyUsege = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
+                                   IdUserRole = UserRoleDataAccess.InsertOrUpdateUserRole(new UserRoleView { Name = "Clerks", Group = UserGroup.Signer }, new List<RoleDocumentTypeView>(), out mode),
                                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("clerk.cer", certificate) }
             }, out mode);
-            var saved = HighUsageServerVariable.ProviderParams;
-            HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
-            var nki = NKIProvider.GetNKIConnectParam();
-            try
+            var nki = LogIn("clerk", certificate);
+            var type = OwnerDocumentTypeDataAccess.GetOwnerDocumentType(typeOid)?.Id ?? OwnerDocumentTypeDataAccess.InsertOrUpdateOwnerDocumentType(
+                new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = typeOid }, new List<OwnerSignerView>(), out mode);
+            var cards = files.Select(file =>
             {
-                string device = null;
-                ModNki.DO.GetDeviceNameFromCardUID(nki, HexEncoding.ToString(File.ReadAllBytes(Path.Combine(fixture.Cards, "clerk", "id"))), ref device);
-                ModNki.DO.OpenSession(ref nki, device);
-                Assert.Equal("", ModNki.DO.CheckPin(ref nki, device, "1234", "test"));
-                byte[] response = VerificationClient.Connect(FileVersionInfo.GetVersionInfo(typeof(VerificationClient).Assembly.Location).ProductVersion),
-                    responseClient = new byte[16], requestData = new byte[0];
-                Assert.Equal("", ModNki.DO.DoAuthentification(nki, response, ref responseClient, ref requestData));
-                Assert.True(VerificationClient.UserAuthentication(certificate, responseClient, requestData, false));
-
-                var type = OwnerDocumentTypeDataAccess.InsertOrUpdateOwnerDocumentType(new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = typeOid },
-                    new List<OwnerSignerView>(), out mode);
-                return files.Select(file =>
+                var card = new DocumentCardView
                 {
-                    var card = new DocumentCardView
-                    {
-                        NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true, IdTypeDocument = type
-                    };
-                    card.Id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
-                    FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
-                    var signature = SignatureCreation.CreateSignature(HexEncoding.GetBytes(DocumentCardClient.GetDocumentFile(card.Id).Hash), nki, certificate, null, null, null);
-                    DocumentCardClient.SaveSignature(card, new List<DocumentSignatureView>
-                    {
-                        new DocumentSignatureView { Signature = signature, CertificateOwnersSignature = certificate, KeyIdentifier = keyId, IsOwner = true, DateCreated = DateTime.UtcNow }
-                    }, null, null, null);
-                    Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(card.Id).DocumentStatus);
-                    return card;
-                }).ToList();
-            }
-            finally
-            {
-                ModNki.DO.CloseSession(ref nki);
-                HighUsageServerVariable.ProviderParams = saved;
-            }
+                    NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true, IdTypeDocument = type
+                };
+                card.Id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
+                FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
+                Sign(nki, certificate, card);
+                Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(card.Id).DocumentStatus);
+                return card;
+            }).ToList();
+            ModNki.DO.CloseSession(ref nki);
+            return cards;
         }
 
         [Fact]
         public void ASignedCardReachesTheCounterpartWhichExportsItAndAnswersWithASignedTicketThatMakesItDelivered()
         {
             const string oid = "1.2.3.3";
+            var saved = HighUsageServerVariable.ProviderParams;
+            HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
             using (var counterpart = new Counterpart(fixture, oid))
             using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
             {
@@ -187,7 +194,32 @@ namespace Transport.Tests
                 Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
                 Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select detail_message from log_magazine where text like @p0", "%" + cards[1].NumberDocument + "%").OfType<string>()
                     .Any(d => d.Contains("Помилка під час вивантаження документа")), 30), "No export error");
+
+                // The counterpart's employee signs the first card and it goes back: the owner's card is returned signed.
+                // The second goes back for rework: the owner's card is to be reworked.
+                var signer = fixture.NewCard("counterpart signer", "C=UA, O=Counterpart, CN=Signer");
+                Counterpart.Sql("insert into user_role (name, id_group) values ('Signers', 2); insert into employee (id_organization, id_user_role, name, certificate, id_key_usege) " +
+                    "select o.id, currval('user_role_id_seq'), 'Signer', @p0, @p1 from organization o where o.is_owner",
+                    FileUtil.FileNamePlusFileBodyToBinary("signer.cer", signer), X509CertificateUtils.GetSubjectKeyIdentifier(signer).ToString());
+                var reworked = (int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[1].NumberDocument).Single();
+                counterpart.Call(() =>
+                {
+                    var nki = LogIn("counterpart signer", signer);
+                    Sign(nki, signer, DocumentCardClient.GetDocumentCardView(received));
+                    ModNki.DO.CloseSession(ref nki);
+                    DocumentCardClient.SendDocument(received);
+                    DocumentCardClient.InsertOrUpdate(DocumentCardClient.GetDocumentCardView(reworked), null, null, new DocumentStatuseView
+                    {
+                        DocumentStatus = DocumentStatuseEnum.Reworked, DescriptionOfStatus = "Сума не та", DateCreated = DateTime.Now
+                    });
+                    DocumentCardClient.SendDocument(reworked);
+                });
+                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(card.Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "Not returned");
+                Assert.Equal(2, DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Count);
+                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DocumentStatus == DocumentStatuseEnum.Rework, 60), "Not for rework");
+                Assert.Contains("Сума не та", DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DescriptionOfStatus);
             }
+            HighUsageServerVariable.ProviderParams = saved;
         }
     }
 }

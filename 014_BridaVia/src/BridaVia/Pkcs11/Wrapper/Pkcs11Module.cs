@@ -49,13 +49,21 @@ namespace BridaVia.Pkcs11.Wrapper
 		}
 
 		/// <summary>
-		/// Calls C_Finalize and unloads the library; does nothing if Initialize did not succeed.
+		/// Calls C_Finalize and unloads the library; does nothing if Initialize did not succeed. Called
+		/// from a finalizer (ElneLio's connection parameters), it may find the library finalized and
+		/// unloaded already, as the runtime finalizes objects in no order.
 		/// </summary>
 		public void Finalize_()
 		{
 			if (library == null) return;
 			sessions.Clear();
-			library.Dispose();
+			try
+			{
+				library.Dispose();
+			}
+			catch (ObjectDisposedException)
+			{
+			}
 			library = null;
 		}
 
