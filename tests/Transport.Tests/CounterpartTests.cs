@@ -32,8 +32,10 @@ namespace Transport.Tests
         public readonly OrganizationView Organization = ServerFixture.NewOrganization(false);
         public readonly ServerProcess Server, Ftp;
         public readonly string Export = Path.Combine(Path.GetTempPath(), "cylezo-counterpart-export");
+        public readonly string In = Path.Combine(Path.GetTempPath(), "cylezo-counterpart-in"), Out = Path.Combine(Path.GetTempPath(), "cylezo-counterpart-out");
 
-        public Counterpart(ServerFixture owner, string typeOid)
+        /// <param name="processedOid">The type whose documents go to the external processor, through In and Out.</param>
+        public Counterpart(ServerFixture owner, string typeOid, string processedOid)
         {
             ServerProcess.ResetDatabase(Database);
             Sql("insert into organization (name, uid, is_owner, certificate, transport_channel, date_and_time_creation) values (@p0, @p1, true, @p2, 'ftp', now()), (@p3, @p4, false, @p5, 'ftp', now())",
@@ -43,6 +45,14 @@ namespace Transport.Tests
             Directory.CreateDirectory(Export);
             Sql("insert into owner_document_type (name, user_document_type_oid, document_uploading, doc_uploading_path) values ('Акт виконаних робіт', @p0, true, @p1)",
                 typeOid, Path.Combine(Export, "%DocNumber%"));
+            foreach (var folder in new[] { In, Out })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Directory.CreateDirectory(folder);
+            }
+            Sql("insert into owner_document_type (name, user_document_type_oid, use_outer_processor, in_directory_path, out_directory_path, start_file_name, finish_file_name, result_file_name) " +
+                "values ('Договір', @p0, true, @p1, @p2, 'start.flg', 'finish.flg', 'result.xml')", processedOid, In, Out);
             owner.NewCard("counterpart technical", "C=UA, O=Counterpart, CN=Technical");
             Server = ServerProcess.StartServer(8400, Database, null, owner.AutoSignCard("counterpart technical"));
             owner.TrustCardCa(Server);
@@ -118,7 +128,7 @@ namespace Transport.Tests
         /// The owner's signed cards for the counterpart, one for each file, made as the client makes them: the
         /// employee logs in with the card, makes each card with its file and signs it with the card.
         /// </summary>
-        private List<DocumentCardView> SignedCards(string typeOid, int target, params byte[][] files)
+        private List<DocumentCardView> SignedCards(int target, params (string Oid, string Name, byte[] File)[] files)
         {
             var certificate = fixture.NewCard("clerk", "C=UA, O=Owner, CN=Clerk");
             ModeModification mode;
@@ -129,16 +139,17 @@ namespace Transport.Tests
                                    Certificate = FileUtil.FileNamePlusFileBodyToBinary("clerk.cer", certificate) }
             }, out mode);
             var nki = LogIn("clerk", certificate);
-            var type = OwnerDocumentTypeDataAccess.GetOwnerDocumentType(typeOid)?.Id ?? OwnerDocumentTypeDataAccess.InsertOrUpdateOwnerDocumentType(
-                new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = typeOid }, new List<OwnerSignerView>(), out mode);
-            var cards = files.Select(file =>
+            var cards = files.Select(f =>
             {
+                var file = f.File;
                 var card = new DocumentCardView
                 {
-                    NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true, IdTypeDocument = type
+                    NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true,
+                    IdTypeDocument = OwnerDocumentTypeDataAccess.GetOwnerDocumentType(f.Oid)?.Id ?? OwnerDocumentTypeDataAccess.InsertOrUpdateOwnerDocumentType(
+                        new OwnerDocumentTypeView { Name = f.Oid, UserDocumentTypeOid = f.Oid }, new List<OwnerSignerView>(), out mode)
                 };
                 card.Id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
-                FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
+                FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = f.Name, DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
                 Sign(nki, certificate, card);
                 Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(card.Id).DocumentStatus);
                 return card;
@@ -150,14 +161,14 @@ namespace Transport.Tests
         [Fact]
         public void ASignedCardReachesTheCounterpartWhichExportsItAndAnswersWithASignedTicketThatMakesItDelivered()
         {
-            const string oid = "1.2.3.3";
+            const string oid = "1.2.3.3", processed = "1.2.3.4";
             var saved = HighUsageServerVariable.ProviderParams;
             HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
-            using (var counterpart = new Counterpart(fixture, oid))
+            using (var counterpart = new Counterpart(fixture, oid, processed))
             using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
             {
                 var file = Encoding.UTF8.GetBytes("act for the counterpart");
-                var cards = SignedCards(oid, counterpart.Organization.Id, file, file);
+                var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file), (processed, "contract.xml", Encoding.UTF8.GetBytes("<contract/>")));
                 var card = cards[0];
                 // A longer file where the export goes is overwritten whole.
                 var export = Path.Combine(counterpart.Export, card.NumberDocument + ".txt");
@@ -218,6 +229,17 @@ namespace Transport.Tests
                 Assert.Equal(2, DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Count);
                 Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DocumentStatus == DocumentStatuseEnum.Rework, 60), "Not for rework");
                 Assert.Contains("Сума не та", DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DescriptionOfStatus);
+
+                // A document of the type the counterpart hands to its external processor: the processor's report goes back to the owner.
+                DocumentCardClient.SendDocument(cards[2].Id);
+                Assert.True(ServerProcess.Wait(() => File.Exists(Path.Combine(counterpart.In, "start.flg")), 60), "Not handed to the processor");
+                Assert.Equal("<contract/>", File.ReadAllText(Path.Combine(counterpart.In, "contract.xml")));
+                File.WriteAllText(Path.Combine(counterpart.Out, "result.xml"), "<report/>");
+                File.Create(Path.Combine(counterpart.Out, "finish.flg")).Close();
+                Assert.True(ServerProcess.Wait(() => !(Counterpart.Sql("select report from document_card where number_document = @p0", cards[2].NumberDocument).Single() is DBNull), 60), "No report");
+                counterpart.Call(() => DocumentCardClient.SendDocument((int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[2].NumberDocument).Single()));
+                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[2].Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "No report at the owner");
+                Assert.NotNull(DocumentCardDataAccess.GetDocumentCardView(cards[2].Id).Report);
             }
             HighUsageServerVariable.ProviderParams = saved;
         }
