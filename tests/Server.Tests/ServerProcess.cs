@@ -86,10 +86,16 @@ namespace CYLEZO.Tests
         public static string BuildOutput(string project)
         {
             var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'));
-            var root = testOutput;
+            return Path.Combine(Root(), "projects", project, "bin", testOutput.Parent.Name, testOutput.Name);
+        }
+
+        /// <summary>The folder of CYLEZO.sln, above this test build.</summary>
+        private static string Root()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "CYLEZO.sln")))
                 root = root.Parent;
-            return Path.Combine(root.FullName, "projects", project, "bin", testOutput.Parent.Name, testOutput.Name);
+            return root.FullName;
         }
 
         public string Folder { get; private set; }
@@ -194,7 +200,7 @@ namespace CYLEZO.Tests
         /// <summary>The database as 007's create-db.sh leaves it: the schema and the seed data, nothing else.</summary>
         public static void ResetDatabase(string database)
         {
-            var sql = Path.Combine(new DirectoryInfo(BuildOutput("ServiceCYLEZO")).Parent.Parent.Parent.Parent.Parent.FullName, "007_CYLEZODataAccess", "sql");
+            var sql = Path.Combine(Root(), "007_CYLEZODataAccess", "sql");
             Sql(database, "drop schema public cascade; create schema public;" + File.ReadAllText(Path.Combine(sql, "schema.sql")) + File.ReadAllText(Path.Combine(sql, "seed.sql")));
         }
     }

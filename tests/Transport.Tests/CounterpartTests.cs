@@ -40,17 +40,14 @@ namespace Transport.Tests
             ServerProcess.ResetDatabase(Database);
             Sql("insert into organization (name, uid, is_owner, certificate, transport_channel, date_and_time_creation) values (@p0, @p1, true, @p2, 'ftp', now()), (@p3, @p4, false, @p5, 'ftp', now())",
                 Organization.Name, Organization.UID, Organization.Certificate, owner.Owner.Name, owner.Owner.UID, owner.Owner.Certificate);
-            if (Directory.Exists(Export))
-                Directory.Delete(Export, true);
-            Directory.CreateDirectory(Export);
-            Sql("insert into owner_document_type (name, user_document_type_oid, document_uploading, doc_uploading_path) values ('Акт виконаних робіт', @p0, true, @p1)",
-                typeOid, Path.Combine(Export, "%DocNumber%"));
-            foreach (var folder in new[] { In, Out })
+            foreach (var folder in new[] { Export, In, Out })
             {
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
                 Directory.CreateDirectory(folder);
             }
+            Sql("insert into owner_document_type (name, user_document_type_oid, document_uploading, doc_uploading_path) values ('Акт виконаних робіт', @p0, true, @p1)",
+                typeOid, Path.Combine(Export, "%DocNumber%"));
             Sql("insert into owner_document_type (name, user_document_type_oid, use_outer_processor, in_directory_path, out_directory_path, start_file_name, finish_file_name, result_file_name) " +
                 "values ('Договір', @p0, true, @p1, @p2, 'start.flg', 'finish.flg', 'result.xml')", processedOid, In, Out);
             owner.NewCard("counterpart technical", "C=UA, O=Counterpart, CN=Technical");
@@ -141,7 +138,6 @@ namespace Transport.Tests
             var nki = LogIn("clerk", certificate);
             var cards = files.Select(f =>
             {
-                var file = f.File;
                 var card = new DocumentCardView
                 {
                     NumberDocument = Servers.NewName(), DateCreated = DateTime.Now, IdOwnerDocument = fixture.Owner.Id, IdTargetDocument = target, Creator = true,
@@ -149,7 +145,7 @@ namespace Transport.Tests
                         new OwnerDocumentTypeView { Name = f.Oid, UserDocumentTypeOid = f.Oid }, new List<OwnerSignerView>(), out mode)
                 };
                 card.Id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
-                FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = f.Name, DocumentNumber = card.NumberDocument, Length = file.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(file) });
+                FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = f.Name, DocumentNumber = card.NumberDocument, Length = f.File.Length, IdDocumentCard = card.Id, DataStream = new MemoryStream(f.File) });
                 Sign(nki, certificate, card);
                 Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(card.Id).DocumentStatus);
                 return card;
@@ -164,84 +160,90 @@ namespace Transport.Tests
             const string oid = "1.2.3.3", processed = "1.2.3.4";
             var saved = HighUsageServerVariable.ProviderParams;
             HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
-            using (var counterpart = new Counterpart(fixture, oid, processed))
-            using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
+            try
             {
-                var file = Encoding.UTF8.GetBytes("act for the counterpart");
-                var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file), (processed, "contract.xml", Encoding.UTF8.GetBytes("<contract/>")));
-                var card = cards[0];
-                // A longer file where the export goes is overwritten whole.
-                var export = Path.Combine(counterpart.Export, card.NumberDocument + ".txt");
-                File.WriteAllBytes(export, new byte[100]);
-
-                // "Документи для відправки" → "Відправити документи".
-                DocumentCardClient.SendDocument(card.Id);
-
-                // The counterpart's server makes a new card of its type, with the file and the owner's signature, and exports the file.
-                Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select id from document_card where number_document = @p0", card.NumberDocument).Any(), 60), "No card at the counterpart");
-                var received = (int)Counterpart.Sql("select id from document_card where number_document = @p0 and not creator", card.NumberDocument).Single();
-                Assert.Equal(file, Counterpart.Sql("select file_body from document_file where id_document_card = @p0", received).Single());
-                Assert.Equal((int)DocumentStatuseEnum.Sent, Counterpart.Sql("select document_status from document_status where id_document_card = @p0", received).Single());
-                Assert.Equal(DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Single().KeyIdentifier,
-                    Counterpart.Sql("select key_identifier from document_signature where id_document_card = @p0", received).Single());
-                Assert.True(ServerProcess.Wait(() => File.ReadAllBytes(export).SequenceEqual(file), 30), "Not exported");
-
-                // Its acceptance ticket, signed by its technical card, comes back: the owner's card is delivered.
-                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(card.Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
-                Assert.Equal(new[] { TransportStatus.NewCard, TransportStatus.Sent, TransportStatus.Deliver },
-                    DocumentCardDataAccess.GetTransportStatusesHistory(card.Id).Select(s => s.TransportStatus).ToArray());
-                var ticket = TransportMessage.GetInstacne(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(DocumentCardDataAccess.GetDocumentCardView(card.Id).Ticket));
-                Assert.Equal(TransportMessage.TicketWithSign, ticket.Type);
-
-                // "Відправити квитанцію" at the counterpart sends it again, and the owner takes it again.
-                var last = ServerFixture.LastJournalEntry();
-                counterpart.Call(() => DocumentCardClient.SendDocumentTicket(received));
-                var accepted = string.Format("Документ № '{0}' прийнято до розгляду організацією-отримувачем", card.NumberDocument);
-                Assert.True(ServerProcess.Wait(() => LogClient.GetLogMessageList().Any(m => m.Id > last && m.Text == accepted), 60), "The ticket sent again did not come");
-
-                // An export that fails (its folder is gone) is journaled, and the acceptance ticket goes all the same.
-                Directory.Delete(counterpart.Export, true);
-                DocumentCardClient.SendDocument(cards[1].Id);
-                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
-                Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select detail_message from log_magazine where text like @p0", "%" + cards[1].NumberDocument + "%").OfType<string>()
-                    .Any(d => d.Contains("Помилка під час вивантаження документа")), 30), "No export error");
-
-                // The counterpart's employee signs the first card and it goes back: the owner's card is returned signed.
-                // The second goes back for rework: the owner's card is to be reworked.
-                var signer = fixture.NewCard("counterpart signer", "C=UA, O=Counterpart, CN=Signer");
-                Counterpart.Sql("insert into user_role (name, id_group) values ('Signers', 2); insert into employee (id_organization, id_user_role, name, certificate, id_key_usege) " +
-                    "select o.id, currval('user_role_id_seq'), 'Signer', @p0, @p1 from organization o where o.is_owner",
-                    FileUtil.FileNamePlusFileBodyToBinary("signer.cer", signer), X509CertificateUtils.GetSubjectKeyIdentifier(signer).ToString());
-                var reworked = (int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[1].NumberDocument).Single();
-                counterpart.Call(() =>
+                using (var counterpart = new Counterpart(fixture, oid, processed))
+                using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
                 {
-                    var nki = LogIn("counterpart signer", signer);
-                    Sign(nki, signer, DocumentCardClient.GetDocumentCardView(received));
-                    ModNki.DO.CloseSession(ref nki);
-                    DocumentCardClient.SendDocument(received);
-                    DocumentCardClient.InsertOrUpdate(DocumentCardClient.GetDocumentCardView(reworked), null, null, new DocumentStatuseView
-                    {
-                        DocumentStatus = DocumentStatuseEnum.Reworked, DescriptionOfStatus = "Сума не та", DateCreated = DateTime.Now
-                    });
-                    DocumentCardClient.SendDocument(reworked);
-                });
-                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(card.Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "Not returned");
-                Assert.Equal(2, DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Count);
-                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DocumentStatus == DocumentStatuseEnum.Rework, 60), "Not for rework");
-                Assert.Contains("Сума не та", DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DescriptionOfStatus);
+                    var file = Encoding.UTF8.GetBytes("act for the counterpart");
+                    var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file), (processed, "contract.xml", Encoding.UTF8.GetBytes("<contract/>")));
+                    var card = cards[0];
+                    // A longer file where the export goes is overwritten whole.
+                    var export = Path.Combine(counterpart.Export, card.NumberDocument + ".txt");
+                    File.WriteAllBytes(export, new byte[100]);
 
-                // A document of the type the counterpart hands to its external processor: the processor's report goes back to the owner.
-                DocumentCardClient.SendDocument(cards[2].Id);
-                Assert.True(ServerProcess.Wait(() => File.Exists(Path.Combine(counterpart.In, "start.flg")), 60), "Not handed to the processor");
-                Assert.Equal("<contract/>", File.ReadAllText(Path.Combine(counterpart.In, "contract.xml")));
-                File.WriteAllText(Path.Combine(counterpart.Out, "result.xml"), "<report/>");
-                File.Create(Path.Combine(counterpart.Out, "finish.flg")).Close();
-                Assert.True(ServerProcess.Wait(() => !(Counterpart.Sql("select report from document_card where number_document = @p0", cards[2].NumberDocument).Single() is DBNull), 60), "No report");
-                counterpart.Call(() => DocumentCardClient.SendDocument((int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[2].NumberDocument).Single()));
-                Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[2].Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "No report at the owner");
-                Assert.NotNull(DocumentCardDataAccess.GetDocumentCardView(cards[2].Id).Report);
+                    // "Документи для відправки" → "Відправити документи".
+                    DocumentCardClient.SendDocument(card.Id);
+
+                    // The counterpart's server makes a new card of its type, with the file and the owner's signature, and exports the file.
+                    Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select id from document_card where number_document = @p0", card.NumberDocument).Any(), 60), "No card at the counterpart");
+                    var received = (int)Counterpart.Sql("select id from document_card where number_document = @p0 and not creator", card.NumberDocument).Single();
+                    Assert.Equal(file, Counterpart.Sql("select file_body from document_file where id_document_card = @p0", received).Single());
+                    Assert.Equal((int)DocumentStatuseEnum.Sent, Counterpart.Sql("select document_status from document_status where id_document_card = @p0", received).Single());
+                    Assert.Equal(DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Single().KeyIdentifier,
+                        Counterpart.Sql("select key_identifier from document_signature where id_document_card = @p0", received).Single());
+                    Assert.True(ServerProcess.Wait(() => File.ReadAllBytes(export).SequenceEqual(file), 30), "Not exported");
+
+                    // Its acceptance ticket, signed by its technical card, comes back: the owner's card is delivered.
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(card.Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
+                    Assert.Equal(new[] { TransportStatus.NewCard, TransportStatus.Sent, TransportStatus.Deliver },
+                        DocumentCardDataAccess.GetTransportStatusesHistory(card.Id).Select(s => s.TransportStatus).ToArray());
+                    var ticket = TransportMessage.GetInstacne(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(DocumentCardDataAccess.GetDocumentCardView(card.Id).Ticket));
+                    Assert.Equal(TransportMessage.TicketWithSign, ticket.Type);
+
+                    // "Відправити квитанцію" at the counterpart sends it again, and the owner takes it again.
+                    var last = ServerFixture.LastJournalEntry();
+                    counterpart.Call(() => DocumentCardClient.SendDocumentTicket(received));
+                    var accepted = string.Format("Документ № '{0}' прийнято до розгляду організацією-отримувачем", card.NumberDocument);
+                    Assert.True(ServerProcess.Wait(() => LogClient.GetLogMessageList().Any(m => m.Id > last && m.Text == accepted), 60), "The ticket sent again did not come");
+
+                    // An export that fails (its folder is gone) is journaled, and the acceptance ticket goes all the same.
+                    Directory.Delete(counterpart.Export, true);
+                    DocumentCardClient.SendDocument(cards[1].Id);
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
+                    Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select detail_message from log_magazine where text like @p0", "%" + cards[1].NumberDocument + "%").OfType<string>()
+                        .Any(d => d.Contains("Помилка під час вивантаження документа")), 30), "No export error");
+
+                    // The counterpart's employee signs the first card and it goes back: the owner's card is returned signed.
+                    // The second goes back for rework: the owner's card is to be reworked.
+                    var signer = fixture.NewCard("counterpart signer", "C=UA, O=Counterpart, CN=Signer");
+                    Counterpart.Sql("insert into user_role (name, id_group) values ('Signers', 2); insert into employee (id_organization, id_user_role, name, certificate, id_key_usege) " +
+                        "select o.id, currval('user_role_id_seq'), 'Signer', @p0, @p1 from organization o where o.is_owner",
+                        FileUtil.FileNamePlusFileBodyToBinary("signer.cer", signer), X509CertificateUtils.GetSubjectKeyIdentifier(signer).ToString());
+                    var reworked = (int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[1].NumberDocument).Single();
+                    counterpart.Call(() =>
+                    {
+                        var nki = LogIn("counterpart signer", signer);
+                        Sign(nki, signer, DocumentCardClient.GetDocumentCardView(received));
+                        ModNki.DO.CloseSession(ref nki);
+                        DocumentCardClient.SendDocument(received);
+                        DocumentCardClient.InsertOrUpdate(DocumentCardClient.GetDocumentCardView(reworked), null, null, new DocumentStatuseView
+                        {
+                            DocumentStatus = DocumentStatuseEnum.Reworked, DescriptionOfStatus = "Сума не та", DateCreated = DateTime.Now
+                        });
+                        DocumentCardClient.SendDocument(reworked);
+                    });
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(card.Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "Not returned");
+                    Assert.Equal(2, DocumentCardDataAccess.GetDocumentAllSignersByDocument(card.Id, true).Count);
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DocumentStatus == DocumentStatuseEnum.Rework, 60), "Not for rework");
+                    Assert.Contains("Сума не та", DocumentCardDataAccess.GetDocumentStatus(cards[1].Id).DescriptionOfStatus);
+
+                    // A document of the type the counterpart hands to its external processor: the processor's report goes back to the owner.
+                    DocumentCardClient.SendDocument(cards[2].Id);
+                    Assert.True(ServerProcess.Wait(() => File.Exists(Path.Combine(counterpart.In, "start.flg")), 60), "Not handed to the processor");
+                    Assert.Equal("<contract/>", File.ReadAllText(Path.Combine(counterpart.In, "contract.xml")));
+                    File.WriteAllText(Path.Combine(counterpart.Out, "result.xml"), "<report/>");
+                    File.Create(Path.Combine(counterpart.Out, "finish.flg")).Close();
+                    Assert.True(ServerProcess.Wait(() => !(Counterpart.Sql("select report from document_card where number_document = @p0", cards[2].NumberDocument).Single() is DBNull), 60), "No report");
+                    counterpart.Call(() => DocumentCardClient.SendDocument((int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[2].NumberDocument).Single()));
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[2].Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "No report at the owner");
+                    Assert.NotNull(DocumentCardDataAccess.GetDocumentCardView(cards[2].Id).Report);
+                }
             }
-            HighUsageServerVariable.ProviderParams = saved;
+            finally
+            {
+                HighUsageServerVariable.ProviderParams = saved;
+            }
         }
     }
 }
