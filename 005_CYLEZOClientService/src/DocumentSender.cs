@@ -68,6 +68,11 @@ namespace CYLEZO.ClientService
                             DataStream = zip
                         });
             }
+            catch (System.Net.Sockets.SocketException e)
+            {
+                // Mono's net.tcp channel lets the refused connection through as it is; .NET's, and the callers, expect this.
+                throw new EndpointNotFoundException(e.Message, e);
+            }
             finally
             {
                 File.Delete(zipPath);

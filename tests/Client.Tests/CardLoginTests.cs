@@ -158,6 +158,57 @@ namespace CYLEZO.Tests
         }
 
         [Fact]
+        public void ACardIsMadeWithItsFileInMyDocumentsThenItsMakerEditsItReplacesTheFileAndDeletesIt()
+        {
+            LogIn("signer");
+            // A type the administrators sign, and the partner the card is for.
+            var type = new OwnerDocumentTypeView { Name = "Накладна", UserDocumentTypeOid = "1.2.3.4.8" };
+            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 } });
+            UserClient.InsertOrUpdateOrganization(new OrganizationView { Name = "Partner", UID = "11112222", TransportChannel = "ftp", DateAndTimeCreation = DateTime.Now,
+                Certificate = FileUtil.FileNamePlusFileBodyToBinary("partner.cer", File.ReadAllBytes(Path.Combine(f.Certificates, "partner.cer"))) }, new List<EmployeeView>());
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+
+            // "Мої документи" → "Додавання": number, partner, type and file, as the user picks them.
+            var grid = f.Child<CurrentUserDocumentCardGridForm>("Мої документи");
+            var edit = f.Open<DocumentCardEdit>(ClientFixture.Command(grid, "ADD"));
+            f.Do(() => ClientFixture.Field<TextEdit>(edit, "teNumber").Text = "7001");
+            f.Pick<OrganizationView>(f.Open<UserGridForm>(() => ClientFixture.Controls(ClientFixture.Field<ButtonEdit>(edit, "beTarget")).OfType<Button>().First().PerformClick()),
+                o => o.Name == "Partner");
+            f.Pick<OwnerDocumentTypeView>(f.Open<OwnerDocumentTypeGridForm>(() => ClientFixture.Controls(ClientFixture.Field<ButtonEdit>(edit, "beTypeDocument")).OfType<Button>().First().PerformClick()),
+                t => t.Name == "Накладна");
+            f.Do(f.ChooseFile(ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument"), file));
+            f.Do(() => edit.ButtonOK.PerformClick());
+            DocumentCardView card = null;
+            f.Until(() => (card = f.Rows<DocumentCardView>(grid).SingleOrDefault(c => c.NumberDocument == "7001")) != null, "the new card in the grid");
+            Assert.Equal(new byte[] { 1, 2, 3 }, ReadAll(FileUploadClient.GetDocumentFileContent(card.Id)));
+
+            // Its maker edits it and loads another file in its place.
+            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == card.Id);
+            edit = f.Open<DocumentCardEdit>(ClientFixture.Command(grid, "EDIT"));
+            File.WriteAllBytes(file, new byte[] { 4, 5, 6, 7 });
+            var beDocument = ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument");
+            f.Answer(() => beDocument.LoadFileFromWithout(new MemoryStream(File.ReadAllBytes(file)), "act2.txt"), DialogResult.OK);
+            f.Do(() => edit.ButtonOK.PerformClick());
+            Assert.True(ServerProcess.Wait(() => ReadAll(FileUploadClient.GetDocumentFileContent(card.Id)).SequenceEqual(new byte[] { 4, 5, 6, 7 }), 30), "The file was not replaced");
+            Assert.Equal("act2.txt", DocumentCardClient.GetDocumentFile(card.Id).NameFile);
+
+            // "Видалення", confirmed: the card is gone.
+            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == card.Id);
+            f.Answer(ClientFixture.Command(grid, "DELETE"), DialogResult.Yes);
+            f.Until(() => f.Rows<DocumentCardView>(grid).All(c => c.Id != card.Id), "the card gone from the grid");
+            Assert.Null(DocumentCardClient.GetDocumentCardView(card.Id));
+            f.Stop();
+        }
+
+        private static byte[] ReadAll(Stream stream)
+        {
+            var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            return bytes.ToArray();
+        }
+
+        [Fact]
         public void ACardIsSignedByTheTypesRolesInOrderThenStampedAndItsSignaturesFailOnceTheFileChanges()
         {
             LogIn("signer");
@@ -205,6 +256,13 @@ namespace CYLEZO.Tests
             f.Select<DocumentCardView>(ClientFixture.Grid(all), c => c.Id == id);
             Assert.Contains("пройшла успішно", f.Answer(ClientFixture.Command(all, "CHECK_SIGNATURES"), DialogResult.OK));
             Assert.All(DocumentCardClient.CheckSignatureListByDocumentId(id, true).Values, r => Assert.Equal(5, r));
+
+            // "Документи для відправки" → "Відправити документи": no mail service runs beside this server, and the card's transport status says so.
+            var toSend = f.Child<SendOffDocumentsGridForm>("Документи для відправки");
+            f.Select<DocumentCardView>(ClientFixture.Grid(toSend), c => c.Id == id);
+            f.Do(ClientFixture.Command(toSend, "SEND_DOCUMENT"));
+            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentTransportStatus(id).TransportStatus == TransportStatus.ErrorSend, 60), "No sending error");
+            Assert.Contains("транспортна служба не запущена", DocumentCardClient.GetDocumentTransportStatus(id).Comment);
             ClientFixture.Sql("update document_file set file_body = @p0 where id_document_card = @p1", new byte[] { 1, 2, 4 }, id);
             Assert.Contains("не пройшов перевірку", f.Answer(ClientFixture.Command(all, "CHECK_SIGNATURES"), DialogResult.OK));
             f.Stop();

@@ -267,6 +267,33 @@ namespace CYLEZO.Tests
             });
         }
 
+        /// <summary>Chooses a file in the open-file dialog that the field's first button shows; the choice is left to the caller's next step.</summary>
+        public Action ChooseFile(UserIUtils.UserControls.OpenSaveFileButtonEdit field, string file)
+        {
+            var dialog = Open<Form>(() => Controls(field).OfType<Button>().First().PerformClick(), d => d.GetType().Name == "DialogForm");
+            return () =>
+            {
+                Controls(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                Controls(dialog).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            };
+        }
+
+        /// <summary>Picks a row in a picker grid (a BaseGridForm in selection mode) with Enter.</summary>
+        public void Pick<T>(BaseGridForm picker, Func<T, bool> row)
+        {
+            var grid = Grid(picker);
+            Until(() => Rows<T>(picker).Any(row), "the row in " + picker.GetType().Name);
+            Select(grid, row);
+            Do(() => Key(grid.Controls.OfType<DataGridView>().Single(), Keys.Return));
+        }
+
+        /// <summary>The key pressed on the control, as Windows hands it over.</summary>
+        public static void Key(Control target, Keys key)
+        {
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(target, new object[] { Message.Create(target.Handle, 0x0100, (IntPtr)key, IntPtr.Zero) });
+        }
+
         public static GridControl Grid(Control form)
         {
             return Controls(form).OfType<GridControl>().First();

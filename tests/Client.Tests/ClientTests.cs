@@ -44,32 +44,6 @@ namespace CYLEZO.Tests
             return role.Id;
         }
 
-        /// <summary>Chooses a file in the open-file dialog that the field's first button shows; the choice is left to the caller's next step.</summary>
-        private Action ChooseFile(OpenSaveFileButtonEdit field, string file)
-        {
-            var dialog = f.Open<Form>(() => ClientFixture.Controls(field).OfType<Button>().First().PerformClick(), d => d.GetType().Name == "DialogForm");
-            return () =>
-            {
-                ClientFixture.Controls(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                ClientFixture.Controls(dialog).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-            };
-        }
-
-        /// <summary>Picks a row in a picker grid (a BaseGridForm in selection mode) with Enter.</summary>
-        private void Pick<T>(BaseGridForm picker, Func<T, bool> row)
-        {
-            var grid = ClientFixture.Grid(picker);
-            f.Until(() => f.Rows<T>(picker).Any(row), "the row in " + picker.GetType().Name);
-            f.Select(grid, row);
-            f.Do(() => Ui(grid.Controls.OfType<DataGridView>().Single(), Keys.Return));
-        }
-
-        private static void Ui(Control target, Keys key)
-        {
-            typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(target, new object[] { Message.Create(target.Handle, 0x0100, (IntPtr)key, IntPtr.Zero) });
-        }
-
         private List<string> LogPanel()
         {
             return f.Rows<LogMagazineView>(f.Main, "gridControlLog").Select(m => m.Text).ToList();
@@ -86,7 +60,7 @@ namespace CYLEZO.Tests
 
             // The certificate's fields fill the form when asked to.
             var ownerFile = Path.Combine(f.Certificates, "owner.cer");
-            Assert.Contains("Заповнити поля", f.Answer(ChooseFile(Field<OpenSaveFileButtonEdit>(edit, "beCertificate"), ownerFile), DialogResult.OK));
+            Assert.Contains("Заповнити поля", f.Answer(f.ChooseFile(Field<OpenSaveFileButtonEdit>(edit, "beCertificate"), ownerFile), DialogResult.OK));
             Assert.Equal("Owner", f.Do(() => Field<TextEdit>(edit, "teName").Text));
             Assert.Equal("Kyiv", f.Do(() => Field<TextEdit>(edit, "teTown").Text));
             f.Do(() => Field<TextEdit>(edit, "teUID").Text = "12345678");
@@ -94,12 +68,12 @@ namespace CYLEZO.Tests
             // A new employee gets a name, a role from the roles' picker and the certificate from the key carrier's card.
             var employee = f.Open<EmployeeEdit>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopupMenu")["ADD"].ItemAction());
             f.Do(() => Field<TextEdit>(employee, "teName").Text = "Іван Адміністратор");
-            Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(employee, "btnRoleName")).OfType<Button>().First().PerformClick()),
+            f.Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(employee, "btnRoleName")).OfType<Button>().First().PerformClick()),
                 r => r.Id == role);
             var cards = ClientFixture.Grid(f.Open<CertificateListFromActiveCard>(() => Field<SimpleButton>(employee, "btnLoadCertFromCard").PerformClick()));
             f.Until(() => ((GridView)cards.MainView).RowCount == 1, "the card's certificate in the list");
             f.Select<DataRowView>(cards, r => true);
-            Assert.Contains("Заповнити поля", f.Answer(() => Ui(cards.Controls.OfType<DataGridView>().Single(), Keys.Return), DialogResult.Cancel));
+            Assert.Contains("Заповнити поля", f.Answer(() => ClientFixture.Key(cards.Controls.OfType<DataGridView>().Single(), Keys.Return), DialogResult.Cancel));
             f.Do(() => employee.ButtonOK.PerformClick());
             f.Until(() => !employee.Visible, "the employee saved into the organisation");
 
@@ -143,7 +117,7 @@ namespace CYLEZO.Tests
                 Field<TextEdit>(edit, "teName").Text = "Бухгалтери";
                 Field<ComboBoxEdit>(edit, "cmbGroup").SelectedItem = UserGroup.User.GetEnumDescription();
             });
-            Pick<OwnerDocumentTypeView>(f.Open<OwnerDocumentTypeGridForm>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopup")["ADD"].ItemAction()),
+            f.Pick<OwnerDocumentTypeView>(f.Open<OwnerDocumentTypeGridForm>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopup")["ADD"].ItemAction()),
                 t => t.Name == "Накладні");
             Assert.Equal(new[] { "Накладні" }, f.Rows<RoleDocumentTypeView>(edit).Select(t => t.DocTypeName));
             f.Do(() => edit.ButtonOK.PerformClick());
@@ -187,7 +161,7 @@ namespace CYLEZO.Tests
             // The first step of the signing order: its role from the roles' picker.
             var signer = f.Open<OwnerSignerEdit>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopupMenu")["ADD"].ItemAction());
             Assert.Equal("1", f.Do(() => Field<TextEdit>(signer, "teRoleNumber").Text));
-            Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(signer, "btnRole")).OfType<Button>().First().PerformClick()),
+            f.Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(signer, "btnRole")).OfType<Button>().First().PerformClick()),
                 r => r.Id == role);
             f.Do(() => signer.ButtonOK.PerformClick());
             f.Until(() => f.Rows<OwnerSignerView>(edit).Any(s => s.IdUserRole == role), "the signer in the signing order");

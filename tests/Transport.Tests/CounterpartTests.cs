@@ -22,7 +22,7 @@ namespace Transport.Tests
     /// <summary>
     /// The counterpart's own installation beside the owner's, as the README sets it up: ServiceCYLEZO.exe
     /// on ports 8401–8409 with the database cylezo_counterpart, and its ServiceTransportFtp.exe (8412) on
-    /// the same FTP server. It knows itself and the owner (both on ftp), trusts the card CA, signs its
+    /// the same FTP server; its mail service, when started, reads the account counterpart. It knows itself and the owner (both on ftp), trusts the card CA, signs its
     /// tickets with a technical card of its own and exports documents of the type it shares with the
     /// owner into Export.
     /// </summary>
@@ -53,8 +53,14 @@ namespace Transport.Tests
             owner.NewCard("counterpart technical", "C=UA, O=Counterpart, CN=Technical");
             Server = ServerProcess.StartServer(8400, Database, null, owner.AutoSignCard("counterpart technical"));
             owner.TrustCardCa(Server);
-            Ftp = ServerFixture.Start("ServiceTransportFtp", 84, Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName,
-                Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName, ("TimerFtp", "1"));
+            Ftp = Start("ServiceTransportFtp", ("TimerFtp", "1"));
+        }
+
+        /// <summary>The counterpart's transport service, beside its server (84NN).</summary>
+        public ServerProcess Start(string service, params (string Name, string Value)[] options)
+        {
+            return ServerFixture.Start(service, 84, Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName,
+                Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName, options);
         }
 
         public static List<object> Sql(string sql, params object[] values)
@@ -84,7 +90,7 @@ namespace Transport.Tests
         }
     }
 
-    /// <summary>Documents between the owner's installation and the counterpart's, through their FTP services.</summary>
+    /// <summary>Documents between the owner's installation and the counterpart's, through their FTP and mail services.</summary>
     [Collection("server")]
     public class CounterpartTests
     {
@@ -166,7 +172,7 @@ namespace Transport.Tests
                 using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
                 {
                     var file = Encoding.UTF8.GetBytes("act for the counterpart");
-                    var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file), (processed, "contract.xml", Encoding.UTF8.GetBytes("<contract/>")));
+                    var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file), (processed, "contract.xml", Encoding.UTF8.GetBytes("<contract/>")), (oid, "act.txt", file));
                     var card = cards[0];
                     // A longer file where the export goes is overwritten whole.
                     var export = Path.Combine(counterpart.Export, card.NumberDocument + ".txt");
@@ -204,6 +210,11 @@ namespace Transport.Tests
                     Assert.True(ServerProcess.Wait(() => Counterpart.Sql("select detail_message from log_magazine where text like @p0", "%" + cards[1].NumberDocument + "%").OfType<string>()
                         .Any(d => d.Contains("Помилка під час вивантаження документа")), 30), "No export error");
 
+                    // The card sent again, which the counterpart has taken already: its error ticket leaves the owner's card with a delivery error that says so.
+                    DocumentCardClient.SendDocument(cards[1].Id);
+                    Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).TransportStatus == TransportStatus.Error, 60), "No delivery error");
+                    Assert.Contains("вже прийнято до розгляду", DocumentCardDataAccess.GetDocumentTransportStatus(cards[1].Id).Comment);
+
                     // The counterpart's employee signs the first card and it goes back: the owner's card is returned signed.
                     // The second goes back for rework: the owner's card is to be reworked.
                     var signer = fixture.NewCard("counterpart signer", "C=UA, O=Counterpart, CN=Signer");
@@ -238,6 +249,19 @@ namespace Transport.Tests
                     counterpart.Call(() => DocumentCardClient.SendDocument((int)Counterpart.Sql("select id from document_card where number_document = @p0", cards[2].NumberDocument).Single()));
                     Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentStatus(cards[2].Id).DocumentStatus == DocumentStatuseEnum.OrgDocumentReceived, 60), "No report at the owner");
                     Assert.NotNull(DocumentCardDataAccess.GetDocumentCardView(cards[2].Id).Report);
+
+                    // With smtp for each other, a card goes by mail, and the acceptance ticket comes back by mail.
+                    ServerProcess.Sql("cylezo_transport", "update organization set transport_channel = 'smtp', email = 'counterpart@127.0.0.1' where id = @p0", counterpart.Organization.Id);
+                    Counterpart.Sql("update organization set transport_channel = 'smtp', email = @p0 where not is_owner", Servers.Address);
+                    using (fixture.Start("ServiceMail", ("ScanInterval", "1")))
+                    using (counterpart.Start("ServiceMail", ("ScanInterval", "1"), ("EMail", "counterpart@127.0.0.1"), ("InputLogin", "counterpart"), ("InputPassword", "counterpart"),
+                        ("SmtpLogin", "counterpart"), ("SmtpPassword", "counterpart")))
+                    {
+                        DocumentCardClient.SendDocument(cards[3].Id);
+                        Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[3].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered by mail");
+                        Assert.Equal(file, Counterpart.Sql("select f.file_body from document_file f join document_card c on c.id = f.id_document_card where c.number_document = @p0",
+                            cards[3].NumberDocument).Single());
+                    }
                 }
             }
             finally

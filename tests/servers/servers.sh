@@ -1,9 +1,10 @@
 #!/bin/bash
 # Starts (or with "stop", stops) the mail and FTP servers the transport tests and runs use, all on
-# 127.0.0.1 with one account cylezo/cylezo and their data under /tmp/cylezo-servers:
-#   SMTP 2525 (aiosmtpd, smtpd.py beside this file; delivers into the account's Maildir)
+# 127.0.0.1 with the accounts cylezo/cylezo (the owner's installation) and counterpart/counterpart (the
+# counterpart's, see the README) and their data under /tmp/cylezo-servers:
+#   SMTP 2525 (aiosmtpd, smtpd.py beside this file; delivers into the recipient account's Maildir)
 #   POP3 1110 and IMAP 1143 (dovecot, plain-text login, no SSL)
-#   FTP 2121 (pyftpdlib; the account's root is /tmp/cylezo-servers/ftp)
+#   FTP 2121 (pyftpdlib; cylezo only, its root is /tmp/cylezo-servers/ftp)
 # Needs root and the Debian packages python3-aiosmtpd dovecot-pop3d dovecot-imapd python3-pyftpdlib;
 # installs nothing. Running it again while the servers run changes nothing.
 set -eu
@@ -11,6 +12,7 @@ HERE="$(cd "$(dirname "$0")" && pwd)"
 DATA=/tmp/cylezo-servers
 USER_NAME=cylezo
 PASSWORD=cylezo
+ACCOUNTS="cylezo counterpart"   # each with its name for password
 PY=/usr/bin/python3   # Debian's Python modules load only in Debian's Python
 
 running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
@@ -36,11 +38,12 @@ wait_port() {
 
 start() {
     cd /   # a server keeps the directory it starts in; a checkout that is removed must not take it away
-    mkdir -p "$DATA"/mail/$USER_NAME/Maildir/{cur,new,tmp} "$DATA/ftp" "$DATA/dovecot"
+    for account in $ACCOUNTS; do mkdir -p "$DATA"/mail/$account/Maildir/{cur,new,tmp}; done
+    mkdir -p "$DATA/ftp" "$DATA/dovecot"
     chown -R mail:mail "$DATA/mail"
 
     if ! running "$DATA/dovecot/run/master.pid"; then
-        echo "$USER_NAME:{PLAIN}$PASSWORD" > "$DATA/dovecot/users"
+        for account in $ACCOUNTS; do echo "$account:{PLAIN}$account"; done > "$DATA/dovecot/users"
         cat > "$DATA/dovecot/dovecot.conf" <<CONF
 protocols = pop3 imap
 listen = 127.0.0.1
@@ -82,7 +85,7 @@ CONF
     fi
 
     if ! running "$DATA/smtpd.pid"; then
-        setsid setpriv --reuid=mail --regid=mail --clear-groups "$PY" "$HERE/smtpd.py" 2525 "$DATA/mail/$USER_NAME/Maildir" "$USER_NAME" "$PASSWORD" \
+        setsid setpriv --reuid=mail --regid=mail --clear-groups "$PY" "$HERE/smtpd.py" 2525 "$DATA/mail" $(for account in $ACCOUNTS; do echo "$account:$account"; done) \
             >"$DATA/smtpd.log" 2>&1 < /dev/null &
         echo $! > "$DATA/smtpd.pid"
     fi
