@@ -104,8 +104,9 @@ namespace CYLEZO.BussinesService
                     throw new ArgumentException(string.Format("Тільки файли з розширенням {0} можуть бути оброблені зовнішнім обробником!", string.Join(",", supportedExtensions)));
 
                 File.WriteAllText(Path.Combine(inDirectoryPath, serviceFileName), OrganizationDataAccess.GetOrganizationView(documentCard.IdTargetDocument).UID);
-                File.Create(Path.Combine(inDirectoryPath, startFileName)).Close();
+                // Watched before the start file tells the processor to begin, so that a quick finish is not missed.
                 fileWatcher.EnableRaisingEvents = true;
+                File.Create(Path.Combine(inDirectoryPath, startFileName)).Close();
                 manualEvent.WaitOne();
                 File.Delete(Path.Combine(outDirectoryPath, finishFileName));
 
