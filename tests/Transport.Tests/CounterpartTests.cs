@@ -116,15 +116,16 @@ namespace Transport.Tests
             return nki;
         }
 
-        /// <summary>The card's signature, by the logged-in employee's card, saved as the client saves it.</summary>
+        /// <summary>The card's signature, by the logged-in employee's card, saved as the client saves it (one-way), and then there.</summary>
         private static void Sign(object nki, byte[] certificate, DocumentCardView card)
         {
             var signature = SignatureCreation.CreateSignature(HexEncoding.GetBytes(DocumentCardClient.GetDocumentFile(card.Id).Hash), nki, certificate, null, null, null);
+            var key = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString();
             DocumentCardClient.SaveSignature(card, new List<DocumentSignatureView>
             {
-                new DocumentSignatureView { Signature = signature, CertificateOwnersSignature = certificate, KeyIdentifier = X509CertificateUtils.GetSubjectKeyIdentifier(certificate).ToString(),
-                                            IsOwner = true, DateCreated = DateTime.UtcNow }
+                new DocumentSignatureView { Signature = signature, CertificateOwnersSignature = certificate, KeyIdentifier = key, IsOwner = true, DateCreated = DateTime.UtcNow }
             }, null, null, null);
+            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(card.Id, true).Any(s => s.KeyIdentifier == key), 30), "Not signed");
         }
 
         /// <summary>
