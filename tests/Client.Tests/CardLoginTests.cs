@@ -186,9 +186,8 @@ namespace CYLEZO.Tests
             // Its maker edits it and loads another file in its place.
             f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == card.Id);
             edit = f.Open<DocumentCardEdit>(ClientFixture.Command(grid, "EDIT"));
-            File.WriteAllBytes(file, new byte[] { 4, 5, 6, 7 });
             var beDocument = ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument");
-            f.Answer(() => beDocument.LoadFileFromWithout(new MemoryStream(File.ReadAllBytes(file)), "act2.txt"), DialogResult.OK);
+            f.Answer(() => beDocument.LoadFileFromWithout(new MemoryStream(new byte[] { 4, 5, 6, 7 }), "act2.txt"), DialogResult.OK);
             f.Do(() => edit.ButtonOK.PerformClick());
             Assert.True(ServerProcess.Wait(() => ReadAll(FileUploadClient.GetDocumentFileContent(card.Id)).SequenceEqual(new byte[] { 4, 5, 6, 7 }), 30), "The file was not replaced");
             Assert.Equal("act2.txt", DocumentCardClient.GetDocumentFile(card.Id).NameFile);
@@ -201,11 +200,15 @@ namespace CYLEZO.Tests
             f.Stop();
         }
 
+        /// <summary>The whole of a file's content as the server streams it; the stream is closed.</summary>
         private static byte[] ReadAll(Stream stream)
         {
-            var bytes = new MemoryStream();
-            stream.CopyTo(bytes);
-            return bytes.ToArray();
+            using (stream)
+            using (var bytes = new MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
         }
 
         [Fact]
