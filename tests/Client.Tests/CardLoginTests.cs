@@ -325,6 +325,54 @@ namespace CYLEZO.Tests
             }
         }
 
+        /// <summary>The client's process, as a user starts it: it ends once refused, cancelled or closed, though its card watchers wait in the key carrier.</summary>
+        [Fact]
+        public void TheClientsProcessEndsAfterARefusedCardACancelledChoiceAndAClose()
+        {
+            f.NewCard("unknown", "C=UA, O=Partner, CN=Unknown");
+            try
+            {
+                Ends(f.StartProcess("unknown"), "after the refusal", () =>
+                {
+                    ClientFixture.Press("Вибір НКІ", "1", "2", "3", "4", "Return");
+                    ClientFixture.Press("Завантаження клієнтського додатку", "Return");
+                });
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(f.Cards, "unknown"), true);
+            }
+            Ends(f.StartProcess("administrator"), "after the card choice was cancelled", () => ClientFixture.Press("Вибір НКІ", "Escape"));
+            Func<int> logouts = () => ClientFixture.Sql("select text from log_magazine").Count(t => (string)t == "Користувач 'Іван Адміністратор' вийшов із системи");
+            var before = logouts();
+            // Its main window shows once the login is done.
+            Ends(f.StartProcess("administrator"), "once closed", () =>
+            {
+                ClientFixture.Press("Вибір НКІ", "1", "2", "3", "4", "Return");
+                ClientFixture.Press("СПЕД", "Escape");
+            });
+            Assert.Equal(before + 1, logouts());
+        }
+
+        /// <summary>The client's process ends (10 s at most, exit code 0) after the user's steps; one that does not is killed.</summary>
+        private static void Ends(System.Diagnostics.Process client, string when, Action steps)
+        {
+            using (client)
+            {
+                try
+                {
+                    steps();
+                    Assert.True(client.WaitForExit(10000), "The client's process did not end " + when);
+                    Assert.Equal(0, client.ExitCode);
+                }
+                finally
+                {
+                    if (!client.HasExited)
+                        client.Kill();
+                }
+            }
+        }
+
         [Fact]
         public void ACardWhoseCertificateNoEmployeeHoldsIsRefusedWithTheServersMessage()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -171,6 +172,48 @@ namespace CYLEZO.Tests
                 File.WriteAllText(Path.Combine(card, file), "");
             Thread.Sleep(1000);
             Directory.Delete(card, true);
+        }
+
+        /// <summary>
+        /// The client as its own process, as the README starts it: a copy of its build output whose
+        /// config names this server, with a cards' folder that holds only that card.
+        /// </summary>
+        public Process StartProcess(string card)
+        {
+            var cards = Path.Combine(Path.GetTempPath(), "cylezo-client-process-cards");
+            if (Directory.Exists(cards))
+                Directory.Delete(cards, true);
+            ServerProcess.Copy(Path.Combine(Cards, card), Path.Combine(cards, card), new Dictionary<string, Func<string, string>>());
+            var folder = Path.Combine(Path.GetTempPath(), "cylezo-client-process");
+            ServerProcess.Copy(ServerProcess.BuildOutput("CYLEZOClient"), folder, new Dictionary<string, Func<string, string>>
+                { { "CYLEZOClient.exe.config", config => config.Replace("127.0.0.1:8001", "127.0.0.1:8201") } });
+            var start = new ProcessStartInfo("mono", "CYLEZOClient.exe") { UseShellExecute = false, WorkingDirectory = folder };
+            start.EnvironmentVariables["CYLEZO_PKCS11_CARDS"] = cards;
+            return Process.Start(start);
+        }
+
+        /// <summary>
+        /// Keys pressed on the window of that title (of a client's process) once it shows, as a user
+        /// presses them (xdotool; its --name cannot match the UTF-8 titles Mono sets, so each visible
+        /// window's name is read).
+        /// </summary>
+        public static void Press(string window, params string[] keys)
+        {
+            string id = null;
+            Assert.True(ServerProcess.Wait(() => (id = Xdotool("search --onlyvisible --name .").Split('\n')
+                .FirstOrDefault(w => w != "" && Xdotool("getwindowname " + w).TrimEnd('\n') == window)) != null, 60), "No window " + window);
+            Xdotool(string.Format("windowfocus --sync {0} key --delay 100 {1}", id, string.Join(" ", keys)));
+        }
+
+        private static string Xdotool(string arguments)
+        {
+            var start = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
+            using (var xdotool = Process.Start(start))
+            {
+                var output = xdotool.StandardOutput.ReadToEnd();
+                xdotool.WaitForExit();
+                return output;
+            }
         }
 
         public void Do(Action action)

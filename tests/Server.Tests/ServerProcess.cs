@@ -40,17 +40,8 @@ namespace CYLEZO.Tests
             File.Delete(LockFile);
             if (ports.Any(IsListening))
                 throw new InvalidOperationException("Ports already in use: " + string.Join(", ", ports.Where(IsListening)));
-            if (Directory.Exists(Folder))
-                Directory.Delete(Folder, true);
-            foreach (var file in Directory.GetFiles(programFolder, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(Folder, file.Substring(programFolder.Length).TrimStart('/'));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            Copy(programFolder, Folder, editFiles);
             Directory.CreateDirectory(EventLogFolder);
-            foreach (var edit in editFiles)
-                File.WriteAllText(Path.Combine(Folder, edit.Key), edit.Value(File.ReadAllText(Path.Combine(Folder, edit.Key))));
 
             // Without -n: mono-service runs the program's one service, whatever its ServiceName.
             var start = new ProcessStartInfo("mono-service", string.Format("-l:{0} {1}", LockFile, exe)) { UseShellExecute = false, WorkingDirectory = Folder };
@@ -66,6 +57,21 @@ namespace CYLEZO.Tests
                 return;
             Kill();
             throw new InvalidOperationException("The service did not open its ports:\n" + EventLog());
+        }
+
+        /// <summary>A new copy of the program's folder, the files named rewritten each by its function.</summary>
+        public static void Copy(string programFolder, string folder, IDictionary<string, Func<string, string>> editFiles)
+        {
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            foreach (var file in Directory.GetFiles(programFolder, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(folder, file.Substring(programFolder.Length).TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            foreach (var edit in editFiles)
+                File.WriteAllText(Path.Combine(folder, edit.Key), edit.Value(File.ReadAllText(Path.Combine(folder, edit.Key))));
         }
 
         /// <summary>The server (022) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>

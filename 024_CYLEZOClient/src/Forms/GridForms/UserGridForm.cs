@@ -250,7 +250,9 @@ namespace CYLEZO.Client.Forms.GridForms
                 {
                     if (XtraMessageBox.Show(this, "Для продовження роботи необхідно перезавантажити програмне забезпечення." + "\n" + "Закрити програмне забезпечення?",
                         "Реєстрація організації", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
-                        if(ParentForm != null) ParentForm.Close();
+                        // Posted: this runs in the closing organisation dialog, and Mono ignores closing
+                        // a form while a modal one is active.
+                        if(ParentForm != null) ParentForm.BeginInvoke((Action)ParentForm.Close);
                 }
                 // Returns true even when the user declines the restart.
                 return true;

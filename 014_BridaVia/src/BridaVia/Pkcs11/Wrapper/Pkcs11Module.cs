@@ -41,30 +41,34 @@ namespace BridaVia.Pkcs11.Wrapper
 		}
 
 		/// <summary>
-		/// Loads the library and calls C_Initialize.
+		/// Loads the library and calls C_Initialize. The library is finalized at the latest when the
+		/// process exits, as .NET finalizes what is left at its end: Mono waits at its exit for its
+		/// background threads, and one blocked in C_WaitForSlotEvent returns only once C_Finalize is
+		/// called. Until then the handler also keeps the library from being finalized (without
+		/// C_Finalize) before this module.
 		/// </summary>
 		public void Initialize()
 		{
 			library = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, libraryPath, P11.AppType.MultiThreaded);
+			AppDomain.CurrentDomain.ProcessExit += ProcessExit;
+		}
+
+		private void ProcessExit(object sender, EventArgs e)
+		{
+			Finalize_();
 		}
 
 		/// <summary>
-		/// Calls C_Finalize and unloads the library; does nothing if Initialize did not succeed. Called
-		/// from a finalizer (ElneLio's connection parameters), it may find the library finalized and
-		/// unloaded already, as the runtime finalizes objects in no order.
+		/// Calls C_Finalize and unloads the library, once; does nothing if Initialize did not succeed.
+		/// Called from a finalizer (ElneLio's connection parameters) or at the process's exit.
 		/// </summary>
 		public void Finalize_()
 		{
-			if (library == null) return;
+			IPkcs11Library finalized = System.Threading.Interlocked.Exchange(ref library, null);
+			if (finalized == null) return;
+			AppDomain.CurrentDomain.ProcessExit -= ProcessExit;
 			sessions.Clear();
-			try
-			{
-				library.Dispose();
-			}
-			catch (ObjectDisposedException)
-			{
-			}
-			library = null;
+			finalized.Dispose();
 		}
 
 		public List<uint> GetSlotList(bool tokenPresent)
