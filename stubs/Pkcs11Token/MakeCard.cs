@@ -1,9 +1,9 @@
 // Makes cards for the key-carrier stand-in (pkcs11token.c): a DSTU 4145 CA on the standard curve
 // m = 257 and the cards it issues, each a folder of the files the stand-in reads (key,
 // certificate.der, id, pin). The CA's ca.cer goes into the server's PathCACertificate folder.
-//   mono Pkcs11Token.exe <CA folder> <cards folder> <card name> <PIN> "<subject DN>"
-// makes the CA in its folder (ca.cer, ca.key) unless it is there, then the card. The tests use the
-// same functions.
+//   mono Pkcs11Token.exe <CA folder> <cards folder> <card name> <PIN> "<subject DN>" ["<CA's DN>"]
+// makes the CA in its folder (ca.cer, ca.key) unless it is there, named "C=UA, O=CYLEZO, CN=Card CA"
+// unless named, then the card, issued by the CA that ca.cer names. The tests use the same functions.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,12 +31,12 @@ namespace Pkcs11Token
 
         public static void Main(string[] args)
         {
-            if (args.Length != 5)
+            if (args.Length != 5 && args.Length != 6)
             {
-                Console.Error.WriteLine("mono Pkcs11Token.exe <CA folder> <cards folder> <card name> <PIN> \"<subject DN>\"");
+                Console.Error.WriteLine("mono Pkcs11Token.exe <CA folder> <cards folder> <card name> <PIN> \"<subject DN>\" [\"<CA's DN>\"]");
                 Environment.Exit(3);
             }
-            const string caName = "C=UA, O=CYLEZO, CN=Card CA";
+            var caName = args.Length == 6 ? args[5] : "C=UA, O=CYLEZO, CN=Card CA";
             var caKeyFile = Path.Combine(args[0], "ca.key");
             if (!File.Exists(caKeyFile))
             {
@@ -45,6 +45,7 @@ namespace Pkcs11Token
                 File.WriteAllBytes(Path.Combine(args[0], "ca.cer"), Certificate(caName, caName, ca.Public, ca.Private));
                 File.WriteAllBytes(caKeyFile, ((ECPrivateKeyParameters)ca.Private).D.ToByteArrayUnsigned());
             }
+            caName = X509CertificateUtils.CreateCertificateByArray(File.ReadAllBytes(Path.Combine(args[0], "ca.cer"))).SubjectDN.ToString();
             var caKey = new ECPrivateKeyParameters(new BigInteger(1, File.ReadAllBytes(caKeyFile)), Dstu4145NamedCurves.GetByOid(Curve));
             var key = NewKey();
             Card(Path.Combine(args[1], args[2]), key, Certificate(caName, args[4], key.Public, caKey), args[3]);
