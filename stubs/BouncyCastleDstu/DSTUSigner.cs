@@ -113,7 +113,10 @@ namespace Org.BouncyCastle.Security
             return 66;
         }
 
-        /// <summary>The key carrier gives the OCTET STRING reversed (s r 40 04, big-endian); it is turned back.</summary>
+        /// <summary>
+        /// The key carrier gives the OCTET STRING reversed (s r 40 04, big-endian); it is turned back.
+        /// The NKI service's carrier (ServiceNKIProvider) gives r and s alone, which are wrapped.
+        /// </summary>
         public byte[] GenerateSignature()
         {
             var hash = new byte[digest.GetDigestSize()];
@@ -122,6 +125,8 @@ namespace Org.BouncyCastle.Security
             var error = ModNki.DO.SignHash(nkiConnectParams, hash, ref signature);
             if (!string.IsNullOrEmpty(error))
                 throw new CryptoException(error);
+            if (signature.Length == 64)
+                return new DerOctetString(signature).GetEncoded();
             Array.Reverse(signature);
             return signature;
         }
