@@ -333,3 +333,74 @@ done:
 	BN_CTX_free(ctx);
 	return ok;
 }
+
+/* ---- DSTU 4145 public keys: x, with its lowest bit replaced by the trace of y/x ---- */
+
+/* The trace of a in the field of the polynomial f (0 or 1); -1 on failure. */
+static int gf2m_trace(const BIGNUM *a, const BIGNUM *f, BN_CTX *ctx)
+{
+	BIGNUM *t, *s;
+	int ok;
+
+	BN_CTX_start(ctx);
+	t = BN_CTX_get(ctx), s = BN_CTX_get(ctx);
+	ok = s && BN_copy(t, a) && BN_copy(s, a);
+	for (int i = 1; ok && i < BN_num_bits(f) - 1; i++)
+		ok = BN_GF2m_mod_sqr(t, t, f, ctx) && BN_GF2m_add(s, s, t);
+	ok = ok ? BN_is_one(s) : -1;
+	BN_CTX_end(ctx);
+	return ok;
+}
+
+static void flip_lowest_bit(BIGNUM *a)
+{
+	if (BN_is_bit_set(a, 0))
+		BN_clear_bit(a, 0);
+	else
+		BN_set_bit(a, 0);
+}
+
+/* As Dstu4145PointEncoder does: x gets back the trace of a, then y = xz with z^2 + z = x + a + b/x^2
+   and the trace of z the lowest bit given. */
+int dstu_point_decode(const EC_GROUP *group, const unsigned char in[33], EC_POINT *p, BN_CTX *ctx)
+{
+	unsigned char be[33];
+	BIGNUM *f, *a, *b, *x, *t, *z;
+	int k = in[0] & 1, ok;
+
+	for (int i = 0; i < 33; i++)
+		be[i] = in[32 - i];
+	BN_CTX_start(ctx);
+	f = BN_CTX_get(ctx), a = BN_CTX_get(ctx), b = BN_CTX_get(ctx);
+	x = BN_CTX_get(ctx), t = BN_CTX_get(ctx), z = BN_CTX_get(ctx);
+	ok = z && EC_GROUP_get_curve(group, f, a, b, ctx) && BN_bin2bn(be, 33, x) && !BN_is_zero(x);
+	if (ok && gf2m_trace(x, f, ctx) != BN_is_one(a))
+		flip_lowest_bit(x);
+	ok = ok && BN_GF2m_mod_sqr(t, x, f, ctx) && BN_GF2m_mod_div(t, b, t, f, ctx) && BN_GF2m_add(t, t, a)
+	     && BN_GF2m_add(t, t, x) && BN_GF2m_mod_solve_quad(z, t, f, ctx);
+	if (ok && gf2m_trace(z, f, ctx) != k)
+		flip_lowest_bit(z);
+	ok = ok && BN_GF2m_mod_mul(t, x, z, f, ctx) && EC_POINT_set_affine_coordinates(group, p, x, t, ctx);
+	BN_CTX_end(ctx);
+	return ok;
+}
+
+int dstu_point_encode(const EC_GROUP *group, const EC_POINT *p, unsigned char out[33], BN_CTX *ctx)
+{
+	unsigned char be[33];
+	BIGNUM *f, *x, *y;
+	int trace = -1;
+
+	BN_CTX_start(ctx);
+	f = BN_CTX_get(ctx), x = BN_CTX_get(ctx), y = BN_CTX_get(ctx);
+	if (y && EC_GROUP_get_curve(group, f, NULL, NULL, ctx) && EC_POINT_get_affine_coordinates(group, p, x, y, ctx)
+	    && !BN_is_zero(x) && BN_GF2m_mod_div(y, y, x, f, ctx) && BN_bn2binpad(x, be, 33) == 33)
+		trace = gf2m_trace(y, f, ctx);
+	BN_CTX_end(ctx);
+	if (trace < 0)
+		return 0;
+	be[32] = (be[32] & 0xFE) | trace;
+	for (int i = 0; i < 33; i++)
+		out[i] = be[32 - i];
+	return 1;
+}

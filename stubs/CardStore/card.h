@@ -58,4 +58,9 @@ EC_GROUP *dstu_curve(BN_CTX *ctx);
    little-endian; 1 on success. */
 int dstu_sign(const unsigned char *key, size_t key_len, const unsigned char digest[32], unsigned char out[64]);
 
+/* A point of the cards' curve from a DSTU 4145 public key as the certificates hold it (33 bytes: the
+   compressed form, little-endian), and back; 1 on success. */
+int dstu_point_decode(const EC_GROUP *group, const unsigned char in[33], EC_POINT *p, BN_CTX *ctx);
+int dstu_point_encode(const EC_GROUP *group, const EC_POINT *p, unsigned char out[33], BN_CTX *ctx);
+
 #endif
