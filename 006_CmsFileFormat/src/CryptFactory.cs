@@ -60,12 +60,11 @@ namespace CmsFileFormat
         #region public structures
 
         /// <summary>
-        /// The byte array is not pinned here, so this layout is only usable where the marshaller
-        /// copies it; the encrypt call below never fills Parameters.
+        /// The encrypt call below never fills Parameters (Mono cannot marshal a byte array field).
         /// </summary>
         public struct CRYPTOAPI_BLOB
         {
-            public byte[] pbData;
+            public IntPtr pbData;
             public uint cbData;
         };
 
@@ -123,7 +122,7 @@ namespace CmsFileFormat
         public static extern IntPtr CertOpenSystemStore(IntPtr hprov, [MarshalAs(UnmanagedType.LPStr)] string szSubsystemProtocol);
 
         [DllImport("Crypt32.dll", SetLastError = true)]
-        public static extern IntPtr CertOpenStore(uint lpszStoreProvider, uint dwMsgAndCertEncodingType, IntPtr hCryptProv, uint dwFlags, [In] byte[] pvPara);
+        public static extern IntPtr CertOpenStore(IntPtr lpszStoreProvider, uint dwMsgAndCertEncodingType, IntPtr hCryptProv, uint dwFlags, [In] byte[] pvPara);
 
         [DllImport("Crypt32.dll", SetLastError = true)]
         public static extern bool CertCloseStore(IntPtr store, uint dwFlags);
@@ -239,7 +238,7 @@ namespace CmsFileFormat
             var certificateStoreName = new byte[] { 0x4d, 0x00, 0x59, 0x00, 0x00, 0x00 }; //"MY"
             // The LocalMachine "MY" store is where the recipient certificate must sit so
             // CryptDecryptMessage can match it to the message recipients.
-            var store = CertOpenStore(CERT_STORE_PROV_SYSTEM, X509_ASN_ENCODING, IntPtr.Zero, CERT_SYSTEM_STORE_LOCAL_MACHINE, certificateStoreName);
+            var store = CertOpenStore((IntPtr)CERT_STORE_PROV_SYSTEM, X509_ASN_ENCODING, IntPtr.Zero, CERT_SYSTEM_STORE_LOCAL_MACHINE, certificateStoreName);
 
             var decPara = new CRYPT_DECRYPT_MESSAGE_PARA();
             decPara.cbSize = (uint)Marshal.SizeOf(decPara);

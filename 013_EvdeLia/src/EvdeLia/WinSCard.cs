@@ -28,14 +28,14 @@ namespace EvdeLia
         }
 
 		[DllImport("winscard.dll")]
-		private static extern int SCardEstablishContext(int dwScope, System.IntPtr pvReserved1, System.IntPtr pvReserved2, out System.Int32 phContext);
+		private static extern int SCardEstablishContext(int dwScope, System.IntPtr pvReserved1, System.IntPtr pvReserved2, out IntPtr phContext);
 		[DllImport("winscard.dll", CharSet = CharSet.Auto)]
-		private static extern int SCardGetStatusChange(int hContext, int dwTimeout, 
+		private static extern int SCardGetStatusChange(IntPtr hContext, int dwTimeout, 
 			[In, Out] System.IntPtr rgReaderStates, int cReaders);
 		[DllImport("winscard.dll")]
-		private static extern int SCardReleaseContext(int hContext);
+		private static extern int SCardReleaseContext(IntPtr hContext);
 		[DllImport("winscard.dll", CharSet = CharSet.Ansi)] 
-		private static extern int SCardListReadersA(int hContext,	byte[] mszGroups, byte[] mszReaders, ref int pcchReaders);
+		private static extern int SCardListReadersA(IntPtr hContext,	byte[] mszGroups, byte[] mszReaders, ref int pcchReaders);
 
 		/// <summary>
 		/// Blocks until the card in DeviceName is absent, either before the wait or after a change.
@@ -44,7 +44,7 @@ namespace EvdeLia
 		/// </summary>
 		static public string WaitChangeCardStatus(string DeviceName)
 		{
-			int hContext=0;
+			IntPtr hContext=IntPtr.Zero;
 
 			// Open scard context
 			if (SCardEstablishContext(0,System.IntPtr.Zero,System.IntPtr.Zero,out hContext)!=0)
@@ -112,7 +112,7 @@ namespace EvdeLia
 		{
 			char  cNull = (char) 0;
 			int dwChar=-1;
-			int hContext=0;
+			IntPtr hContext=IntPtr.Zero;
 
 			// Build device list
 			System.Collections.ArrayList ReadersList = new System.Collections.ArrayList();

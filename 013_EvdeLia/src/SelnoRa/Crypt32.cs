@@ -8,8 +8,8 @@ namespace SelnoRa
     /// <summary>
     /// Stands in for the missing CryptoAPI wrapper class: declarations of the Windows functions
     /// (advapi32.dll, crypt32.dll) that TalvivioProvider calls, with the parameter types its calls
-    /// use. They bind only on Windows (with the named CSP installed); elsewhere the first call
-    /// throws DllNotFoundException.
+    /// use. They bind on Windows (with the named CSP installed), and on Linux to the stand-in
+    /// stubs/CryptoApi through LD_LIBRARY_PATH.
     /// </summary>
     internal static class Crypt32
     {
@@ -63,14 +63,19 @@ namespace SelnoRa
         [DllImport("advapi32.dll", SetLastError = true)]
         internal static extern bool CryptGenRandom(IntPtr hProv, int dwLen, byte[] pbBuffer);
 
+        [DllImport("Kernel32.dll", EntryPoint = "FormatMessageA", CharSet = CharSet.Ansi)]
+        private static extern int FormatMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, StringBuilder lpBuffer, int nSize, IntPtr Arguments);
+
         /// <summary>
         /// The system's text for the error the last call above left, never empty (an empty
-        /// string means success to the callers).
+        /// string means success to the callers). Mono's Win32Exception knows no CryptoAPI or
+        /// smart-card codes, so the text comes from FormatMessage (FROM_SYSTEM, IGNORE_INSERTS).
         /// </summary>
         internal static string getLastError()
         {
             int code = Marshal.GetLastWin32Error();
-            return string.Format("0x{0:X8}: {1}", code, new Win32Exception(code).Message);
+            var text = new StringBuilder(512);
+            return string.Format("0x{0:X8}: {1}", code, FormatMessage(0x1200, IntPtr.Zero, code, 0, text, text.Capacity, IntPtr.Zero) > 0 ? text.ToString() : new Win32Exception(code).Message);
         }
     }
 }
