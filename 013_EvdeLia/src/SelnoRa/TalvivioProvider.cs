@@ -149,7 +149,7 @@ namespace SelnoRa
                 return(Crypt32.getLastError());
             // The PIN is sent as ASCII bytes, so any character outside ASCII reaches the card
             // changed.
-            if ( !Crypt32.CryptSetProvParam (pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pin), 0) )
+            if ( !Crypt32.CryptSetProvParam (pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pin + "\0"), 0) )
                 return(Crypt32.getLastError());
             pp.PIN = pin;
             return string.Empty;
@@ -385,7 +385,7 @@ namespace SelnoRa
                         if (pinRetry && (pp.PIN != string.Empty))
                         {
                             pinRetry = false;
-                            if (!Crypt32.CryptSetProvParam(pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pp.PIN), 0))
+                            if (!Crypt32.CryptSetProvParam(pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pp.PIN + "\0"), 0))
                                 pp.PIN = string.Empty;
                         }
                         else return ret.ToString();
@@ -479,7 +479,7 @@ namespace SelnoRa
                         if (pinRetry && (pp.PIN != string.Empty))
                         {
                             pinRetry = false;
-                            if (!Crypt32.CryptSetProvParam(pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pp.PIN), 0))
+                            if (!Crypt32.CryptSetProvParam(pp.Handle, 32, System.Text.Encoding.ASCII.GetBytes(pp.PIN + "\0"), 0))
                                 pp.PIN = string.Empty;
                         }
                         else return ret.ToString();
@@ -738,8 +738,8 @@ namespace SelnoRa
         }
 
         /// <summary>
-        /// The reader name is read from the open context and passed to WinSCard. The context must
-        /// already be open.
+        /// The reader name is read from a context of DeviceName's own (the shared one may be closed
+        /// or on another card) and passed to WinSCard.
         /// </summary>
         public string WaitChangeCardStatus(object connectParam, string DeviceName, ref int NewStatus)
         {
@@ -750,8 +750,14 @@ namespace SelnoRa
             int pcbData = Defin.MAX_PATH + 8;
             StringBuilder pbData = new StringBuilder(pcbData);
 
-            if (!Crypt32.CryptGetProvParam( pp.Handle, 43, pbData, ref pcbData, 0 ))
+            IntPtr handle = IntPtr.Zero;
+            if (!Crypt32.CryptAcquireContext(ref handle, DeviceName, pp.ProviderName, pp.ProviderType, 0x60))
                 return (Crypt32.getLastError());
+            bool read = Crypt32.CryptGetProvParam( handle, 43, pbData, ref pcbData, 0 );
+            string error = read ? string.Empty : Crypt32.getLastError();
+            Crypt32.CryptReleaseContext(handle, 0);
+            if (!read)
+                return error;
 
             return WinSCard.WaitChangeCardStatus( pbData.ToString() );
         }
