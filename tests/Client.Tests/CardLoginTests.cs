@@ -29,9 +29,14 @@ namespace CYLEZO.Tests
     /// administrator and a signer of the same role, each with the certificate on their card. Each
     /// test starts the client, which asks for a card.
     /// </summary>
-    public sealed class CardLoginFixture : ClientFixture
+    public class CardLoginFixture : ClientFixture
     {
-        public CardLoginFixture() : base(false)
+        public CardLoginFixture() : this(null)
+        {
+        }
+
+        /// <param name="editConfig">null, or changes to the server's config (its key carrier).</param>
+        protected CardLoginFixture(Func<string, string> editConfig) : base(false, editConfig)
         {
             using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackСlient())))
             {
@@ -67,6 +72,52 @@ namespace CYLEZO.Tests
                 });
         }
 
+        /// <summary>The card dialog the client's start shows, once its list is loaded.</summary>
+        public ChoiceOfActiveCards CardDialog()
+        {
+            ChoiceOfActiveCards choice = null;
+            Until(() => (choice = Application.OpenForms.OfType<ChoiceOfActiveCards>().SingleOrDefault(c => c.Visible)) != null
+                && Grid(choice).DataSource != null, "the card dialog");
+            return choice;
+        }
+
+        public List<string> Devices(ChoiceOfActiveCards choice)
+        {
+            var view = (GridView)Grid(choice).MainView;
+            return Do(() => Enumerable.Range(0, view.RowCount).Select(i => (string)view.GetDataRow(i)["DeviceName"]).ToList());
+        }
+
+        /// <summary>The device the card dialog lists the card as (the PKCS#11 carrier's: "#" and the card's ID).</summary>
+        public virtual string Device(string card)
+        {
+            return "#" + EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(Cards, card, "id")));
+        }
+
+        /// <summary>Chooses the card and types the PIN; gives the confirmation, to be run.</summary>
+        public Action Choose(ChoiceOfActiveCards choice, string card, string pin)
+        {
+            Select<DataRowView>(Grid(choice), r => (string)r["DeviceName"] == Device(card));
+            Do(() => Field<TextEdit>(choice, "tePin").Text = pin);
+            return () => Field<SimpleButton>(choice, "sbOK").PerformClick();
+        }
+
+        public void LogIn(string card)
+        {
+            Start(false);
+            Do(Choose(CardDialog(), card, "1234"));
+            Until(() => Main.Visible && Field<BarStaticItem>(Main, "bbiRoleName").Caption.Contains("група"), "the main window");
+        }
+
+        /// <summary>"Мої документи" → "Підписати" on the card, whose signatures then number count.</summary>
+        public void SignInMyDocuments(int id, int count)
+        {
+            var grid = Child<CurrentUserDocumentCardGridForm>("Мої документи");
+            Until(() => Rows<DocumentCardView>(grid).Any(c => c.Id == id), "the card in the grid");
+            Select<DocumentCardView>(Grid(grid), c => c.Id == id);
+            Do(Command(grid, "TO_SIGN"));
+            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == count, 60), "No signature");
+        }
+
         public static int Role(string name)
         {
             return UserClient.GetUserRoleList().Single(r => r.Name == name).Id;
@@ -84,52 +135,22 @@ namespace CYLEZO.Tests
             f = fixture;
         }
 
-        /// <summary>The card dialog the client's start shows, once its list is loaded.</summary>
-        private ChoiceOfActiveCards Cards()
-        {
-            ChoiceOfActiveCards choice = null;
-            f.Until(() => (choice = Application.OpenForms.OfType<ChoiceOfActiveCards>().SingleOrDefault(c => c.Visible)) != null
-                && ClientFixture.Grid(choice).DataSource != null, "the card dialog");
-            return choice;
-        }
-
-        private List<string> Devices(ChoiceOfActiveCards choice)
-        {
-            var view = (GridView)ClientFixture.Grid(choice).MainView;
-            return f.Do(() => Enumerable.Range(0, view.RowCount).Select(i => (string)view.GetDataRow(i)["DeviceName"]).ToList());
-        }
-
-        private static string Device(string card)
-        {
-            return "#" + EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(card, "id")));
-        }
-
-        /// <summary>Chooses the card and types the PIN; gives the confirmation, to be run.</summary>
-        private Action Choose(ChoiceOfActiveCards choice, string card, string pin)
-        {
-            f.Select<DataRowView>(ClientFixture.Grid(choice), r => (string)r["DeviceName"] == Device(card));
-            f.Do(() => ClientFixture.Field<TextEdit>(choice, "tePin").Text = pin);
-            return () => ClientFixture.Field<SimpleButton>(choice, "sbOK").PerformClick();
-        }
-
         [Fact]
         public void TheCardsEmployeeLogsInWithItsPinAndAWrongPinIsRefused()
         {
-            var stranger = Path.Combine(f.Cards, "stranger");
             f.NewCard("stranger", "C=UA, O=Owner, CN=Stranger");
             f.Start(false);
-            var choice = Cards();
-            var administrator = Path.Combine(f.Cards, "administrator");
-            var cards = new[] { "administrator", "signer", "accountant", "stamp" }.Select(c => Device(Path.Combine(f.Cards, c))).ToList();
-            Assert.Equal(cards.Concat(new[] { Device(stranger) }).OrderBy(d => d), Devices(choice).OrderBy(d => d));
+            var choice = f.CardDialog();
+            var cards = new[] { "administrator", "signer", "accountant", "stamp" }.Select(f.Device).ToList();
+            Assert.Equal(cards.Concat(new[] { f.Device("stranger") }).OrderBy(d => d), f.Devices(choice).OrderBy(d => d));
 
             // A card taken out while the dialog is open leaves its list.
-            Directory.Delete(stranger, true);
-            f.Until(() => Devices(choice).OrderBy(d => d).SequenceEqual(cards.OrderBy(d => d)), "the list without the card taken out");
+            Directory.Delete(Path.Combine(f.Cards, "stranger"), true);
+            f.Until(() => f.Devices(choice).OrderBy(d => d).SequenceEqual(cards.OrderBy(d => d)), "the list without the card taken out");
 
-            Assert.Contains("Виникла помилка під час перевірки ПІН-кода", f.Answer(Choose(choice, administrator, "4321"), DialogResult.OK));
+            Assert.Contains("Виникла помилка під час перевірки ПІН-кода", f.Answer(f.Choose(choice, "administrator", "4321"), DialogResult.OK));
             Assert.True(f.Do(() => choice.Visible));
-            f.Do(Choose(choice, administrator, "1234"));
+            f.Do(f.Choose(choice, "administrator", "1234"));
 
             // The main window of the employee: name and role in its status bar, the documents menu, the login in the journal.
             f.Until(() => f.Main.Visible && ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption.Contains("група"), "the main window");
@@ -140,27 +161,10 @@ namespace CYLEZO.Tests
             f.Stop();
         }
 
-        private void LogIn(string card)
-        {
-            f.Start(false);
-            f.Do(Choose(Cards(), Path.Combine(f.Cards, card), "1234"));
-            f.Until(() => f.Main.Visible && ClientFixture.Field<BarStaticItem>(f.Main, "bbiRoleName").Caption.Contains("група"), "the main window");
-        }
-
-        /// <summary>"Мої документи" → "Підписати" on the card, whose signatures then number count.</summary>
-        private void SignInMyDocuments(int id, int count)
-        {
-            var grid = f.Child<CurrentUserDocumentCardGridForm>("Мої документи");
-            f.Until(() => f.Rows<DocumentCardView>(grid).Any(c => c.Id == id), "the card in the grid");
-            f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == id);
-            f.Do(ClientFixture.Command(grid, "TO_SIGN"));
-            Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == count, 60), "No signature");
-        }
-
         [Fact]
         public void ACardIsMadeWithItsFileInMyDocumentsThenItsMakerEditsItReplacesTheFileAndDeletesIt()
         {
-            LogIn("signer");
+            f.LogIn("signer");
             // A type the administrators sign, and the partner the card is for.
             var type = new OwnerDocumentTypeView { Name = "Накладна", UserDocumentTypeOid = "1.2.3.4.8" };
             OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 } });
@@ -214,7 +218,7 @@ namespace CYLEZO.Tests
         [Fact]
         public void ACardIsSignedByTheTypesRolesInOrderThenStampedAndItsSignaturesFailOnceTheFileChanges()
         {
-            LogIn("signer");
+            f.LogIn("signer");
             // A card with a file, of a type signed by the administrators, then by the accountants, who put the stamp (as the forms save them).
             var type = new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = "1.2.3.4.9" };
             OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView>
@@ -232,11 +236,11 @@ namespace CYLEZO.Tests
             var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
             FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
 
-            SignInMyDocuments(id, 1);
+            f.SignInMyDocuments(id, 1);
             Assert.Equal(DocumentStatuseEnum.LackSignature, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
             f.Stop();
-            LogIn("accountant");
-            SignInMyDocuments(id, 2);
+            f.LogIn("accountant");
+            f.SignInMyDocuments(id, 2);
             Assert.Equal(DocumentStatuseEnum.Signing, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
 
             // "Всі документи" → "Додати підписи": the stamp, from the organisation's card.
@@ -245,7 +249,7 @@ namespace CYLEZO.Tests
             var adding = f.Open<IntegratedSigningDocumentsEdit>(ClientFixture.Command(all, "INTEGRATED_SIGNING_DOCUMENTS"));
             var choice = f.Open<ChoiceOfActiveCards>(() => ClientFixture.Field<SimpleButton>(adding, "sbSigned").PerformClick());
             f.Until(() => ClientFixture.Grid(choice).DataSource != null, "the card dialog's list");
-            f.Do(Choose(choice, Path.Combine(f.Cards, "stamp"), "1234"));
+            f.Do(f.Choose(choice, "stamp", "1234"));
             f.Until(() => !adding.Visible, "the signing form closed once no signer is left");
             Assert.Equal(DocumentStatuseEnum.Signed, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);
             var signatures = DocumentCardClient.GetDocumentAllSignersByDocument(id, true);
@@ -278,7 +282,7 @@ namespace CYLEZO.Tests
             var senderCertificate = f.NewCard("sender", "C=UA, O=Sender, CN=Sender");
             try
             {
-                LogIn("signer");
+                f.LogIn("signer");
                 // The sender's organisation, and a type the administrators sign whose received documents are processed at once.
                 UserClient.InsertOrUpdateOrganization(new OrganizationView
                 {
@@ -382,7 +386,7 @@ namespace CYLEZO.Tests
             {
                 f.Start(false);
                 // The server's refusal is shown and the client ends.
-                var refusal = f.Open<XtraForm>(Choose(Cards(), unknown, "1234"), w => w.GetType() == typeof(XtraForm));
+                var refusal = f.Open<XtraForm>(f.Choose(f.CardDialog(), "unknown", "1234"), w => w.GetType() == typeof(XtraForm));
                 Assert.Contains("Не знайдено користувача за сертифікатом", f.Do(() => ClientFixture.Texts(refusal)));
                 f.Do(() => refusal.DialogResult = DialogResult.OK);
                 Assert.True(f.Ended(), "The client did not end");

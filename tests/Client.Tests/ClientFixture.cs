@@ -75,10 +75,11 @@ namespace CYLEZO.Tests
         {
         }
 
-        protected ClientFixture(bool start)
+        /// <param name="editConfig">null, or changes to the server's config.</param>
+        protected ClientFixture(bool start, Func<string, string> editConfig = null)
         {
             ServerProcess.ResetDatabase("cylezo_client");
-            Server = ServerProcess.StartServer(8200, "cylezo_client");
+            Server = ServerProcess.StartServer(8200, "cylezo_client", null, editConfig);
             try
             {
                 var caKey = TestCertificates.NewKey();
@@ -157,21 +158,22 @@ namespace CYLEZO.Tests
         }
 
         /// <summary>
-        /// Closes the client, if it runs, and stops the server. A card put in and taken out ends the
-        /// waits of the card dialogs' watchers in the key carrier, which would keep the tests' domain
-        /// from unloading.
+        /// Closes the client, if it runs, and stops the server. Every card taken out and put back ends
+        /// the waits of the card dialogs' watchers in the key carrier (for any card, or for their own),
+        /// which would keep the tests' domain from unloading.
         /// </summary>
         public void Dispose()
         {
             if (running != null && !running.IsSet)
                 Stop();
             Server.Stop();
-            var card = Path.Combine(Cards, "put in and taken out");
-            Directory.CreateDirectory(card);
-            foreach (var file in new[] { "key", "certificate.der", "id", "pin" })
-                File.WriteAllText(Path.Combine(card, file), "");
+            var cards = Directory.GetDirectories(Cards);
+            var outside = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cylezo-client-cards-out")).FullName;
+            foreach (var card in cards)
+                Directory.Move(card, Path.Combine(outside, Path.GetFileName(card)));
             Thread.Sleep(1000);
-            Directory.Delete(card, true);
+            foreach (var card in cards)
+                Directory.Move(Path.Combine(outside, Path.GetFileName(card)), card);
         }
 
         /// <summary>

@@ -88,6 +88,13 @@ namespace CYLEZO.Tests
                 new Dictionary<string, Func<string, string>> { { "ServiceCYLEZO.exe.config", edit } }, ports);
         }
 
+        /// <summary>The server's config with the key carrier of that cryptoProviders type current, and no other.</summary>
+        public static string KeyCarrier(string config, string type)
+        {
+            return Regex.Replace(config, "(<add name=\"[^\"]*\" type=\"([^\"]*)\"[^>]* current=\")(true|false)\"",
+                m => m.Groups[1].Value + (m.Groups[2].Value == type ? "true" : "false") + "\"");
+        }
+
         /// <summary>projects/&lt;project&gt;/bin/&lt;configuration of this test build&gt;/net48.</summary>
         public static string BuildOutput(string project)
         {

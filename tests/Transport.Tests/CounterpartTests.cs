@@ -15,6 +15,7 @@ using CYLEZO.Options;
 using CYLEZO.Tests;
 using EvdeLia;
 using UserIUtils.Types;
+using Org.BouncyCastle.Asn1.Cms;
 using Xunit;
 
 namespace Transport.Tests
@@ -23,7 +24,7 @@ namespace Transport.Tests
     /// The counterpart's own installation beside the owner's, as the README sets it up: ServiceCYLEZO.exe
     /// on ports 8401–8409 with the database cylezo_counterpart, and its ServiceTransportFtp.exe (8412) on
     /// the same FTP server; its mail service, when started, reads the account counterpart. It knows itself and the owner (both on ftp), trusts the card CA, signs its
-    /// tickets with a technical card of its own and exports documents of the type it shares with the
+    /// tickets with a technical card of its own through the NKI service's carrier and exports documents of the type it shares with the
     /// owner into Export.
     /// </summary>
     public sealed class Counterpart : IDisposable
@@ -51,7 +52,8 @@ namespace Transport.Tests
             Sql("insert into owner_document_type (name, user_document_type_oid, use_outer_processor, in_directory_path, out_directory_path, start_file_name, finish_file_name, result_file_name) " +
                 "values ('Договір', @p0, true, @p1, @p2, 'start.flg', 'finish.flg', 'result.xml')", processedOid, In, Out);
             owner.NewCard("counterpart technical", "C=UA, O=Counterpart, CN=Technical");
-            Server = ServerProcess.StartServer(8400, Database, null, owner.AutoSignCard("counterpart technical"));
+            // Its key carrier is the NKI service, which signs its tickets.
+            Server = ServerProcess.StartServer(8400, Database, null, owner.AutoSignCard("counterpart technical", "NKIService"));
             owner.TrustCardCa(Server);
             Ftp = Start("ServiceTransportFtp", ("TimerFtp", "1"));
         }
@@ -101,9 +103,13 @@ namespace Transport.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>Logs in with the card (PIN 1234) as the client does; gives the card's open session, for signing.</summary>
+        /// <summary>
+        /// Logs in with the card (PIN 1234) as the client does at its start, in a session of its own (the
+        /// server keeps the first challenge of a session); gives the card's open session, for signing.
+        /// </summary>
         private object LogIn(string card, byte[] certificate)
         {
+            HighUsageClientVariable.CurrentSessionId = SessionId.GenerateSessionId();
             var nki = NKIProvider.GetNKIConnectParam();
             string device = null;
             ModNki.DO.GetDeviceNameFromCardUID(nki, HexEncoding.ToString(File.ReadAllBytes(Path.Combine(fixture.Cards, card, "id"))), ref device);
@@ -268,6 +274,80 @@ namespace Transport.Tests
             finally
             {
                 HighUsageServerVariable.ProviderParams = saved;
+            }
+        }
+
+        /// <summary>
+        /// Both installations encrypt what they send to the other's certificate for encryption, and each
+        /// decrypts with the container of its own card (the CryptoAPI stand-in) and its PIN.
+        /// </summary>
+        [Fact]
+        public void AnEncryptedCardReachesTheCounterpartWhichRefusesOneWithAWrongPinForItsContainer()
+        {
+            const string oid = "1.2.3.3";
+            var saved = HighUsageServerVariable.ProviderParams;
+            HighUsageServerVariable.ProviderParams = new CryptoProviderParams { Type = "PKCS#11", DeviceType = 0 };
+            var ownerKey = fixture.NewCard("owner encryption", "C=UA, O=Owner, CN=Encryption");
+            var counterpartKey = fixture.NewCard("counterpart encryption", "C=UA, O=Counterpart, CN=Encryption");
+            try
+            {
+                using (var counterpart = new Counterpart(fixture, oid, "1.2.3.4"))
+                using (fixture.Start("ServiceTransportFtp", ("TimerFtp", "1")))
+                {
+                    // Its FTP service waits, so that the package can be looked at on the FTP server.
+                    counterpart.Ftp.Stop();
+                    ServerProcess.Sql("cylezo_transport", "update organization set cert_for_encryption = @p0 where id = @p1",
+                        FileUtil.FileNamePlusFileBodyToBinary("counterpart.cer", counterpartKey), counterpart.Organization.Id);
+                    Counterpart.Sql("update organization set cert_for_encryption = @p0 where not is_owner", FileUtil.FileNamePlusFileBodyToBinary("owner.cer", ownerKey));
+                    ServerFixture.SetOptions(fixture.Server, ("UseEncryption", "true"), ("ContainerName", "owner encryption"), ("PINEncrypt", "1234"));
+                    ServerFixture.SetOptions(counterpart.Server, ("UseEncryption", "true"), ("ContainerName", "counterpart encryption"), ("PINEncrypt", "1234"));
+                    var file = Encoding.UTF8.GetBytes("an act that the counterpart alone reads");
+                    var cards = SignedCards(counterpart.Organization.Id, (oid, "act.txt", file), (oid, "act.txt", file));
+
+                    // The package on the FTP server: its transport message alone, enveloped, and the file's bytes nowhere in it.
+                    DocumentCardClient.SendDocument(cards[0].Id);
+                    Dictionary<string, byte[]> package;
+                    using (var client = FtpTests.Connect())
+                    {
+                        client.ChangeDirectoryMultiPath(counterpart.Organization.UID + "/" + fixture.Owner.UID);
+                        Assert.True(ServerProcess.Wait(() => client.GetFilesList().Any(f => !f.Name.EndsWith(".transp")), 60), "No package");
+                        var zip = new MemoryStream();
+                        client.DownloadFile(client.GetFilesList().First(f => !f.Name.EndsWith(".transp")).FullName, zip);
+                        package = ServerFixture.Unzip(zip.ToArray());
+                    }
+                    Assert.Equal(new[] { "transportMessage" }, package.Keys);
+                    var message = TransportMessage.GetInstacne(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(package["transportMessage"]));
+                    Assert.Equal(CmsObjectIdentifiers.EnvelopedData, ContentInfo.GetInstance(message.Content).ContentType);
+                    Assert.DoesNotContain(Enumerable.Range(0, package["transportMessage"].Length - file.Length + 1),
+                        i => package["transportMessage"].Skip(i).Take(file.Length).SequenceEqual(file));
+
+                    using (counterpart.Start("ServiceTransportFtp", ("TimerFtp", "1")))
+                    {
+                        // The counterpart decrypts it: a card with the file and the owner's signature, the file exported, and its ticket makes the owner's card delivered.
+                        Assert.True(ServerProcess.Wait(() => DocumentCardDataAccess.GetDocumentTransportStatus(cards[0].Id).TransportStatus == TransportStatus.Deliver, 60), "Not delivered");
+                        var received = (int)Counterpart.Sql("select id from document_card where number_document = @p0 and not creator", cards[0].NumberDocument).Single();
+                        Assert.Equal(file, Counterpart.Sql("select file_body from document_file where id_document_card = @p0", received).Single());
+                        Assert.Equal(DocumentCardDataAccess.GetDocumentAllSignersByDocument(cards[0].Id, true).Single().KeyIdentifier,
+                            Counterpart.Sql("select key_identifier from document_signature where id_document_card = @p0", received).Single());
+                        Assert.Equal(file, File.ReadAllBytes(Path.Combine(counterpart.Export, cards[0].NumberDocument + ".txt")));
+
+                        // With a wrong PIN for its container the counterpart cannot read the next: the journal says why, and the package is kept in Bad.
+                        ServerFixture.SetOptions(counterpart.Server, ("PINEncrypt", "4321"));
+                        var last = 0;
+                        counterpart.Call(() => last = ServerFixture.LastJournalEntry());
+                        DocumentCardClient.SendDocument(cards[1].Id);
+                        counterpart.Call(() => Assert.True(ServerFixture.Journaled(last, ServerFixture.ReadError, "Невірний ПІН"), "No journal entry"));
+                        Assert.True(ServerProcess.Wait(() => Directory.GetFiles(Path.Combine(counterpart.Server.Folder, "Bad"), "*.dmd").Length == 1, 30), "Not kept in Bad");
+                        Assert.Empty(Counterpart.Sql("select id from document_card where number_document = @p0", cards[1].NumberDocument));
+                    }
+                }
+            }
+            finally
+            {
+                ServerFixture.SetOptions(fixture.Server, ("UseEncryption", "false"), ("ContainerName", ""), ("PINEncrypt", ""));
+                HighUsageServerVariable.ProviderParams = saved;
+                Directory.Delete(Path.Combine(fixture.Cards, "owner encryption"), true);
+                Directory.Delete(Path.Combine(fixture.Cards, "counterpart encryption"), true);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace Transport.Tests
     /// transport services look for it by; this process calls it as the transport services do, and
     /// reaches the services at the addresses of the server's transportChannels (8311 mail, 8312 FTP).
     /// The owner and sender organizations are registered for the FTP scan; the server signs its tickets
-    /// with a card of the key carrier's stand-in.
+    /// with a card through the CSP key carrier (stubs/CryptoApi).
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
@@ -45,6 +45,8 @@ namespace Transport.Tests
         private const string CardCa = "C=UA, O=CYLEZO, CN=Card CA";
         private readonly AsymmetricCipherKeyPair caKey = MakeCard.NewKey();
 
+        public const string Csp = "Talvivio Cryptographic Provider";
+
         public ServerFixture()
         {
             // The technical card that signs the server's tickets (autoSignCard), of the card CA the server trusts.
@@ -52,7 +54,8 @@ namespace Transport.Tests
                 Directory.Delete(Cards, true);
             Environment.SetEnvironmentVariable("CYLEZO_PKCS11_CARDS", Cards);
             NewCard("technical", "C=UA, O=Owner, CN=Technical");
-            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"), AutoSignCard("technical"));
+            // Its key carrier is the CSP (the CryptoAPI stand-in), which signs its tickets.
+            Server = ServerProcess.StartServer(8300, "cylezo_transport", Path.Combine(Path.GetTempPath(), "CYLEZOServeronline.lock"), AutoSignCard("technical", Csp));
             TrustCardCa(Server);
             BigFiles = Directory.CreateDirectory(Path.Combine(Server.Folder, "BigFiles")).FullName;
             Bad = Directory.CreateDirectory(Path.Combine(Server.Folder, "Bad")).FullName;
@@ -80,11 +83,17 @@ namespace Transport.Tests
             return certificate;
         }
 
-        /// <summary>The server's config naming that card, PIN 1234, in autoSignCard.</summary>
-        public Func<string, string> AutoSignCard(string card)
+        /// <summary>
+        /// The server's config with that key carrier (a cryptoProviders type) current and naming that
+        /// card, PIN 1234, in autoSignCard, by the carrier's UID of the card: for the PKCS#11 token its
+        /// ID, for the NKI service the first 8 bytes of its ID, for the CSP (stubs/CryptoApi) its name.
+        /// </summary>
+        public Func<string, string> AutoSignCard(string card, string carrier)
         {
-            var cardUid = EvdeLia.HexEncoding.ToString(File.ReadAllBytes(Path.Combine(Cards, card, "id")));
-            return config => config.Replace("\"cardUID\" value=\"\"", "\"cardUID\" value=\"" + cardUid + "\"").Replace("\"cardPIN\" value=\"\"", "\"cardPIN\" value=\"1234\"");
+            var id = File.ReadAllBytes(Path.Combine(Cards, card, "id"));
+            var cardUid = carrier == "PKCS#11" ? EvdeLia.HexEncoding.ToString(id) : carrier == "NKIService" ? EvdeLia.HexEncoding.ToString(id.Take(8).ToArray()) : card;
+            return config => ServerProcess.KeyCarrier(config, carrier)
+                .Replace("\"cardUID\" value=\"\"", "\"cardUID\" value=\"" + cardUid + "\"").Replace("\"cardPIN\" value=\"\"", "\"cardPIN\" value=\"1234\"");
         }
 
         /// <summary>The card CA into the server's Data folder, among the CAs it checks certificates by.</summary>
@@ -114,6 +123,13 @@ namespace Transport.Tests
                 { mail ? "OptionsMail.xml" : "OptionsFtp.xml", text => Set(text, options) },
                 { "Options.xml", text => Set(text, ("DirectoryBigDocuments", bigFiles), ("DirectoryDamagedInputDocument", bad)) }
             }, hundreds * 100 + (mail ? 11 : 12));
+        }
+
+        /// <summary>The server's options (Options.xml in its folder) with the values given.</summary>
+        public static void SetOptions(ServerProcess server, params (string Name, string Value)[] values)
+        {
+            var options = Path.Combine(server.Folder, "Options.xml");
+            File.WriteAllText(options, Set(File.ReadAllText(options), values));
         }
 
         private static string Set(string options, params (string Name, string Value)[] values)
