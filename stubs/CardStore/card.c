@@ -98,6 +98,23 @@ int card_list(struct dirent ***list)
 	return dir ? scandir(dir, list, card_folder, by_name) : -1;
 }
 
+int card_nth(int i, int present_only, char *name, size_t size)
+{
+	struct dirent **list;
+	int n = card_list(&list), found = 0;
+
+	for (int j = 0; j < n; j++) {
+		if (!found && strlen(list[j]->d_name) < size && (!present_only || card_present(list[j]->d_name)) && i-- == 0) {
+			strcpy(name, list[j]->d_name);
+			found = 1;
+		}
+		free(list[j]);
+	}
+	if (n >= 0)
+		free(list);
+	return found;
+}
+
 /* ---- GOST 34.311-95: GOST R 34.11-94 over GOST 28147-89 with the S-box below ---- */
 
 /* The "DKE No. 1" S-box as the project keeps it: table k (for bits 4k..4k+3 of a word) is the low

@@ -24,6 +24,10 @@ extern const char *const card_files[4];
    count; -1 when there is no store. */
 int card_list(struct dirent ***list);
 
+/* The card folder number i (from 0, in name order; of the present cards only if present_only) into
+   name, which holds size bytes (longer names are passed over); 1 if there is one. */
+int card_nth(int i, int present_only, char *name, size_t size);
+
 /* One file of a card (NUL-terminated, to be freed); NULL when it is missing. */
 unsigned char *card_read(const char *card, const char *file, size_t *len);
 

@@ -247,24 +247,6 @@ static int is_unlocked(const char *card)
 	return unlocked_index(card) >= 0;
 }
 
-/* The i-th present card in name order into name (NAME_MAX + 1 bytes); 0 when there are fewer. */
-static int nth_card(int i, char *name)
-{
-	struct dirent **list;
-	int n = card_list(&list), found = 0;
-
-	for (int j = 0; j < n; j++) {
-		if (!found && strlen(list[j]->d_name) <= NAME_MAX && card_present(list[j]->d_name) && i-- == 0) {
-			strcpy(name, list[j]->d_name);
-			found = 1;
-		}
-		free(list[j]);
-	}
-	if (n >= 0)
-		free(list);
-	return found;
-}
-
 /* Copies n bytes out as CryptoAPI does: only the length when out is NULL, ERROR_MORE_DATA when
    *len is short. */
 static DWORD give(const void *data, DWORD n, void *out, DWORD *len)
@@ -352,7 +334,7 @@ static DWORD get_prov_param(struct object *o, DWORD param, char *data, DWORD *le
 		return NTE_BAD_TYPE;
 	if (flags & CRYPT_FIRST)
 		o->next = 0;
-	if (*o->card ? o->next > 0 || !card_present(o->card) : !nth_card(o->next, name))
+	if (*o->card ? o->next > 0 || !card_present(o->card) : !card_nth(o->next, 1, name, NAME_MAX + 1))
 		return ERROR_NO_MORE_ITEMS;
 	if (*o->card)
 		strcpy(name, o->card);
@@ -901,7 +883,7 @@ static int find_card(const struct der *rid, char *card)
 	int found = 0;
 	X509 *x;
 
-	for (int i = 0; !found && nth_card(i, card); i++) {
+	for (int i = 0; !found && card_nth(i, 1, card, NAME_MAX + 1); i++) {
 		if (!(der = card_read(card, "certificate.der", &n)))
 			continue;
 		p = der;
@@ -1125,7 +1107,7 @@ LONG SCardListReadersA(uintptr_t h, const char *groups, char *readers, DWORD *le
 
 	if (!scard_context(h))
 		return SCARD_E_INVALID_HANDLE;
-	for (int i = 0; nth_card(i, name); i++)
+	for (int i = 0; card_nth(i, 1, name, NAME_MAX + 1); i++)
 		put(&b, name, strlen(name) + 1);
 	put(&b, "", 1);
 	e = b.failed ? NTE_NO_MEMORY : b.n == 1 ? SCARD_E_NO_READERS_AVAILABLE : !len ? SCARD_E_INVALID_VALUE

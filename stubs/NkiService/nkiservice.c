@@ -61,32 +61,12 @@ static int32_t last_handle;
 
 /* ---- Devices and cards ---- */
 
-/* Copies the name of device index (from 1; among those with a card if with_card) to name: 1 if
-   there is one. */
-static int device(int32_t index, int with_card, char name[NAME_SIZE])
-{
-	struct dirent **list;
-	int n = card_list(&list), found = 0;
-
-	for (int i = 0; i < n; i++) {
-		if (!found && strlen(list[i]->d_name) < NAME_SIZE && (!with_card || card_present(list[i]->d_name))
-		    && --index == 0) {
-			strcpy(name, list[i]->d_name);
-			found = 1;
-		}
-		free(list[i]);
-	}
-	if (n >= 0)
-		free(list);
-	return found;
-}
-
 /* NKI_OK when the device exists and holds a card. */
 static int device_state(const char *name)
 {
 	char other[NAME_SIZE];
 
-	for (int32_t i = 1; name && device(i, 0, other); i++)
+	for (int i = 0; name && card_nth(i, 0, other, NAME_SIZE); i++)
 		if (!strcmp(name, other))
 			return card_present(name) ? NKI_OK : NKI_NO_CARD;
 	return NKI_NO_DEVICE;
@@ -304,7 +284,7 @@ static int authenticate(int32_t h, const unsigned char *challenge, unsigned char
 
 int32_t nkiEnumDevices(int32_t index, int32_t only_with_card, char *name)
 {
-	return name && device(index, only_with_card, name) ? NKI_OK : NKI_NO_DEVICE;
+	return name && card_nth(index - 1, only_with_card, name, NAME_SIZE) ? NKI_OK : NKI_NO_DEVICE;
 }
 
 int32_t nkiGetCardUIDFromDeviceName(const char *name, int64_t *uid)
@@ -326,7 +306,7 @@ int32_t nkiGetDeviceNameFromCardUID(char *name, int64_t uid)
 
 	if (!name)
 		return NKI_BAD_PARAMETER;
-	for (int32_t i = 1; device(i, 1, card); i++)
+	for (int i = 0; card_nth(i, 1, card, NAME_SIZE); i++)
 		if (card_uid(card, &own) && own == uid) {
 			strcpy(name, card);
 			return NKI_OK;

@@ -118,6 +118,25 @@ namespace CYLEZO.Tests
             Assert.True(ServerProcess.Wait(() => DocumentCardClient.GetDocumentAllSignersByDocument(id, true).Count == count, 60), "No signature");
         }
 
+        /// <summary>
+        /// A card, with a file of 3 bytes, of a new document type that the signers sign (the first is the
+        /// administrators' role), made as the forms save them; gives its id.
+        /// </summary>
+        public int NewDocumentCard(string number, OwnerDocumentTypeView type, params OwnerSignerView[] signers)
+        {
+            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, signers.ToList());
+            Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
+            var owner = UserClient.GetOwnerOrganization();
+            var card = new DocumentCardView
+            {
+                NumberDocument = number, DateCreated = DateTime.Now, IdOwnerDocument = owner.Id, IdTargetDocument = owner.Id, Creator = true,
+                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(Role("Адміністратори")).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
+            };
+            var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
+            FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = number + ".txt", DocumentNumber = number, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
+            return id;
+        }
+
         public static int Role(string name)
         {
             return UserClient.GetUserRoleList().Single(r => r.Name == name).Id;
@@ -220,21 +239,9 @@ namespace CYLEZO.Tests
         {
             f.LogIn("signer");
             // A card with a file, of a type signed by the administrators, then by the accountants, who put the stamp (as the forms save them).
-            var type = new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = "1.2.3.4.9" };
-            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView>
-            {
+            var id = f.NewDocumentCard("A-1", new OwnerDocumentTypeView { Name = "Акт", UserDocumentTypeOid = "1.2.3.4.9" },
                 new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 },
-                new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Бухгалтери"), RoleNumber = 2, IsHavedStamp = true }
-            });
-            Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
-            var owner = UserClient.GetOwnerOrganization();
-            var card = new DocumentCardView
-            {
-                NumberDocument = "A-1", DateCreated = DateTime.Now, IdOwnerDocument = owner.Id, IdTargetDocument = owner.Id, Creator = true,
-                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(CardLoginFixture.Role("Адміністратори")).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
-            };
-            var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
-            FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "act.txt", DocumentNumber = card.NumberDocument, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
+                new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Бухгалтери"), RoleNumber = 2, IsHavedStamp = true });
 
             f.SignInMyDocuments(id, 1);
             Assert.Equal(DocumentStatuseEnum.LackSignature, DocumentCardClient.GetDocumentStatus(id).DocumentStatus);

@@ -1,10 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using CYLEZO.BussinesService;
-using CYLEZO.ClientService;
 using CYLEZO.Client.Forms.GridForms;
 using CYLEZO.DataAccess.Views;
 using CYLEZO.GeneralUseLibrary;
@@ -30,17 +25,8 @@ namespace CYLEZO.Tests
         {
             f.LogIn("administrator");
             // A card with a file, of a type the administrators sign.
-            var type = new OwnerDocumentTypeView { Name = "Рахунок", UserDocumentTypeOid = "1.2.3.4.7" };
-            OwnerDocumentTypeClient.InsertOrUpdateOwnerDocumentType(type, new List<OwnerSignerView> { new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 } });
-            Assert.True(ServerProcess.Wait(() => OwnerDocumentTypeClient.ExistsDocumentTypeByOid(type.UserDocumentTypeOid, 0), 30));
-            var owner = UserClient.GetOwnerOrganization();
-            var card = new DocumentCardView
-            {
-                NumberDocument = "R-1", DateCreated = DateTime.Now, IdOwnerDocument = owner.Id, IdTargetDocument = owner.Id, Creator = true,
-                IdTypeDocument = OwnerDocumentTypeClient.GetOwnerDocumentTypeList(CardLoginFixture.Role("Адміністратори")).Single(t => t.UserDocumentTypeOid == type.UserDocumentTypeOid).Id
-            };
-            var id = DocumentCardClient.InsertOrUpdate(card, null, null, new DocumentStatuseView { DocumentStatus = DocumentStatuseEnum.NotSigned, DateCreated = DateTime.Now });
-            FileUploadClient.InsertOrUpdateFile(new FileMessage { FileName = "bill.txt", DocumentNumber = card.NumberDocument, Length = 3, IdDocumentCard = id, DataStream = new MemoryStream(new byte[] { 1, 2, 3 }) });
+            var id = f.NewDocumentCard("R-1", new OwnerDocumentTypeView { Name = "Рахунок", UserDocumentTypeOid = "1.2.3.4.7" },
+                new OwnerSignerView { IdUserRole = CardLoginFixture.Role("Адміністратори"), RoleNumber = 1 });
 
             f.SignInMyDocuments(id, 1);
             var all = f.Child<DocumentCardGridForm>("Всі документи");
