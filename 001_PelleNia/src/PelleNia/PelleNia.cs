@@ -227,6 +227,7 @@ namespace PelleNia
                 {
                     CertificateList.Destroy(ptr);
                     Allocator.delete((void*)ptr);
+                    this.m_arrCerts = null;
                 }
             }
         }
@@ -421,6 +422,7 @@ namespace PelleNia
             {
                 // Frees the time buffer on the explicit Dispose path.
                 Allocator.delete((void*)this.m_stTime);
+                this.m_stTime = null;
             }
         }
 
@@ -931,6 +933,7 @@ namespace PelleNia
                 {
                     context->Destroy();
                     Allocator.delete((void*)context);
+                    this.m_context = null;
                 }
             }
         }
