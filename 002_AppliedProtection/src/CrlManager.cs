@@ -178,6 +178,7 @@ namespace AppliedProtection
         /// <param name="x509Certificate">Сертифікат з списку відкликаних сертифікатів</param>
         /// <param name="checkDate">Перевіряєма дата</param>
         /// <returns>Відкликаний сертифікат</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static X509CrlEntry GetRevokedCertificate(X509Certificate x509Certificate, DateTime checkDate)
         {
             var issuerCn = new Subject(x509Certificate.IssuerDN).SubjectCommonName;
@@ -318,6 +319,7 @@ namespace AppliedProtection
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void CreateCrlUpdateThread(string crlPath, string crlAddress)
         {
             try
@@ -350,7 +352,7 @@ namespace AppliedProtection
         {
             try
             {
-                lock (new object())
+                lock (typeof(CrlManager))
                 {
                     var address = (string)crlAddress;
                     var request = (HttpWebRequest)WebRequest.Create(address);
