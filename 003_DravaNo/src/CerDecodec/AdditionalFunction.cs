@@ -37,7 +37,7 @@ namespace CerDecodec
             if (s[0] == '.')
             {
                 // A leading '.' skips the first-arc folding, and each arc is encoded on its own.
-                t = 0;
+                t = 1;
                 temp = -1;
             }
             else
