@@ -64,7 +64,9 @@ namespace DravaNo
         {
             // The session is opened here so that DeviceType and DeviceIndex are set before the key
             // is read.
-            OpenSession(ref connectParam, DeviceName);           
+            string err = OpenSession(ref connectParam, DeviceName);
+            if (err != String.Empty)
+                return err;
             NorriRoConnectParams aInit = (NorriRoConnectParams)connectParam;     
             
             CKeyCarriers c = new CKeyCarriers();
