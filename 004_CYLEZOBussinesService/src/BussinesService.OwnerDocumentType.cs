@@ -130,8 +130,9 @@ namespace CYLEZO.BussinesService
             // The data access returns the deleted type's name, so the log message can still name
             // it after the row is gone.
             var name = OwnerDocumentTypeDataAccess.DeleteOwnerDocumentType(idOwnerDocumentType);
-            // Unlike a save, a delete does not request a cache reload here.
+            // As with a save, a delete requests a cache reload after its log entry.
             this.OperationIsExecuted(NameService.OwnerDocumentType, ModeModification.Delete, string.Format("Тип документа '{0}' видалено", name), idOwnerDocumentType);
+            this.OperationIsExecuted(NameService.ModifyCache, ModeModification.CacheReload, null, idOwnerDocumentType);
         }
 
         #endregion
