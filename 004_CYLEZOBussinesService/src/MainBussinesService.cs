@@ -52,8 +52,9 @@ namespace CYLEZO.BussinesService
 
         List<NameService> IMainServiceInstance.GetSubscribedServices(string sessionId)
         {
-            return new List<NameService>(
-                SubscribeClients.Where(client => client.UserSessionId == sessionId).Select(client => client.Service));
+            lock (SyncObject)
+                return new List<NameService>(
+                    SubscribeClients.Where(client => client.UserSessionId == sessionId).Select(client => client.Service));
         }
 
         public string GenerateInstanceId()
@@ -136,7 +137,6 @@ namespace CYLEZO.BussinesService
                     catch (Exception)
                     {
                         SubscribeClients.RemoveAll(cl => cl.Service == nameService && cl.UserSessionId == client.UserSessionId); 
-                        SubscribeClients.Add(new SubscribeClient(nameService, OperationContext.Current,client.UserSessionId));
                        
                     }
 
