@@ -152,8 +152,7 @@ namespace CYLEZO.BussinesService
             var byteGenersator = new RNGCryptoServiceProvider();
             byteGenersator.GetBytes(toSignBytes);
 
-            if (!UsersOpenSession.PrepareSignatures.ContainsKey(sessionId))
-                UsersOpenSession.PrepareSignatures.Add(sessionId, toSignBytes);
+            UsersOpenSession.PrepareSignatures[sessionId] = toSignBytes;
 
             return toSignBytes;
         }
@@ -163,8 +162,11 @@ namespace CYLEZO.BussinesService
         #region Private methods
         private bool OpenSessionForAuthorizedUser(EmployeeView employee, bool limitedMode)
         {
-            if (UsersOpenSession.UserHasActiveSession(employee.Id))
-                ((IVerificationService)this).CloseSessionWithClientApplication(employee.Id);
+            // A previous session whose client can no longer be told is closed here all the same.
+            string rejectMessage;
+            if (UsersOpenSession.UserHasActiveSession(employee.Id) &&
+                !((IVerificationService)this).CloseSessionWithClientApplication(employee.Id))
+                UsersOpenSession.CloseSession(UsersOpenSession.GetSessionIdByUserId(employee.Id), out rejectMessage);
 
             return UsersOpenSession.OpenSession(GenericContext<string>.Current.Value, employee, limitedMode);
         }

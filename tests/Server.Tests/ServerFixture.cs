@@ -66,8 +66,11 @@ namespace CYLEZO.Tests
                 User = EmployeeDataAccess.GetEmployeeViewList(OwnerId).Single();
 
                 // The login: the server's challenge, signed together with the client's own random bytes.
+                // Connect asked again in the session, as on a retry, gives the challenge that counts.
                 UserSession = NewSession();
-                var challenge = VerificationClient.Connect(FileVersionInfo.GetVersionInfo(typeof(VerificationClient).Assembly.Location).ProductVersion);
+                var version = FileVersionInfo.GetVersionInfo(typeof(VerificationClient).Assembly.Location).ProductVersion;
+                VerificationClient.Connect(version);
+                var challenge = VerificationClient.Connect(version);
                 var random = new byte[16];
                 new SecureRandom().NextBytes(random);
                 var signer = SignerUtilities.GetSigner("SHA256WITHECDSA");
