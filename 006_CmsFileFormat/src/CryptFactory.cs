@@ -231,7 +231,11 @@ namespace CmsFileFormat
             // The PIN has to be set before the first CryptDecryptMessage, since that call already
             // uses the private key held in the container.
             if (!CryptSetProvParam(hCryptProv, PP_KEYEXCHANGE_PIN, pin, 0))
-                throw new Exception(String.Format("Помилка при розшифруванні! Невірний ПІН: Error {0:X}", (uint)Marshal.GetLastWin32Error()));
+            {
+                var pinErr = (uint)Marshal.GetLastWin32Error();
+                CryptReleaseContext(hCryptProv, 0);
+                throw new Exception(String.Format("Помилка при розшифруванні! Невірний ПІН: Error {0:X}", pinErr));
+            }
 
             // The store name is passed as a null-terminated UTF-16 string built by hand, because
             // pvPara is declared as a byte array.
@@ -257,29 +261,36 @@ namespace CmsFileFormat
             // cbDecrypted.
             if (!CryptDecryptMessage(ref decPara, encData, (uint)encData.Length, null, ref cbDecrypted, IntPtr.Zero))
             {
-                // On each failure path the store and the unmanaged handle array are released
-                // before throwing; the provider context is not released on any path.
+                // On each failure path the store, the unmanaged handle array and the provider
+                // context are released before throwing.
+                var lenErr = (uint)Marshal.GetLastWin32Error();
                 CertCloseStore(store, 0);
                 Marshal.FreeHGlobal(decPara.rghCertStore);
-                throw new Exception(String.Format("Помилка при розшифруванні! Неможливо отримати довжину тексту: Error {0:X}", (uint)Marshal.GetLastWin32Error()));
+                CryptReleaseContext(hCryptProv, 0);
+                throw new Exception(String.Format("Помилка при розшифруванні! Неможливо отримати довжину тексту: Error {0:X}", lenErr));
             }
 
             var pbDecrypted = new byte[cbDecrypted];
 
             if (!CryptDecryptMessage(ref decPara, encData, (uint)encData.Length, pbDecrypted, ref cbDecrypted, IntPtr.Zero))
             {
+                var decErr = (uint)Marshal.GetLastWin32Error();
                 CertCloseStore(store, 0);
                 Marshal.FreeHGlobal(decPara.rghCertStore);
-                throw new Exception(String.Format("Помилка при розшифруванні: Error {0:X}", (uint)Marshal.GetLastWin32Error()));
+                CryptReleaseContext(hCryptProv, 0);
+                throw new Exception(String.Format("Помилка при розшифруванні: Error {0:X}", decErr));
             }
 
             if (!CertCloseStore(store, 0))
             {
+                var closeErr = (uint)Marshal.GetLastWin32Error();
                 Marshal.FreeHGlobal(decPara.rghCertStore);
-                throw new Exception(String.Format("Помилка про розшифруванні! Помилка при закритті сховища сертифікатів: Error {0:X}", (uint)Marshal.GetLastWin32Error()));
+                CryptReleaseContext(hCryptProv, 0);
+                throw new Exception(String.Format("Помилка про розшифруванні! Помилка при закритті сховища сертифікатів: Error {0:X}", closeErr));
             }
 
             Marshal.FreeHGlobal(decPara.rghCertStore);
+            CryptReleaseContext(hCryptProv, 0);
 
             return pbDecrypted;
         }
