@@ -174,7 +174,7 @@ namespace CmsFileFormat
                     var signedData = SignedData.GetInstance(Asn1Object.FromByteArray(contentInfo.Content.GetEncoded()));
                     // An empty BER octet string stands for detached content, so null is returned
                     // in that case, as for messages that are not enveloped.
-                    return Equals(signedData.ContentInfo.Content, new BerOctetString(new Byte[0])) ? null : Asn1OctetString.GetInstance(signedData.ContentInfo.Content).GetOctets();
+                    return signedData.ContentInfo.Content == null || Equals(signedData.ContentInfo.Content, new BerOctetString(new Byte[0])) ? null : Asn1OctetString.GetInstance(signedData.ContentInfo.Content).GetOctets();
                 }
             }
 
