@@ -54,6 +54,8 @@ namespace DataAccess.Tests
 
             Assert.Equal(third, LogMagazineDataAccess.DeleteLogMessage(third, user.Id));
             Assert.Null(LogMagazineDataAccess.GetLogMessageView(third, user.Id));
+            // An entry that is gone already is not deleted again: 0, the failure code.
+            Assert.Equal(0, LogMagazineDataAccess.DeleteLogMessage(third, user.Id));
         }
 
         [Fact]

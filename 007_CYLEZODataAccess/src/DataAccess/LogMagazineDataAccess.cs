@@ -190,10 +190,11 @@ namespace CYLEZO.DataAccess.DataAccess
         /// <returns> Id удаленного сообщения </returns>
         public static int DeleteLogMessage(LogMagazine logMagazine, int idEmployee)
         {
-            int result = logMagazine.Id;
+            int result = 0;
 
             try
             {
+                result = logMagazine.Id;
                 using (ISession session = NHibernateHelper.OpenSession())
                 {
                     ObjectDataAccess.Delete(logMagazine, session);
