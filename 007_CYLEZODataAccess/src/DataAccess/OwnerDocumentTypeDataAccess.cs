@@ -24,11 +24,15 @@ namespace CYLEZO.DataAccess.DataAccess
         {
             try
             {
-                // When no session is passed in, a new one is opened and never disposed here.
+                // When no session is passed in, a new one is opened and disposed here.
                 // Callers that pass their own session, such as InsertOrUpdateOwnerDocumentType,
                 // keep control of its lifetime.
-                var nSession = session ?? NHibernateHelper.OpenSession();
-                return ObjectDataAccess.GetItemById<OwnerDocumentType>(id, nSession);
+                if (session != null)
+                    return ObjectDataAccess.GetItemById<OwnerDocumentType>(id, session);
+                using (var nSession = NHibernateHelper.OpenSession())
+                {
+                    return ObjectDataAccess.GetItemById<OwnerDocumentType>(id, nSession);
+                }
             }
             catch (Exception ex)
             {
