@@ -167,7 +167,6 @@ public class Gost28147
 	public void SetSync(byte[] Sync)
 	{
 		// Sync must hold at least 8 bytes; only the first 8 are kept.
-		Sync.CopyTo(this.Sync, 0);
 		Array.Copy(Sync, this.Sync, 8);
 		SyPos = 0;
 		M2Fst = true;
