@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using CYLEZO.BussinesService;
 using CYLEZO.GeneralUseLibrary;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace CYLEZO.Tests
@@ -61,6 +62,19 @@ namespace CYLEZO.Tests
                 Assert.Equal(new[] { "transportMessage", "Акт №1.xml" }, files.Select(Path.GetFileName));
                 Assert.Equal("транспорт", File.ReadAllText(files[0], Encoding.UTF8));
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(files[1]));
+
+                // An archive of another program may hold folder entries: the files in them land in dir.
+                var withFolder = new MemoryStream();
+                using (var zip = new ZipOutputStream(withFolder) { IsStreamOwner = false })
+                {
+                    zip.PutNextEntry(new ZipEntry("docs/"));
+                    zip.PutNextEntry(new ZipEntry("docs/report.xml"));
+                    zip.Write(new byte[] { 4, 5 }, 0, 2);
+                }
+                withFolder.Position = 0;
+                files = ZipUtilities.ExtractFilesFromZip(withFolder, dir);
+                Assert.Equal(new[] { Path.Combine(dir, "report.xml") }, files);
+                Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(files[0]));
             }
             finally
             {

@@ -13,8 +13,7 @@ namespace CYLEZO.GeneralUseLibrary
     public static class ZipUtilities
     {
         /// <summary>
-        /// Every call of the public overload writes this same temp file, so concurrent callers
-        /// overwrite each other's archive.
+        /// Suffix of the temp file name; each call of the public overload writes its own file.
         /// </summary>
         private const string ZipFileName = "FilePacket.zip";
 
@@ -31,7 +30,7 @@ namespace CYLEZO.GeneralUseLibrary
         /// <param name="fullFileNames">Шляхи и імена добавляемых файлів</param>
         public static FileStream CreateZippedFileStream(IEnumerable<string> fullFileNames)
         {
-            var resultFilePath = Path.Combine(Path.GetTempPath(), ZipFileName);
+            var resultFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + ZipFileName);
             
             return CreateZippedFileStream(fullFileNames, resultFilePath);
         }
@@ -162,6 +161,9 @@ namespace CYLEZO.GeneralUseLibrary
                 while ((theEntry = zipInput.GetNextEntry()) != null)
                 {
                     byte[] buffer = new byte[4096];
+
+                    if (theEntry.IsDirectory)
+                        continue;
 
                     // Folder parts of an entry name are dropped, so every file lands directly in
                     // directoryToUnzip. Entries with the same name overwrite each other, while the

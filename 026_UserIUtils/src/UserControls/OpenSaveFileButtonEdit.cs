@@ -1,5 +1,6 @@
 namespace UserIUtils.UserControls
 {
+    using System;
     using System.Drawing;
     using System.IO;
     using System.IO.Compression;
@@ -193,7 +194,7 @@ namespace UserIUtils.UserControls
 
         private static Stream Pack(string[] paths)
         {
-            var packet = new FileStream(Path.Combine(Path.GetTempPath(), PacketFileName), FileMode.Create, FileAccess.ReadWrite);
+            var packet = new FileStream(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + PacketFileName), FileMode.Create, FileAccess.ReadWrite);
             using (var archive = new ZipArchive(packet, ZipArchiveMode.Create, true))
             {
                 foreach (string path in paths)
