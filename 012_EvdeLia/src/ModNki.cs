@@ -238,12 +238,12 @@ namespace EvdeLia
     
      /// <summary>
      /// Runs without lock1, so listing devices does not wait for a locked call in progress. With a
-     /// null connect parameter, the boxed int 0 is passed as the handle, not the error message.
+     /// null connect parameter, the parameter-error message is returned.
      /// </summary>
      public string GetDeviceList(object connectParam, ref string[] s, bool onlywithCard)
      {
          
-             if (connectParam == null) return _GetDeviceList(0, ref s, onlywithCard);
+             if (connectParam == null) return "Ошибка передачи параметров";
 
              if (connectParam is NKIConnectParams)
              {
@@ -324,12 +324,12 @@ namespace EvdeLia
 	 }
 
      /// <summary>
-     /// Runs without lock1. As in GetDeviceList, a null connect parameter passes the boxed int 0 as
-     /// the handle.
+     /// Runs without lock1. As in GetDeviceList, a null connect parameter returns the
+     /// parameter-error message.
      /// </summary>
      public string GetDeviceType(object connectParam, string DeviceName, ref int devtype)
      {
-             if (connectParam == null) return _GetDeviceType(0, DeviceName, ref devtype);
+             if (connectParam == null) return "Ошибка передачи параметров";
 
              if (connectParam is NKIConnectParams)
              {
