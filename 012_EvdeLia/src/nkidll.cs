@@ -25,7 +25,9 @@ namespace EvdeLia
         private static bool ReadPrefixedValue(string CsValues, char delimeter, ref string Value, ref int valueLength)
         {
             Value = string.Empty;
-            CsValues.TrimStart();
+            int leading = CsValues.Length;
+            CsValues = CsValues.TrimStart();
+            leading -= CsValues.Length;
             if (CsValues == string.Empty) return false;
             bool prefixed = (CsValues[0] == '\"');
             if (prefixed)
@@ -74,12 +76,13 @@ namespace EvdeLia
             } while (!complete);
             if (prefixed && (!complete)) return false;
 
-            while ((i < CsValues.Length - 1) && (CsValues.IndexOf(delimeter) != i))
+            if (prefixed) i++;
+            while ((i < CsValues.Length) && (CsValues[i] != delimeter))
                 i++;
             CsValues = CsValues.Substring(1);
 
-            valueLength = Value.Length;
-            if (prefixed) valueLength += 4;
+            valueLength = leading + i;
+            if (prefixed) valueLength += 1;
             return true;
         }
 
