@@ -193,7 +193,9 @@ namespace EvdeLia
 	static bool ReadPrefixedValue(string CsValues, char delimeter, ref string Value, ref int valueLength)
 	{
 		Value = string.Empty;
-		CsValues.TrimStart();
+		int leadingLength = CsValues.Length;
+		CsValues = CsValues.TrimStart();
+		leadingLength -= CsValues.Length;
 
 		if(CsValues == string.Empty) return false;
 
@@ -259,16 +261,19 @@ namespace EvdeLia
 		if(needToSkipQut && !exitOnNextDelimeter)
 			return false;
 
-		while((i < CsValues.Length - 1) && (CsValues.IndexOf(delimeter) != i))
+		// i counts the characters read, a doubled quote as two; a quoted value also skips its
+		// closing quote and anything after it up to the delimiter.
+		if(needToSkipQut) i = i + 1;
+		while((i < CsValues.Length) && (CsValues[i] != delimeter))
 		{
 			i = i + 1;
 		}
 		CsValues = CsValues.Substring(1);
-		valueLength = Value.Length;
+		valueLength = i + leadingLength;
 
-		// The extra 4 is added to the length of a quoted value to account for the quoting
-		// characters around it. The caller uses valueLength to move past them.
-		if(needToSkipQut) valueLength += 4; 
+		// The extra 1 is added to the length of a quoted value for its opening quote, which i
+		// does not count. The caller uses valueLength to move past it.
+		if(needToSkipQut) valueLength += 1; 
 
 		return true;
 	}
