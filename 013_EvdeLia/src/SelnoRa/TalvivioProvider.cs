@@ -128,6 +128,7 @@ namespace SelnoRa
         {
             TalvivioProviderConnectParams pp = (TalvivioProviderConnectParams)connectParam;
             if (pp.Handle != IntPtr.Zero)Crypt32.CryptReleaseContext(pp.Handle, 0);
+            pp.Handle = IntPtr.Zero;
         }
 
         /// <summary>
@@ -331,6 +332,7 @@ namespace SelnoRa
                 // of 66 bytes gives a qkey of 64.
                 qkey = new byte[pkinfo.PublicKey.cbData - 2];
                 Array.Copy(pkinfo.PublicKey.pbData, 2, qkey, 0, qkey.Length);
+                return string.Empty;
             }
 
             return "GetOwnerPublicKey: Функция не поддерживается";
