@@ -63,7 +63,8 @@ namespace ElneLio
             {
                 if(!string.IsNullOrEmpty(DeviceName))
                 {
-                    CloseSession(ref connectParam);
+                    if(getHS(connectParam) != 0)
+                        CloseSession(ref connectParam);
                     ((PKCS11ProviderConnectionParams)connectParam).PIN=String.Empty;
                     
                     string result=OpenSession(ref connectParam, DeviceName);
@@ -554,6 +555,7 @@ namespace ElneLio
                     
                     //2b. find objects for matchig
                     uint[] objs=((PKCS11ProviderConnectionParams)connectParam).module.FindObjects(session, 1);
+                    ((PKCS11ProviderConnectionParams)connectParam).module.FindObjectsFinal(session);
                     // A slot without a match is skipped and its session is not closed here, so the
                     // next slot's session overwrites the session variable.
                     if(objs.Length!=1) continue;
