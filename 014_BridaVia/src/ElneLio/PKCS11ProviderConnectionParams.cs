@@ -16,13 +16,16 @@ namespace ElneLio
     internal uint keyType;
     internal uint mechSign;
     internal uint mechHash;
+    [System.Runtime.Serialization.OptionalField]
+    private string _dllName;
 
     /// <summary>
     /// The finalizer calls Finalize_ on the module, so every constructor must assign module first.
     /// </summary>
     ~PKCS11ProviderConnectionParams()
     {
-      module.Finalize_();
+      if (module != null)
+        module.Finalize_();
     }
 
     /// <summary>
@@ -79,12 +82,14 @@ namespace ElneLio
     public PKCS11ProviderConnectionParams(string dllName)
     {
       // This overload leaves searchWith, keyType and the mechanisms at their zero defaults.
+      _dllName = dllName;
       module = BridaVia.Pkcs11.Wrapper.Pkcs11Module.GetInstance(dllName);
       module.Initialize();
     }
 
     public PKCS11ProviderConnectionParams(string dllName, uint paramSearch)
     {
+      _dllName = dllName;
 
       module = BridaVia.Pkcs11.Wrapper.Pkcs11Module.GetInstance(dllName);
       module.Initialize();
@@ -96,6 +101,7 @@ namespace ElneLio
 
     public PKCS11ProviderConnectionParams(string dllName, uint paramSearch, uint paramKey)
     {
+      _dllName = dllName;
 
       module = BridaVia.Pkcs11.Wrapper.Pkcs11Module.GetInstance(dllName);
       module.Initialize();
@@ -130,6 +136,7 @@ namespace ElneLio
     /// </summary>
     public PKCS11ProviderConnectionParams(string dllName, uint paramSearch, uint paramKey, uint mechForSign, uint mechForHash)
     {
+      _dllName = dllName;
 
       module = BridaVia.Pkcs11.Wrapper.Pkcs11Module.GetInstance(dllName);
       module.Initialize();
@@ -167,13 +174,16 @@ namespace ElneLio
 
     EvdeLia.IProviderParams EvdeLia.IProviderParams.Clone()
     {
-      // The clone always loads the library at this fixed path, not the one this instance was built
-      // with.
-      EvdeLia.IProviderParams pars = new PKCS11ProviderConnectionParams("C:\\Program Files\\DALDEVIK Software\\CryptoProvider\\Providers#11\\dispatch.dll");
+      // The clone loads the library this instance was built with, or this fixed path if that is
+      // not known, with the same search and mechanisms; like the other carriers' clones, it starts
+      // with no session, key id or PIN.
+      EvdeLia.IProviderParams pars = new PKCS11ProviderConnectionParams(_dllName ?? "C:\\Program Files\\DALDEVIK Software\\CryptoProvider\\Providers#11\\dispatch.dll");
       pars.Handle_Type = Handle_Type;
       pars.Type = Type;
       ((PKCS11ProviderConnectionParams)pars).searchWith = searchWith;
       ((PKCS11ProviderConnectionParams)pars).keyType = keyType;
+      ((PKCS11ProviderConnectionParams)pars).mechSign = mechSign;
+      ((PKCS11ProviderConnectionParams)pars).mechHash = mechHash;
       return pars;
     }
 
