@@ -11,8 +11,8 @@ using System.Xml.Linq;
 namespace CYLEZO.Options {
   /// <summary>
   /// Maps every public property of the derived class to a child element
-  /// "&lt;prefix&gt;.&lt;PropertyName&gt;" of a root "configuration" element, with the value kept
-  /// in a "value" attribute.
+  /// "&lt;prefix&gt;.&lt;PropertyName&gt;" (or "&lt;PropertyName&gt;" when no prefix is given) of a
+  /// root "configuration" element, with the value kept in a "value" attribute.
   /// </summary>
   public class BaseOptions {
     protected string OptionsFileName;
@@ -97,7 +97,7 @@ namespace CYLEZO.Options {
       // types that must round-trip through GetValueForLoading.
       foreach (var property in GetType().GetProperties()) {
         var value = GetValueForSaving(property.GetValue(this, null), property.PropertyType);
-        document.Root.Add(new XElement(string.Format("{0}.{1}", optionsPrefix, property.Name), new XAttribute("value", value)));
+        document.Root.Add(new XElement(string.IsNullOrEmpty(optionsPrefix) ? property.Name : string.Format("{0}.{1}", optionsPrefix, property.Name), new XAttribute("value", value)));
       }
       document.Save(OptionsFileName);
     }
@@ -113,7 +113,7 @@ namespace CYLEZO.Options {
       if (document.Root == null) return;
       foreach (var property in GetType().GetProperties()) {
         var propertyValue = string.Empty;
-        var element = document.Root.Element(string.Format("{0}.{1}", optionsPrefix, property.Name));
+        var element = document.Root.Element(string.IsNullOrEmpty(optionsPrefix) ? property.Name : string.Format("{0}.{1}", optionsPrefix, property.Name));
         // Absent elements leave the property unchanged, so files written before a property existed
         // still load.
         if (element == null)
