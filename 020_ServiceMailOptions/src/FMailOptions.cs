@@ -220,6 +220,7 @@ namespace ServiceMailOptions
         {
             int inputPort;
             int smtpPort;
+            int scanInterval;
 
             if (string.IsNullOrEmpty(teEmail.Text))
                 throw new InputControlDataException("Адреса електронної пошти не може бути порожньою",
@@ -264,6 +265,10 @@ namespace ServiceMailOptions
             if ((ceSmtpAuth.Checked) && (String.IsNullOrEmpty(teSmtpPassword.Text)))
                 throw new InputControlDataException("Пароль для доступу до SMTP сервера має бути заповнений",
                     teSmtpPassword);
+
+            if (!int.TryParse(seScanInterval.Text, out scanInterval))
+                throw new InputControlDataException("Недопустиме значення інтервалу сканування",
+                    seScanInterval);
         }
 
         #endregion
@@ -289,10 +294,18 @@ namespace ServiceMailOptions
 
         private void btnCheckSmtp_Click(object sender, EventArgs e)
         {
+            int port;
+            if (!int.TryParse(teSmtpPort.Text, out port))
+            {
+                XtraMessageBox.Show(this, "Не вдалося встановити зв'язок з поштовим сервером.",
+                    "Налаштування електронної пошти", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             MailStructure mail = new MailStructure()
             {
                 Host = teSmtpHost.Text,
-                Port = int.Parse(teSmtpPort.Text),
+                Port = port,
                 FromEMailAddresses = teEmail.Text,
                 UseSsl = ceSmtpSsl.Checked
             };
@@ -332,10 +345,18 @@ namespace ServiceMailOptions
 
         private void BtnCheckInputClick(object sender, EventArgs e)
         {
+            int port;
+            if (!int.TryParse(teInputPort.Text, out port))
+            {
+                XtraMessageBox.Show(this, "Не вдалося встановити зв'язок з поштовим сервером.",
+                    "Налаштування електронної пошти", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             MailStructure mail = new MailStructure()
             {
                 Host = teInputHost.Text,
-                Port = int.Parse(teInputPort.Text),
+                Port = port,
                 Username = teInputLogin.Text,
                 Password = teInputPassword.Text,
                 UseSsl = ceInputSsl.Checked,
@@ -409,6 +430,18 @@ namespace ServiceMailOptions
 
             if (serviceStatus == ServiceStatus.Stoped)
             {
+                try
+                {
+                    CheckFields();
+                }
+                catch (InputControlDataException ex)
+                {
+                    XtraMessageBox.Show(this, ex.Message, "Налаштування електронної пошти",
+                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    ex.InputControl.Focus();
+                    return;
+                }
+
                 System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 
                 // The form is saved first so the service starts with the values on screen.

@@ -115,6 +115,11 @@ namespace Transport.Tests
                 Get<TextEdit>(form, "teInputPassword").Text = "wrong";
                 Assert.Contains(failed, check("btnCheckSmtp"));
                 Assert.Contains(failed, check("btnCheckInput"));
+                // A port that is no number fails the check too, rather than the form.
+                Get<TextEdit>(form, "teSmtpPort").Text = string.Empty;
+                Get<TextEdit>(form, "teInputPort").Text = "port";
+                Assert.Contains(failed, check("btnCheckSmtp"));
+                Assert.Contains(failed, check("btnCheckInput"));
                 Dialogs.Answering(form.Close, DialogResult.Yes);
             });
         }
