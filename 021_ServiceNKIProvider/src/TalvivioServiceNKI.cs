@@ -25,18 +25,29 @@ namespace ServiceNKIProvider
 				}
 				catch{;}
 			}			
-            // The return code of the open is not checked, so a failed open still returns an empty
-            // string.
-            nkidll.nkiOpenSessionEx(ref Handle, null, "pMarker=" + AppString + ";PriorityMarker=1;AskPin=0");
+            // A failed open returns the error message for its return code.
+            int ret = nkidll.nkiOpenSessionEx(ref Handle, null, "pMarker=" + AppString + ";PriorityMarker=1;AskPin=0");
 			((TalvivioServiceNKIConnectParams)connectParam).Handle = Handle;
+			if (ret != 0)
+			{
+				StringBuilder Error = new StringBuilder(255);
+				nkidll.nkiErrorMsgLang(ret, 1049, Error);
+				return Error.ToString();
+			}
 			return string.Empty;
 		}
 
 		public string OpenSession(ref object connectParam, string DeviceName)
 		{
 			int Handle = ((TalvivioServiceNKIConnectParams)connectParam).Handle;			
-            nkidll.nkiOpenSessionEx(ref Handle, DeviceName, "AskPin=0");
+            int ret = nkidll.nkiOpenSessionEx(ref Handle, DeviceName, "AskPin=0");
 			((TalvivioServiceNKIConnectParams)connectParam).Handle = Handle;
+			if (ret != 0)
+			{
+				StringBuilder Error = new StringBuilder(255);
+				nkidll.nkiErrorMsgLang(ret, 1049, Error);
+				return Error.ToString();
+			}
 			return string.Empty;
 		}
 
@@ -553,9 +564,8 @@ namespace ServiceNKIProvider
 				nkidll.nkiErrorMsgLang(ret, 1049, Error);
 			}
 			deviceName = tmp.ToString();
-			// Always returns an empty string, so a lookup failure is seen only as an empty or
-			// partial deviceName.
-			return string.Empty;
+			// A lookup failure returns the error message; deviceName is still set from the buffer.
+			return Error.ToString();
 		}
 
 		public string WaitChangeCardStatus(object connectParam, string DeviceName, ref int NewStatus)
