@@ -148,10 +148,19 @@ namespace ServiceTransportFtp
                     if (File.Exists(testNewPath)) continue;
 
                     FileStream stream = new FileStream(testNewPath, FileMode.Create);
-                    client.DownloadFile(uid.FullName, stream);
-                    // The remote file is deleted before parsing. From here on, only the local copy
-                    // at testNewPath exists.
-                    client.DeleteFile(uid.FullName);
+                    try
+                    {
+                        client.DownloadFile(uid.FullName, stream);
+                        // The remote file is deleted before parsing. From here on, only the local copy
+                        // at testNewPath exists.
+                        client.DeleteFile(uid.FullName);
+                    }
+                    catch
+                    {
+                        stream.Dispose();
+                        File.Delete(testNewPath);
+                        throw;
+                    }
 
                     stream.Seek(0, SeekOrigin.Begin);   // В DownloadFile поток осел на свой Length. Корректируем позицию курсора промотки на начало потока.
                     List<string> extractedFiles = null; // FileName of extracted Files.
