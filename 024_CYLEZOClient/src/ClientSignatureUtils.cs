@@ -464,7 +464,7 @@ namespace CYLEZO.Client
                 // Each flag must hold for every signature, so one failing signature turns the
                 // whole document result into a warning.
                 XtraMessageBox.Show(GetCheckSignatureMessage(isVerify, isTimeStampExist, isNotInCRL),
-                                     "Перевірка підписів документа", MessageBoxButtons.OK, isVerify
+                                     "Перевірка підписів документа", MessageBoxButtons.OK, isVerify && isNotInCRL
                                                                                                ? MessageBoxIcon.Information
                                                                                                : MessageBoxIcon.Warning);
             }
@@ -486,7 +486,7 @@ namespace CYLEZO.Client
                                                        bool isNotInCrl)
         {
             string message;
-            if (isVerify)
+            if (isVerify && isNotInCrl)
             {
                 message = haveTimeStamp
                               ? "Перевірка підписів документа пройшла успішно"
@@ -494,8 +494,8 @@ namespace CYLEZO.Client
             }
             else
             {
-                // Revocation is only reported when verification fails; a valid signature with a
-                // revoked certificate still shows the success text.
+                // Reached when verification fails or some signer certificate is revoked; a revoked
+                // certificate gets its own text.
                 message = isNotInCrl
                               ? "Документ не пройшов перевірку підписів"
                               : "Документ не пройшов перевірку підписів оскільки деякі\nсертифікати знаходяться в cпиcку відкликаних сертифікатів";
