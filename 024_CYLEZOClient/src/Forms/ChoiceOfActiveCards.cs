@@ -325,6 +325,7 @@ namespace CYLEZO.Client.Forms
             // Cancel or any other result closes without checking the PIN.
             if (DialogResult != DialogResult.OK)
             {
+                CardStatusChanged = null;
                 return;
             }
 
