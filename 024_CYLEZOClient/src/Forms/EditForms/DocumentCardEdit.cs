@@ -198,11 +198,15 @@ namespace CYLEZO.Client.Forms.EditForms
                     }
                     catch (TimeoutException timeoutException)
                     {
-                        // A timeout is only logged: the close is not cancelled and no message is
-                        // shown.
+                        // A timeout is logged and shown, and the close is cancelled so the input
+                        // is kept.
                         LogClient.AddLogMessage(HighUsageClientVariable.UserId,
                             "Тайм-аут для операції збереження файлу було перевищено. Зверніться, будь ласка, до адміністратора.",
                             timeoutException.ToString(), TypeLogMessage.Error, null);
+                        XtraMessageBox.Show("Тайм-аут для операції збереження файлу було перевищено. Зверніться, будь ласка, до адміністратора.",
+                            "Збереження документа", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        e.Cancel = true;
+                        return false;
                     }
                     catch (Exception ex)
                     {
