@@ -39,6 +39,8 @@ namespace CYLEZO.Client.Forms.EditForms
 			if (e.Cancel || closeWithoutSave) return;
 			// Reloads the current options so that the fields this dialog does not edit are saved
 			// unchanged.
+			try
+			{
 			Options.ServerOptions serverOptions = ServerOptionsClient.GetServerOptions();
 
             // Keeps the decimal spin value within the int range so Convert.ToInt32 cannot
@@ -52,6 +54,12 @@ namespace CYLEZO.Client.Forms.EditForms
 			serverOptions.LogCleanupMode = radioGroupLogClear.SelectedIndex;
 
             ServerOptionsClient.SaveServerOptions(serverOptions);
+			}
+			catch (Exception exp)
+			{
+				XtraMessageBox.Show(exp.Message, "Помилка збереження даних", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				e.Cancel = true;
+			}
 		}
 
 		private void BtnClearLogClick(object sender, EventArgs e)
