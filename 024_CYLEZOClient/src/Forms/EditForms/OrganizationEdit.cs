@@ -277,7 +277,7 @@ namespace CYLEZO.Client.Forms.EditForms
         private bool CanReloadFile()
         {
             // якщо існує файл, то дати вибір про виконання завантаження
-            if (fileDocument.Length > 0)
+            if (fileDocument != null && fileDocument.Length > 0)
                 return !(DevExpress.XtraEditors.XtraMessageBox.Show(
                     "У даної організації вже існує сертифікат.\n" + "Завантажити новий файл зверху?",
                     "Завантаження сертифіката",
@@ -292,7 +292,7 @@ namespace CYLEZO.Client.Forms.EditForms
         private bool CanReloadCertForEncryption()
         {
             // якщо існує файл, то дати вибір про виконання завантаження
-            if (certForEncryption.Length > 0)
+            if (certForEncryption != null && certForEncryption.Length > 0)
                 return !(DevExpress.XtraEditors.XtraMessageBox.Show(
                     "Для даної організації вже зазначено сертифікат для шифрування.\n" + "Завантажити новий файл зверху?",
                     "Завантаження сертифіката",
