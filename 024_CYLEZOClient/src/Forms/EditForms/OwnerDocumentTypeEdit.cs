@@ -299,7 +299,8 @@ namespace CYLEZO.Client.Forms.EditForms
                 if (ownerDocumentType.Id > 0)
                 {
                     if (ownerSigners.Any(s => s.Id <= 0) || ownerDocumentType.IsParallel != cheParallel.Checked || ownerSigners.Count != ownerSignerViewsOriginal.Count
-                        || ownerSigners.Any(signerView => ownerSignerViewsOriginal.Any(os => os.Id == signerView.Id && (os.IdUserRole != signerView.IdUserRole || os.IsHavedStamp != signerView.IsHavedStamp))))
+                        || ownerSigners.Any(signerView => ownerSignerViewsOriginal.Any(os => os.Id == signerView.Id && (os.IdUserRole != signerView.IdUserRole || os.IsHavedStamp != signerView.IsHavedStamp
+                            || (!cheParallel.Checked && os.RoleNumber != signerView.RoleNumber)))))
                         ownerDocumentTypeIsChanged = true;
                 }
                 else ownerDocumentTypeIsChanged = true;
@@ -355,7 +356,7 @@ namespace CYLEZO.Client.Forms.EditForms
             ownerDocumentType.ResultFileName = teResultFile.Text;
             // перевірка введених параметров для форматування шляху вивантаження
             var varNames = new[] { "docnumber", "receiveruid", "senderuid", "namefile" };
-            var matches = Regex.Matches(teDocUploadingPath.Text, @"%(\w*[^%]*)+%");
+            var matches = Regex.Matches(teDocUploadingPath.Text, @"%[^%]*%");
             foreach (Match match in matches)
             {
                 if (!varNames.Contains(match.ToString().Trim('%').ToLower()))
