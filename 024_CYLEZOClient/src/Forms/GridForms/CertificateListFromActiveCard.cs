@@ -151,8 +151,14 @@ namespace CYLEZO.Client.Forms.GridForms
                 // Fill runs between BeginDataUpdate and EndDataUpdate so the grid refreshes once
                 // after the reload.
                 gridView1.BeginDataUpdate();
-                dataTable.Fill();
-                gridView1.EndDataUpdate();
+                try
+                {
+                    dataTable.Fill();
+                }
+                finally
+                {
+                    gridView1.EndDataUpdate();
+                }
             }
             catch (Exception ex)
             {
