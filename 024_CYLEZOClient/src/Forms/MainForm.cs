@@ -953,8 +953,8 @@ namespace CYLEZO.Client.Forms
                 throw new Exception("Помилка під час встановлення початкового зв'язку із сервером",ex);
             }
 
-            // Repeats until the server accepts the user. Cancelling the card dialog is the only
-            // way out that returns false.
+            // Repeats until the server accepts the user. Cancelling the card dialog, or a rejection
+            // in first-entry mode, returns false.
             do
             {
                 // DoAuthentification fills this 16-byte buffer by reference. In first-entry mode
@@ -1015,6 +1015,11 @@ namespace CYLEZO.Client.Forms
                 }
 
                 isActivate = VerificationClient.UserAuthentication(certificate, responseClient, requestData, HighUsageClientVariable.IsFirstEntryMode);
+                if (!isActivate && HighUsageClientVariable.IsFirstEntryMode)
+                {
+                    XtraMessageBox.Show("Помилка аутентифікації", "Аутентифікація", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
+                }
             } while (!isActivate);
 
             // In first-entry mode the user id is 0. Otherwise it comes from the server for this
