@@ -63,10 +63,9 @@ namespace CYLEZO.Client {
       }
      
       if (nameService ==NameService.EventProc) {
-        if (GridUpdateManagerOnUpdateLog != null) {
-          // Key -1 marks the log-screen registration; without it the log event is dropped. The log
-          // event still falls through to the normal screen forwarding below.
-          if (!queueFormsOnUpdateList.ContainsKey(-1)) return;
+        // Key -1 marks the log-screen registration; without it the log event is dropped. The log
+        // event still falls through to the normal screen forwarding below.
+        if (GridUpdateManagerOnUpdateLog != null && queueFormsOnUpdateList.ContainsKey(-1)) {
           EventChangeDataOnServerParams param = new EventChangeDataOnServerParams {
             Id = id,
             ModeModification = modeModification,
