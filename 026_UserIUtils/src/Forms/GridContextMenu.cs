@@ -44,9 +44,15 @@ namespace UserIUtils.Forms
                 if (!this.menuItems.ContainsKey(name))
                     throw new ArgumentOutOfRangeException();
 
-                // Replacing an entry here changes only the name dictionary, not the hash
-                // dictionary or the visible Items collection.
+                // Replacing an entry here updates the name dictionary, the hash dictionary
+                // and the visible Items collection.
+                GridContextItemMenu oldItem = this.menuItems[name];
+                int index = this.Items.IndexOf(oldItem);
+                this.menuItemsHash.Remove(oldItem.GetHashCode());
+                this.menuItemsHash.Add(value.GetHashCode(), value);
                 this.menuItems[name] = value;
+                this.Items.Remove(oldItem);
+                this.Items.Insert(index, value);
             }
         }
         /// <summary>
