@@ -64,9 +64,9 @@ namespace UserIUtils.GridContextMenu
 
                 foreach (KeyValuePair<string, GridContextItemMenuPopup> iUtilses in menuItems)
                 {
-                    // An item already flagged is cleared and goes to this branch, so setting the
-                    // current default name leaves no item flagged.
-                    if (iUtilses.Value.DefaultCommand)
+                    // An item already flagged is cleared here unless its name matches the value,
+                    // in which case it stays flagged.
+                    if (iUtilses.Value.DefaultCommand && !iUtilses.Key.Equals(value, StringComparison.OrdinalIgnoreCase))
                     {
                         iUtilses.Value.DefaultCommand = false;
                         findedOldItem = true;
