@@ -56,9 +56,9 @@ namespace UserIUtils
                     return "Очистити";
                 #endregion
             }
-            // Identifiers without a case here fall back to the enum name rather than the base
-            // localizer's text, so any caption not listed appears as its identifier.
-            return id.ToString();
+            // Identifiers without a case here fall back to the base
+            // localizer's text.
+            return base.GetLocalizedString(id);
         }
     }
 }
