@@ -41,6 +41,7 @@ namespace UserIUtils.Verified
 
                 dataList = eMail.Split(sep.ToCharArray());
                 if (dataList.Length != 2) { return true; }
+                if (dataList[0].Length == 0) { return true; }
                 if (dataList[0].LastIndexOf(dot) != -1)
                 {
                     //first part must not end with a dot
