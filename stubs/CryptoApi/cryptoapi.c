@@ -1,7 +1,7 @@
 /*
  * Stands in for the Windows CryptoAPI and PC/SC calls of the programs (advapi32.dll, crypt32.dll,
  * winscard.dll, and kernel32's GetLastError and FormatMessageA) for two jobs: the encrypted
- * transport messages (006's CryptFactory) and the CSP key carrier (013's SelnoRa: TalvivioProvider
+ * transport messages (CmsFileFormat's CryptFactory) and the CSP key carrier (SelnoRa: TalvivioProvider
  * and WinSCard). The keys are the cards of the card store (../CardStore: the folders that
  * Pkcs11Token.exe makes in the folder that CYLEZO_PKCS11_CARDS names):
  *   - a present card is a smart-card reader named as its folder, holding one key container of the

@@ -1,6 +1,6 @@
 /*
  * Stands in for the key carriers' NKI-service library (nkiserviceuse.dll) that ServiceNKIProvider
- * (021, TalvivioServiceNKI through nkidll) calls: only the nki* functions that the programs' calls
+ * (ServiceNKIProvider's TalvivioServiceNKI through nkidll) calls: only the nki* functions that the programs' calls
  * reach. Its devices are the card folders of the card store (../CardStore/card.h), which
  * Pkcs11Token.exe makes in the folder named by CYLEZO_PKCS11_CARDS: each folder whose name is
  * shorter than 72 bytes is a device of that name, listed in name order from index 1, and it holds a

@@ -9,7 +9,7 @@ namespace System.Data.SqlServerCe
     {
         internal SqlCeException(SqliteException ex) : base(ex.Message, ex)
         {
-            // 007 LogMagazineDataAccess reads 25104 as "the database file is full".
+            // LogMagazineDataAccess reads 25104 as "the database file is full".
             NativeError = ex.ErrorCode == SQLiteErrorCode.Full ? 25104 : (int)ex.ErrorCode;
         }
 

@@ -74,7 +74,7 @@ namespace CYLEZO.Tests
                 File.WriteAllText(Path.Combine(folder, edit.Key), edit.Value(File.ReadAllText(Path.Combine(folder, edit.Key))));
         }
 
-        /// <summary>The server (022) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>
+        /// <summary>The server (ServiceCYLEZO) on this machine's PostgreSQL: its shipped ports 80NN become portBase + NN.</summary>
         /// <param name="lockFile">null, or the name other programs look for the server by (/tmp/CYLEZOServeronline.lock).</param>
         /// <param name="editConfig">null, or more changes to its .exe.config.</param>
         public static ServerProcess StartServer(int portBase, string database, string lockFile = null, Func<string, string> editConfig = null)
@@ -210,10 +210,10 @@ namespace CYLEZO.Tests
             }
         }
 
-        /// <summary>The database as 007's create-db.sh leaves it: the schema and the seed data, nothing else.</summary>
+        /// <summary>The database as create-db.sh leaves it: the schema and the seed data, nothing else.</summary>
         public static void ResetDatabase(string database)
         {
-            var sql = Path.Combine(Root(), "007_CYLEZODataAccess", "sql");
+            var sql = Path.Combine(Root(), "projects", "CYLEZO", "DataAccess", "sql");
             Sql(database, "drop schema public cascade; create schema public;" + File.ReadAllText(Path.Combine(sql, "schema.sql")) + File.ReadAllText(Path.Combine(sql, "seed.sql")));
         }
     }

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace CYLEZO.Tests
 {
-    /// <summary>The server's contracts through the 005 proxies, as the client and the transport services call them.</summary>
+    /// <summary>The server's contracts through the ClientService proxies, as the client and the transport services call them.</summary>
     [Collection("server")]
     public class ServerTests
     {

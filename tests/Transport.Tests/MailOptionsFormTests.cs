@@ -12,7 +12,7 @@ using Xunit;
 namespace Transport.Tests
 {
     /// <summary>
-    /// The mail options form (020) against the test servers, its OptionsMail.xml in this folder.
+    /// The mail options form (ServiceMailOptions) against the test servers, its OptionsMail.xml in this folder.
     /// </summary>
     public class MailOptionsFormTests
     {

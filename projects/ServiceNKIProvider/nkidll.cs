@@ -7,7 +7,7 @@ namespace ServiceNKIProvider
 	/// <summary>
 	/// Stands in for the import declarations of the vendor NKI library (outside code, not in the
 	/// repository): only the nki* functions TalvivioServiceNKI calls, with the parameter types of
-	/// its calls. The DLL name is the one the other copy of these imports uses (013 nkidll); they
+	/// its calls. The DLL name is the one the other copy of these imports uses (SelnoRa's nkidll); they
 	/// bind only where that DLL is installed, elsewhere the first call throws
 	/// DllNotFoundException. Each returns 0 on success or an error code for nkiErrorMsgLang.
 	/// </summary>

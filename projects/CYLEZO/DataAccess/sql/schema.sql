@@ -1,5 +1,5 @@
 -- CYLEZO database schema (PostgreSQL 15). Applied to an empty database by create-db.sh.
--- Tables hold the entities of 007 (Entities/*.cs); the v_* views feed the read-only views
+-- Tables hold the entities of the data access (Entities/*.cs); the v_* views feed the read-only views
 -- (Views/*.cs) that the named queries return. Column sizes of the text fields that the code
 -- checks must match the lengths in the mappings (Mappings/*.hbm.xml).
 
