@@ -64,31 +64,31 @@ namespace CYLEZO.BussinesService
 
         void IMainServiceInstance.SubsribeClientToServiceEvent(NameService nameService, string userSessionId)
         {
-            var config = false;
+            var lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(SyncObject, ref config);
+                System.Threading.Monitor.Enter(SyncObject, ref lockTaken);
                 SubscribeClients.Add(new SubscribeClient(nameService, OperationContext.Current, userSessionId));
             }
             finally
             {
-                if (config)
+                if (lockTaken)
                     System.Threading.Monitor.Exit(SyncObject);
             }
         }
 
         void IMainServiceInstance.UnSubsribeClientToServiceEvent(NameService nameService)
         {
-            var config = false;
+            var lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(SyncObject, ref config);
+                System.Threading.Monitor.Enter(SyncObject, ref lockTaken);
                 var sessiondId = GenericContext<string>.Current.Value;
                 SubscribeClients.RemoveAll(client => client.Service == nameService && client.UserSessionId == sessiondId);
             }
             finally
             {
-                if (config)
+                if (lockTaken)
                     System.Threading.Monitor.Exit(SyncObject);
             }
         }
@@ -96,15 +96,15 @@ namespace CYLEZO.BussinesService
 
         void IMainServiceInstance.UnSubsribeClientToServiceEvents(string sessionId)
         {
-            var config = false;
+            var lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(SyncObject, ref config);
+                System.Threading.Monitor.Enter(SyncObject, ref lockTaken);
                 SubscribeClients.RemoveAll(client => client.UserSessionId == sessionId);
             }
             finally
             {
-                if (config)
+                if (lockTaken)
                     System.Threading.Monitor.Exit(SyncObject);
             }
         }
@@ -114,10 +114,10 @@ namespace CYLEZO.BussinesService
         {
             if (idTargetEmployees == null)
                 idTargetEmployees = new List<int> { userId };
-            var config = false;
+            var lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(SyncObject, ref config);
+                System.Threading.Monitor.Enter(SyncObject, ref lockTaken);
                 var lists =
                     SubscribeClients.Where(client => client.Service == nameService).ToList();
                 if (nameService == NameService.LogMagazines)
@@ -144,7 +144,7 @@ namespace CYLEZO.BussinesService
             }
             finally
             {
-                if (config)
+                if (lockTaken)
                     System.Threading.Monitor.Exit(SyncObject);
             }
         }

@@ -23,10 +23,10 @@ namespace CYLEZO.BussinesService
 
         bool IServerOptionsService.SaveServerOptions(ServerOptions serverOptions)
         {
-            var config = false;
+            var lockTaken = false;
             try
             {
-                System.Threading.Monitor.Enter(objLock, ref config);
+                System.Threading.Monitor.Enter(objLock, ref lockTaken);
                 ServerOptionsBussinesService.serverOptions = serverOptions;
                 serverOptions.SaveConfig();
                 return true;
@@ -37,7 +37,7 @@ namespace CYLEZO.BussinesService
             }
             finally
             {
-                if (config)
+                if (lockTaken)
                     System.Threading.Monitor.Exit(objLock);
             }
         }
