@@ -287,11 +287,11 @@ static System.Collections.Generic.List<string> separate(string s, char delimeter
 	string Value = string.Empty;
 	int valueLength = 0;
 
-	System.Collections.Generic.List<string> OutruEngStrings = new System.Collections.Generic.List<string>();
+	System.Collections.Generic.List<string> values = new System.Collections.Generic.List<string>();
 
 	while(ReadPrefixedValue(s, delimeter, ref Value, ref valueLength))
 	{
-		OutruEngStrings.Add(Value);
+		values.Add(Value);
 		s = s.Substring(valueLength);
 
 		// The last value has nothing after it, so the skip is made only when characters remain.
@@ -299,7 +299,7 @@ static System.Collections.Generic.List<string> separate(string s, char delimeter
 			s = s.Substring(1); // skip delimeter
 	}
 
-	return OutruEngStrings;
+	return values;
 }
 
 

@@ -62,18 +62,18 @@ namespace UserIUtils.GridContextMenu
                 bool findedOldItem = false;
                 bool findedNewItem = false;
 
-                foreach (KeyValuePair<string, GridContextItemMenuPopup> iUtilses in menuItems)
+                foreach (KeyValuePair<string, GridContextItemMenuPopup> item in menuItems)
                 {
                     // An item already flagged is cleared here unless its name matches the value,
                     // in which case it stays flagged.
-                    if (iUtilses.Value.DefaultCommand && !iUtilses.Key.Equals(value, StringComparison.OrdinalIgnoreCase))
+                    if (item.Value.DefaultCommand && !item.Key.Equals(value, StringComparison.OrdinalIgnoreCase))
                     {
-                        iUtilses.Value.DefaultCommand = false;
+                        item.Value.DefaultCommand = false;
                         findedOldItem = true;
                     }
-                    else if (iUtilses.Key.Equals(value, StringComparison.OrdinalIgnoreCase))
+                    else if (item.Key.Equals(value, StringComparison.OrdinalIgnoreCase))
                     {
-                        iUtilses.Value.DefaultCommand = true;
+                        item.Value.DefaultCommand = true;
                         findedNewItem = true;
                     }
                     if (findedNewItem && findedOldItem)
