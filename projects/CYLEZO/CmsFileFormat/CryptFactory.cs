@@ -186,9 +186,9 @@ namespace CmsFileFormat
             if (!CryptEncryptMessage(ref encodingPara, 1, rgpRecipientCert, data, (uint)data.Length, null, out cbEncryptedBlob))
             {
                 var err = (uint)Marshal.GetLastWin32Error();
-                // The buffer size reuses the value 512, so FormatMessage text longer than 512
-                // bytes is cut off, and unused bytes decode as trailing NUL characters.
-                var psOut = new byte[FORMAT_MESSAGE_IGNORE_INSERTS];
+                // FormatMessage text longer than 512 bytes is cut off, and unused bytes decode as
+                // trailing NUL characters.
+                var psOut = new byte[512];
                 FormatMessage(FORMAT_MESSAGE_IGNORE_INSERTS | FORMAT_MESSAGE_FROM_SYSTEM, IntPtr.Zero, err, 0, psOut, (uint)psOut.Length, null);
                 var enc = new UTF8Encoding();
                 var e = enc.GetString(psOut);
