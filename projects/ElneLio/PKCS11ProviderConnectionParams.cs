@@ -177,13 +177,13 @@ namespace ElneLio
       // The clone loads the library this instance was built with, or this fixed path if that is
       // not known, with the same search and mechanisms; like the other carriers' clones, it starts
       // with no session, key id or PIN.
-      EvdeLia.IProviderParams pars = new PKCS11ProviderConnectionParams(_dllName ?? "C:\\Program Files\\DALDEVIK Software\\CryptoProvider\\Providers#11\\dispatch.dll");
+      var pars = new PKCS11ProviderConnectionParams(_dllName ?? "C:\\Program Files\\DALDEVIK Software\\CryptoProvider\\Providers#11\\dispatch.dll");
       pars.Handle_Type = Handle_Type;
       pars.Type = Type;
-      ((PKCS11ProviderConnectionParams)pars).searchWith = searchWith;
-      ((PKCS11ProviderConnectionParams)pars).keyType = keyType;
-      ((PKCS11ProviderConnectionParams)pars).mechSign = mechSign;
-      ((PKCS11ProviderConnectionParams)pars).mechHash = mechHash;
+      pars.searchWith = searchWith;
+      pars.keyType = keyType;
+      pars.mechSign = mechSign;
+      pars.mechHash = mechHash;
       return pars;
     }
 
