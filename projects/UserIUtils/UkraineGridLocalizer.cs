@@ -56,8 +56,7 @@ namespace UserIUtils
                     return "Очистити";
                 #endregion
             }
-            // Identifiers without a case here fall back to the base
-            // localizer's text.
+            // Identifiers without a case here fall back to the base localizer's text.
             return base.GetLocalizedString(id);
         }
     }
