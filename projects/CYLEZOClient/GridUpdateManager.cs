@@ -19,14 +19,14 @@ namespace CYLEZO.Client {
     private readonly Dictionary<int, NameService> queueFormsOnUpdateList;
     private readonly Dictionary<int, Type> queueTypeFormsOnUpdateList; 
     private ClientService.MainInstanceClient mainInstanceClient;
-    private ClientService.CallbackСlient callbackClient;
+    private ClientService.CallbackClient callbackClient;
 
     public ClientService.MainInstanceClient MainInstanceClient {
       get { return mainInstanceClient; }
       set { mainInstanceClient = value; }
     }
 
-    public ClientService.CallbackСlient CallbackClient {
+    public ClientService.CallbackClient CallbackClient {
       get { return callbackClient; }
       set {
         callbackClient = value;
@@ -41,14 +41,14 @@ namespace CYLEZO.Client {
       get { return queueTypeFormsOnUpdateList; }
     }
 
-    private GridUpdateManager(ClientService.MainInstanceClient mainInstanceClient , ClientService.CallbackСlient callbackClient) {
+    private GridUpdateManager(ClientService.MainInstanceClient mainInstanceClient , ClientService.CallbackClient callbackClient) {
       this.mainInstanceClient = mainInstanceClient;
       queueFormsOnUpdateList = new Dictionary<int, NameService>();
       queueTypeFormsOnUpdateList = new Dictionary<int, Type>();
       CallbackClient = callbackClient;
     }
 
-    public static GridUpdateManager Create(ClientService.MainInstanceClient mainClient, ClientService.CallbackСlient callbackClient) {
+    public static GridUpdateManager Create(ClientService.MainInstanceClient mainClient, ClientService.CallbackClient callbackClient) {
       return new GridUpdateManager(mainClient, callbackClient);
     }
 

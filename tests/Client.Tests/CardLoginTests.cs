@@ -38,7 +38,7 @@ namespace CYLEZO.Tests
         /// <param name="editConfig">null, or changes to the server's config (its key carrier).</param>
         protected CardLoginFixture(Func<string, string> editConfig) : base(false, editConfig)
         {
-            using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackСlient())))
+            using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackClient())))
             {
                 HighUsageServerVariable.AdressServices = main.GetComponent();
                 HighUsageClientVariable.CurrentSessionId = main.GenerateInstanceId();

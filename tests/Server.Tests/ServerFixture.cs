@@ -94,7 +94,7 @@ namespace CYLEZO.Tests
         /// <summary>A new session id from the main service, which the proxies then carry; it also fills the address table.</summary>
         public static string NewSession()
         {
-            using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackСlient())))
+            using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(new CallbackClient())))
             {
                 HighUsageServerVariable.AdressServices = main.GetComponent();
                 return HighUsageClientVariable.CurrentSessionId = main.GenerateInstanceId();

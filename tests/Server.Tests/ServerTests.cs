@@ -35,7 +35,7 @@ namespace CYLEZO.Tests
         public void MainServicePublishesItsHostsAndCallsSubscribersBack()
         {
             var changes = new BlockingCollection<Tuple<NameService, ModeModification, int>>();
-            var callback = new CallbackСlient();
+            var callback = new CallbackClient();
             callback.CallbackClientOnModification += (service, mode, id, owner) => changes.Add(Tuple.Create(service, mode, id));
             using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(callback)))
             {
@@ -196,7 +196,7 @@ namespace CYLEZO.Tests
         public void JournalKeepsTheNewestEntriesUpToItsLimitOrRefusesMore()
         {
             var changes = new BlockingCollection<ModeModification>();
-            var callback = new CallbackСlient();
+            var callback = new CallbackClient();
             callback.CallbackClientOnModification += (service, mode, id, owner) => changes.Add(mode);
             var options = ServerOptionsClient.GetServerOptions();
             using (var main = new MainInstanceClient(new InstanceContext<IContractCallback>(callback)))

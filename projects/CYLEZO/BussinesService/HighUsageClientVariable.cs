@@ -26,11 +26,11 @@ namespace CYLEZO.BussinesService
         /// The field name starts with a Cyrillic letter, so searching for it with a Latin "c" will
         /// not find it.
         /// </summary>
-        private static string _сurrentSessionId;
+        private static string _currentSessionId;
         public static string CurrentSessionId
         {
-            get { return _сurrentSessionId; }
-            set { _сurrentSessionId = value; }
+            get { return _currentSessionId; }
+            set { _currentSessionId = value; }
         }
         
         private static string _userName;

@@ -129,9 +129,9 @@ namespace CYLEZO.BussinesService
                 {
                     try
                     {
-                        var callback = client.CurrentСontext == null
+                        var callback = client.CurrentContext == null
                                      ? OperationContext.Current.GetCallbackChannel<IContractCallback>()
-                                     : client.CurrentСontext.GetCallbackChannel<IContractCallback>();
+                                     : client.CurrentContext.GetCallbackChannel<IContractCallback>();
                         callback.OnCallback(nameService, modeModification, objectId, userId);
                     }
                     catch (Exception)
@@ -155,13 +155,13 @@ namespace CYLEZO.BussinesService
     class SubscribeClient
     {
         private NameService service;
-        private OperationContext currentСontext;
+        private OperationContext currentContext;
         private string userSessionId;
 
         public SubscribeClient(NameService service, OperationContext currentcontext, string userSessionId)
         {
             Service = service;
-            CurrentСontext = currentcontext;
+            CurrentContext = currentcontext;
             UserSessionId = userSessionId;
         }
 
@@ -171,10 +171,10 @@ namespace CYLEZO.BussinesService
             private set { service = value; }
         }
 
-        public OperationContext CurrentСontext
+        public OperationContext CurrentContext
         {
-            get { return currentСontext; }
-            private set { currentСontext = value; }
+            get { return currentContext; }
+            private set { currentContext = value; }
         }
 
         public string UserSessionId

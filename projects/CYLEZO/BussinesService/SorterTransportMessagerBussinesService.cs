@@ -1378,7 +1378,7 @@ namespace CYLEZO.BussinesService
                     continue;
                 }
 
-                var customerCalback = customerKeys.CurrentСontext.GetCallbackChannel<IContractCallback>();
+                var customerCalback = customerKeys.CurrentContext.GetCallbackChannel<IContractCallback>();
 
                 result = customerCalback.SignDocument(documentCard.Id, sign, false);
 

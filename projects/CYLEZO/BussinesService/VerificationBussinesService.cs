@@ -236,7 +236,7 @@ namespace CYLEZO.BussinesService
                 // якщо користувач підключений до клієнта, то роазлогуватись
                 if (subscibedClient != null)
                 {
-                    var callback = subscibedClient.CurrentСontext.GetCallbackChannel<IContractCallback>();
+                    var callback = subscibedClient.CurrentContext.GetCallbackChannel<IContractCallback>();
                     callback.OnCallback(NameService.UserService, ModeModification.ForceCloseSession, -1, -1);
                 }
 

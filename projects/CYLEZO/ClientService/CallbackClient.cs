@@ -10,7 +10,7 @@ namespace CYLEZO.ClientService
     /// Receives the server callbacks of the main service and hands them to the subscribers of its
     /// events. The 'С' in the name is Cyrillic, as all its users write it.
     /// </summary>
-    public class CallbackСlient : IContractCallback
+    public class CallbackClient : IContractCallback
     {
         public event Action<NameService, ModeModification, int, int> CallbackClientOnModification;
 

@@ -25,11 +25,11 @@ namespace CYLEZO.ClientService
             new EndpointAddress(ConfigurationManager.ConnectionStrings["CYLEZO.ServerHost"].ConnectionString + "/MainBussinesService")) { }
 
         /// <summary>
-        /// Creates its own CallbackСlient, so notifications go to a fresh callback object and are
+        /// Creates its own CallbackClient, so notifications go to a fresh callback object and are
         /// not shared with other proxies.
         /// </summary>
         public MainInstanceClient()
-            : base(new InstanceContext<IContractCallback>(new CallbackСlient()), new NetTcpBinding("NormalBinding"),
+            : base(new InstanceContext<IContractCallback>(new CallbackClient()), new NetTcpBinding("NormalBinding"),
             new EndpointAddress(HighUsageServerVariable.AdressServices["MainBussinesService"])) { }
         #endregion
 

@@ -23,7 +23,7 @@ namespace CYLEZO.ClientService
                 {
                     sessionId = client.UserSessionId;
                     VerificationClient.GetUserIdBySessionId(client.UserSessionId);
-                    var callbackChannel = client.CurrentСontext.GetCallbackChannel<IContractCallback>();
+                    var callbackChannel = client.CurrentContext.GetCallbackChannel<IContractCallback>();
                     callbackChannel.OnCallback(NameService.CrippledMode, ModeModification.Deleted, -1, -1);
                 }
             }

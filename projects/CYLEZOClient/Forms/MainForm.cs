@@ -75,7 +75,7 @@ namespace CYLEZO.Client.Forms
         /// <summary>
         /// Клиент для связи с обратными вызовами серверных сервисов.
         /// </summary>
-        private CallbackСlient callBackclient;
+        private CallbackClient callBackclient;
         
         /// <summary>
         /// Контекстное меню для грида журнала.
@@ -392,7 +392,7 @@ namespace CYLEZO.Client.Forms
             {
                 // The callback object must exist before the InstanceContext, because the duplex
                 // client delivers server callbacks to it.
-                callBackclient = new CallbackСlient();
+                callBackclient = new CallbackClient();
                 InstanceContext<IContractCallback> lcontext = new InstanceContext<IContractCallback>(callBackclient);
                 mainInstanceclient = new MainInstanceClient(lcontext);
 
@@ -432,7 +432,7 @@ namespace CYLEZO.Client.Forms
         {
             try
             {
-                callBackclient = new CallbackСlient();
+                callBackclient = new CallbackClient();
                 InstanceContext<IContractCallback> lcontext = new InstanceContext<IContractCallback>(callBackclient);
                 mainInstanceclient = new MainInstanceClient(lcontext);
 
