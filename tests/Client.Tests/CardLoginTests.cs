@@ -200,7 +200,10 @@ namespace CYLEZO.Tests
                 o => o.Name == "Partner");
             f.Pick<OwnerDocumentTypeView>(f.Open<OwnerDocumentTypeGridForm>(() => ClientFixture.Controls(ClientFixture.Field<ButtonEdit>(edit, "beTypeDocument")).OfType<Button>().First().PerformClick()),
                 t => t.Name == "Накладна");
-            f.Do(f.ChooseFile(ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument"), file));
+            var beDocument = ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument");
+            f.Do(f.ChooseFile(beDocument, file));
+            // Mono ends the file dialog's modal loop at its next window message, not at the click.
+            f.Until(() => beDocument.ExistDocument, "the chosen file in the card");
             f.Do(() => edit.ButtonOK.PerformClick());
             DocumentCardView card = null;
             f.Until(() => (card = f.Rows<DocumentCardView>(grid).SingleOrDefault(c => c.NumberDocument == "7001")) != null, "the new card in the grid");
@@ -209,7 +212,7 @@ namespace CYLEZO.Tests
             // Its maker edits it and loads another file in its place.
             f.Select<DocumentCardView>(ClientFixture.Grid(grid), c => c.Id == card.Id);
             edit = f.Open<DocumentCardEdit>(ClientFixture.Command(grid, "EDIT"));
-            var beDocument = ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument");
+            beDocument = ClientFixture.Field<UserIUtils.UserControls.OpenSaveFileButtonEdit>(edit, "beDocument");
             f.Answer(() => beDocument.LoadFileFromWithout(new MemoryStream(new byte[] { 4, 5, 6, 7 }), "act2.txt"), DialogResult.OK);
             f.Do(() => edit.ButtonOK.PerformClick());
             Assert.True(ServerProcess.Wait(() => ReadAll(FileUploadClient.GetDocumentFileContent(card.Id)).SequenceEqual(new byte[] { 4, 5, 6, 7 }), 30), "The file was not replaced");
