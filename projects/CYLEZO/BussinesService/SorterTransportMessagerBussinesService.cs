@@ -1403,6 +1403,8 @@ namespace CYLEZO.BussinesService
             try
             {
                 var expressions = docType.DocUploadingPath;
+                // The folder that the path names before its first expression; the document is written inside it.
+                var exportFolder = expressions.Substring(0, expressions.Split('%')[0].LastIndexOfAny(new[] { '\\', '/' }) + 1);
                 //поддерживаемые выражения
                 //%DocNumber% 
                 //%ReceiverUID%
@@ -1442,6 +1444,8 @@ namespace CYLEZO.BussinesService
 
                 if (String.IsNullOrEmpty(Path.GetExtension(expressions)))
                     expressions += Path.GetExtension(documentFile.NameFile);
+
+                GetPathInFolder(exportFolder, Path.GetFullPath(expressions));
 
                 using (var file = new FileStream(expressions, FileMode.Create))
                 {
