@@ -1193,7 +1193,7 @@ namespace CYLEZO.BussinesService
 
             var documentStatus = new DocumentStatuseView
             {
-                DateCreated = documentSignatures.OrderBy(ds => ds.DateCreated).First().DateCreated.ToLocalTime().AddMilliseconds(-10),
+                DateCreated = documentSignatures.Any() ? documentSignatures.OrderBy(ds => ds.DateCreated).First().DateCreated.ToLocalTime().AddMilliseconds(-10) : DateTime.Now,
                 DocumentStatus = DocumentStatuseEnum.Sent,
                 UIDOrganizationInitiator = senderOrganization.UID,
                 NameEmployeeInitiator = senderOrganization.Name,
