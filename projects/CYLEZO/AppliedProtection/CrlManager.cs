@@ -7,6 +7,7 @@ namespace AppliedProtection
     using System.Linq;
     using System.Net;
     using System.Runtime.CompilerServices;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using System.Xml.Linq;
 
@@ -15,6 +16,7 @@ namespace AppliedProtection
     using Org.BouncyCastle.Asn1;
     using Org.BouncyCastle.Asn1.X509;
     using Org.BouncyCastle.Math;
+    using Org.BouncyCastle.Security;
     using Org.BouncyCastle.X509;
 
     using CYLEZO.GeneralUseLibrary;
@@ -260,6 +262,12 @@ namespace AppliedProtection
                 crl = parser.ReadCrl(crlFile);
                 issuerCn = new Subject(crl.IssuerDN).SubjectCommonName;
             }
+
+            // The list is taken only with the signature of its issuer, whose certificate is among the CA certificates.
+            crl.Verify(new DSTUVerifierFactoryProvider(new DirectoryInfo(ServerOptions.LoadConfig().PathCACertificate).GetFiles()
+                .Where(f => Regex.IsMatch(f.Extension, @"\.((crt)|(cer)|(der))$", RegexOptions.IgnoreCase))
+                .Select(f => X509CertificateUtils.CreateCertificateByArray(File.ReadAllBytes(f.FullName)))
+                .First(certificate => certificate.SubjectDN.Equivalent(crl.IssuerDN)).GetPublicKey()));
 
             if (!CrlHashTable.ContainsKey(issuerCn))
             {
