@@ -13,8 +13,10 @@ using CYLEZO.Options;
 using EvdeLia;
 using IxdeVio;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cmp;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.Tsp;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto.Operators;
@@ -53,7 +55,8 @@ namespace CYLEZO.Tests
             return port;
         }
 
-        private static HttpListener Serve(string prefix, byte[] body)
+        /// <summary>Answers each request with <paramref name="answer"/> of its body, in chunks, with no length given.</summary>
+        private static HttpListener Serve(string prefix, Func<byte[], byte[]> answer)
         {
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
@@ -65,6 +68,9 @@ namespace CYLEZO.Tests
                     while (listener.IsListening)
                     {
                         var context = listener.GetContext();
+                        var request = new MemoryStream();
+                        context.Request.InputStream.CopyTo(request);
+                        var body = answer(request.ToArray());
                         context.Response.OutputStream.Write(body, 0, body.Length);
                         context.Response.Close();
                     }
@@ -106,7 +112,7 @@ namespace CYLEZO.Tests
 
             // The revocation list address comes from the certificate; it is downloaded from the
             // loopback server as at the server's start.
-            var listener = Serve(crlUrl.Substring(0, crlUrl.LastIndexOf('/') + 1), crl.GetEncoded());
+            var listener = Serve(crlUrl.Substring(0, crlUrl.LastIndexOf('/') + 1), request => crl.GetEncoded());
             try
             {
                 CrlManager.CreateCrlList(new[] { valid });
@@ -213,6 +219,23 @@ namespace CYLEZO.Tests
                 foreach (var damaged in new[] { octets.Take(40).ToArray(), new byte[] { 4, 0x20 }.Concat(octets.Skip(2).Take(32)).ToArray() })
                     Assert.False(SignatureCreation.CheckSignature(signed, new Org.BouncyCastle.Asn1.Cms.SignerInfo(signerInfo.SignerID, signerInfo.DigestAlgorithm, signerInfo.AuthenticatedAttributes,
                         signerInfo.DigestEncryptionAlgorithm, new DerOctetString(damaged), null), cardCertificate));
+
+                // With a time-stamp server, whose reply comes chunked, the signature carries its time stamp.
+                const string policy = "1.2.804.2.1.1.1.2.3.1";
+                var tsaKey = TestPki.NewKey();
+                var tsa = TestPki.Issue("CN=TSA", tsaKey, purpose: KeyPurposeID.id_kp_timeStamping);
+                var tsaUrl = string.Format("http://127.0.0.1:{0}/", FreePort());
+                var listener = Serve(tsaUrl, request => new TimeStampResp(new PkiStatusInfo(0), new TimeStampTokenGenerator(tsaKey.Private, tsa, TspAlgorithms.Sha256, policy)
+                    .Generate(new TimeStampRequest(request), BigInteger.One, DateTime.UtcNow).ToCmsSignedData().ContentInfo).GetEncoded());
+                try
+                {
+                    Assert.True(SignerInfoFactory.IsSignerInfoHasTimeStamp(SignerInfoFactory.SignerInfoFromByteArray(
+                        SignatureCreation.CreateSignature(hash, nki, certificate, tsaUrl, tsa.GetEncoded(), new DerObjectIdentifier(policy)))));
+                }
+                finally
+                {
+                    listener.Stop();
+                }
                 ModNki.DO.CloseSession(ref nki);
             }
             finally

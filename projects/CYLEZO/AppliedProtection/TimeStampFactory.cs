@@ -91,7 +91,15 @@ namespace AppliedProtection
                 HttpWebResponse webTSResponse = (HttpWebResponse) webRequest.GetResponse();
                 Stream tspIn = webTSResponse.GetResponseStream();
                 StreamReader tspInReader = new StreamReader(tspIn);
-                byte[] binarTSResponse = new byte[webTSResponse.ContentLength];
+                byte[] binarTSResponse;
+                if (webTSResponse.ContentLength < 0)
+                {
+                    // A reply without its length (chunked) is read to its end.
+                    var response = new MemoryStream();
+                    tspIn.CopyTo(response);
+                    binarTSResponse = response.ToArray();
+                }
+                else binarTSResponse = new byte[webTSResponse.ContentLength];
                 int offset = 0;
                 while (offset < binarTSResponse.Length)
                 {
