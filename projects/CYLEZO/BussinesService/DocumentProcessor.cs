@@ -21,6 +21,7 @@ namespace CYLEZO.BussinesService
         readonly FileSystemWatcher fileWatcher;
         readonly ManualResetEvent manualEvent;
         static bool isHandlerFree = true;
+        static readonly object HandlerLock = new object();
         readonly bool useOuterProcessor;
 
         public DocumentProcessor(OwnerDocumentTypeView documentType)
@@ -65,6 +66,7 @@ namespace CYLEZO.BussinesService
         {
             if (!useOuterProcessor) return null;
             var inFileName = string.Empty;
+            var handlerTaken = false;
             try
             {
                 if (!Directory.Exists(inDirectoryPath))
@@ -79,10 +81,11 @@ namespace CYLEZO.BussinesService
                 inFileName = documentFileName;
 
 
-                lock (this)
+                lock (HandlerLock)
                 {
-                    while (!isHandlerFree) Thread.Sleep(2000);
+                    while (!isHandlerFree) Monitor.Wait(HandlerLock, 2000);
                     isHandlerFree = false;
+                    handlerTaken = true;
                 }
                 GetFiles(inDirectoryPath, supportedExtensions).ToList().ForEach(File.Delete);
                 var fileInfo = new FileInfo(oDocument.NameFile);
@@ -105,6 +108,7 @@ namespace CYLEZO.BussinesService
 
                 File.WriteAllText(Path.Combine(inDirectoryPath, serviceFileName), OrganizationDataAccess.GetOrganizationView(documentCard.IdTargetDocument).UID);
                 // Watched before the start file tells the processor to begin, so that a quick finish is not missed.
+                manualEvent.Reset();
                 fileWatcher.EnableRaisingEvents = true;
                 File.Create(Path.Combine(inDirectoryPath, startFileName)).Close();
                 manualEvent.WaitOne();
@@ -131,10 +135,14 @@ namespace CYLEZO.BussinesService
             }
             finally
             {
-                lock (this)
-                    isHandlerFree = true;
-                if (!string.IsNullOrEmpty(inFileName)) File.Delete(inFileName);
-                File.Delete(Path.Combine(inDirectoryPath, startFileName));
+                // Only the call that took the handler frees it and clears its files.
+                if (handlerTaken)
+                {
+                    lock (HandlerLock)
+                        isHandlerFree = true;
+                    if (!string.IsNullOrEmpty(inFileName)) File.Delete(inFileName);
+                    File.Delete(Path.Combine(inDirectoryPath, startFileName));
+                }
             }
         }
         #endregion
