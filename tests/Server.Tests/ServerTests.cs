@@ -266,6 +266,11 @@ namespace CYLEZO.Tests
                 HighUsageClientVariable.CurrentSessionId = fixture.AnonymousSession;
                 Assert.NotEmpty(UserClient.GetUserRoleList());
                 Assert.ThrowsAny<FaultException>(() => DocumentCardClient.GetDocumentStatuses(0));
+                // Another first-entry login leaves this one's session open.
+                ServerFixture.NewSession();
+                Assert.True(VerificationClient.UserAuthentication(null, null, null, true));
+                HighUsageClientVariable.CurrentSessionId = fixture.AnonymousSession;
+                Assert.NotEmpty(UserClient.GetUserRoleList());
             }
             finally
             {

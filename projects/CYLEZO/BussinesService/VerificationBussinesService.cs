@@ -162,9 +162,10 @@ namespace CYLEZO.BussinesService
         #region Private methods
         private bool OpenSessionForAuthorizedUser(EmployeeView employee, bool limitedMode)
         {
-            // A previous session whose client can no longer be told is closed here all the same.
+            // A previous session whose client can no longer be told is closed here all the same. First-entry
+            // (anonymous) users all have the id 0, and each keeps its own session.
             string rejectMessage;
-            if (UsersOpenSession.UserHasActiveSession(employee.Id) &&
+            if (!limitedMode && UsersOpenSession.UserHasActiveSession(employee.Id) &&
                 !((IVerificationService)this).CloseSessionWithClientApplication(employee.Id))
                 UsersOpenSession.CloseSession(UsersOpenSession.GetSessionIdByUserId(employee.Id), out rejectMessage);
 
