@@ -157,6 +157,19 @@ namespace UserIUtils.Tests
                     edit.Text = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                     Assert.Equal(edit.Text, told.Last());
                     Assert.False(edit.ExistSaidPath());
+
+                    // A folder picked through the dialog, then the path typed over: the typed one counts.
+                    edit.Text = Path.GetTempPath();
+                    using (var timer = new Timer { Interval = 50 })
+                    {
+                        timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+                        timer.Start();
+                        edit.Controls.OfType<ButtonEdit>().Single().Controls.OfType<Button>().First().PerformClick();
+                    }
+                    Assert.True(edit.ExistSaidPath());
+                    edit.Text = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    Assert.Equal(edit.Text, edit.Directory);
+                    Assert.False(edit.ExistSaidPath());
                 }
             });
         }

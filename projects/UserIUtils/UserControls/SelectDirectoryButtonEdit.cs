@@ -40,9 +40,8 @@ namespace UserIUtils.UserControls
         {
             get
             {
-                // Falls back to the typed text when no folder has been picked through the dialog;
-                // once a folder is picked, later typing does not change the returned value.
-                return string.IsNullOrEmpty(dir) ? buttonEdit1.Text : dir;
+                // The text shown: a folder picked through the dialog is put there, and typing changes it.
+                return buttonEdit1.Text;
             }
         }
 
@@ -122,8 +121,7 @@ namespace UserIUtils.UserControls
 
         private void ButtonEdit1EditValueChanged(object sender, EventArgs e)
         {
-            // The event passes the current editor text, which can differ from Directory after a
-            // folder has been picked.
+            // The event passes the current editor text, which Directory gives too.
             if (ChangedTextDirectoryEvent != null)
             {
                 var v = new SelectedDiractoryEventArgs(Text);
