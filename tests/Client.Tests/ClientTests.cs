@@ -165,13 +165,25 @@ namespace CYLEZO.Tests
                 r => r.Id == role);
             f.Do(() => signer.ButtonOK.PerformClick());
             f.Until(() => f.Rows<OwnerSignerView>(edit).Any(s => s.IdUserRole == role), "the signer in the signing order");
+
+            // Another step put in at number 1: the first one moves to 2.
+            var second = NewRole("Заступники", UserGroup.Administrator);
+            signer = f.Open<OwnerSignerEdit>(() => Field<UserIUtils.GridContextMenu.GridContextPopupMenu>(edit, "gridContextPopupMenu")["ADD"].ItemAction());
+            Assert.Equal("2", f.Do(() => Field<TextEdit>(signer, "teRoleNumber").Text));
+            f.Do(() => Field<TextEdit>(signer, "teRoleNumber").Text = "1");
+            f.Pick<UserRoleView>(f.Open<UserRoleGridForm>(() => ClientFixture.Controls(Field<ButtonEdit>(signer, "btnRole")).OfType<Button>().First().PerformClick()),
+                r => r.Id == second);
+            f.Do(() => signer.ButtonOK.PerformClick());
+            f.Until(() => f.Rows<OwnerSignerView>(edit).Any(s => s.IdUserRole == second), "the second signer in the signing order");
+            Assert.Equal(new[] { second, role }, f.Rows<OwnerSignerView>(edit).OrderBy(s => s.RoleNumber).Select(s => s.IdUserRole).ToArray());
+            Assert.Equal(new[] { 1, 2 }, f.Rows<OwnerSignerView>(edit).Select(s => s.RoleNumber).OrderBy(n => n).ToArray());
             f.Do(() => edit.ButtonOK.PerformClick());
 
             f.Until(() => f.Rows<OwnerDocumentTypeView>(grid).Any(t => t.Name == "Листи"), "the document type in the grid");
             var type = f.Rows<OwnerDocumentTypeView>(grid).Single(t => t.Name == "Листи");
             Assert.True(type.IsParallel);
             Assert.Equal(systemType, OwnerDocumentTypeClient.GetServerDocumentTypeList()[type.UserDocumentTypeOid]);
-            Assert.Equal(new object[] { role }, ClientFixture.Sql("select id_user_role from owner_signer where id_owner_document_type = @p0 and role_number = 1", type.Id));
+            Assert.Equal(new object[] { second, role }, ClientFixture.Sql("select id_user_role from owner_signer where id_owner_document_type = @p0 order by role_number", type.Id));
             // The signer's role is allowed the type.
             Assert.Contains(UserClient.GetRoleDocumentTypesView(role), t => t.IdTypeDocument == type.Id);
         }

@@ -105,9 +105,12 @@ namespace CYLEZO.Client.Forms.EditForms
             // MaxLength 9 keeps the digits below int.MaxValue (999999999 < 2147483647), so a
             // numeric text cannot overflow here.
             var newRoleNumber = int.Parse(teRoleNumber.Text);
-            // A new entry takes the entered number as it is, and other entries are not shifted.
+            // A new entry takes the entered number, and the entries from that number on move one later.
             if (ownerSignerView.RoleNumber == 0)
+            {
+                ownerSignerViews.Where(o => o.RoleNumber >= newRoleNumber).ToList().ForEach(os => os.RoleNumber++);
                 ownerSignerView.RoleNumber = newRoleNumber;
+            }
             else if (ownerSignerView.RoleNumber < newRoleNumber)
             {
                 // Moving later: the entry is parked above the target so the renumbering below
