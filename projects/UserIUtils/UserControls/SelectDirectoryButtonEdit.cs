@@ -64,8 +64,6 @@ namespace UserIUtils.UserControls
         public new string Text { get { return buttonEdit1.Text; } set { buttonEdit1.Text = value; } }
         #endregion
 
-        string dir = string.Empty;
-
         public SelectDirectoryButtonEdit()
         {
             InitializeComponent();
@@ -91,13 +89,12 @@ namespace UserIUtils.UserControls
             if (e.Button.Index != 0)return;;
             var path = ShowDialog.ShowDialogDirectorySelected(buttonEdit1.Text, null);
 
-            // An empty result leaves both the stored folder and the editor text unchanged.
+            // An empty result leaves the editor text unchanged.
             if (path == string.Empty)return;;
 
-            dir = path;
             // Setting EditValue raises EditValueChanged, so ChangedTextDirectory subscribers are
             // notified of a picked folder as well as of typed text.
-            buttonEdit1.EditValue = dir;
+            buttonEdit1.EditValue = path;
         }
 
         public bool ExistSaidPath()
